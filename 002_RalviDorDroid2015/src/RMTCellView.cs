@@ -1,0 +1,6 @@
+namespace RalviDor.Droid2015
+{
+    public partial class RMTCellView : RMTCellViewBase
+    {
+    }
+}
