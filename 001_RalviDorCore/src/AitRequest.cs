@@ -86,7 +86,7 @@ namespace RalviDor.Core
                 {
                     // A failed response with no service error code is taken as a stale session and
                     // leads to a login. Service errors go straight to the caller.
-                    if (!errorResponse.IsSuccess && errorResponse.AitError == AitResponseError.None)
+                    if (!errorResponse.IsSuccess && errorResponse.AitError == AitResponseError.UnknownError)
                     {
                         client.Credentials.LogIn(onSuccessAutoLogIn, onErrorAutoLogIn);
                     }
@@ -176,9 +176,9 @@ namespace RalviDor.Core
                     // A timeout on a regional proxy records the failure time for that proxy and
                     // sends the request again. The default base URL is never retried this way, so
                     // a timeout there goes to the error callback.
-                    if (response != null && response.ResponseStatus == ResponseStatus.TimedOut && !client.BaseUrl.Equals("https://partners.example/mapi/v425"))
+                    if (response != null && response.ResponseStatus == ResponseStatus.TimedOut && !client.BaseUrl.Equals(new Uri(AppConfig.ApiBaseUrl)))
                     {
-                        client.ProxyDelegates.SetLastErrorDate(client.BaseUrl, DateTime.UtcNow.ToString("u"));
+                        client.ProxyDelegates.SetLastErrorDate(client.BaseUrl.ToString(), DateTime.UtcNow.ToString("u"));
                         ExecuteAsync(successCallback, errorCallback);
                     }
                     else

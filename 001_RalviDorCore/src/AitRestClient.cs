@@ -57,7 +57,7 @@ namespace RalviDor.Core
             // default service URL.
             if (!string.IsNullOrWhiteSpace(AitProxy.GetProxyForCountry(proxyDelegates, device.CountryCode)))
             {
-                BaseUrl = AitProxy.GetProxyForCountry(proxyDelegates, device.CountryCode);
+                BaseUrl = new Uri(AitProxy.GetProxyForCountry(proxyDelegates, device.CountryCode));
                 
                 // This handler is added to the process-wide ServicePointManager, so it affects
                 // every HTTPS connection in the app, and it is added again each time a proxy
@@ -66,7 +66,7 @@ namespace RalviDor.Core
             }
             else
             {
-                BaseUrl = "https://partners.example/mapi/v425";
+                BaseUrl = new Uri(AppConfig.ApiBaseUrl);
             }
         }
 

@@ -2,7 +2,10 @@ namespace RalviDor.Core
 {
 	public static class AppConfig 
 	{
-		public const string ApiBaseUrl = "https://partners.api.example/mapi/v425";
+		/// <summary>
+		/// The service address; the RALVIDOR_API_URL environment variable overrides it.
+		/// </summary>
+		public static readonly string ApiBaseUrl = System.Environment.GetEnvironmentVariable("RALVIDOR_API_URL") ?? "https://partners.api.example/mapi/v425";
 
 		/// <summary>
 		/// Request timeout of two minutes, in milliseconds.

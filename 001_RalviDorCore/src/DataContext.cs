@@ -1,4 +1,3 @@
-using RalviDor.Core.Models;
 using System;
 using System.IO;
 using Plugin.Settings;

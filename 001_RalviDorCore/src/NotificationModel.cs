@@ -23,12 +23,12 @@ namespace RalviDor.Core
         public String BaiduChannelId { get; set; }
 
 		/// <summary>
-		/// Android push registration; any action other than ActionRegister unsubscribes.
+		/// Android push registration; any action other than Subscribe unsubscribes.
 		/// </summary>
 		public NotificationModel (PushAction action, String pushId)
 		{
 			Family = "android";
-			if (action == PushAction.ActionRegister)
+			if (action == PushAction.Subscribe)
 				Action = "subscribe";
 			else
 				Action = "unsubscribe";
@@ -43,7 +43,7 @@ namespace RalviDor.Core
             Family = "baidu";
             this.PushId = pushId;
             this.BaiduChannelId = baiduChannel;
-            if (action == PushAction.ActionRegister)
+            if (action == PushAction.Subscribe)
                 Action = "subscribe";
             else
                 Action = "unsubscribe";

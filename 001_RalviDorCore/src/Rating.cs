@@ -21,7 +21,7 @@ namespace RalviDor.Core
 		/// </summary>
 		public void GetRating(Action<RatingResponse> successCallback, Action<BaseResponse> errorCallback)
 		{
-            var request = new AitRequest ("/product/rating");
+            var request = new AitRequest ("/product/rating", Method.GET);
             request.AddParameter ("code", Barcode);
             request.AutologInIfNeedAndExecuteAsync<RatingResponse> (successCallback, errorCallback);
 		}
