@@ -47,6 +47,7 @@ namespace RalviDor.Core
 					{ PurchaseStatus.Pending, "pending" },				
 					{ PurchaseStatus.Rejected, "reject" },
 					{ PurchaseStatus.WarrantyMonitoring, "warranty_monitoring" },
+					{ PurchaseStatus.Expired, "expired" },
 				};
 			}
 		}

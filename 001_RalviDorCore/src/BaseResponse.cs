@@ -58,7 +58,10 @@ namespace RalviDor.Core
                     {AitResponseError.CannotSendSMS, "cannot_send_sms"},
                     {AitResponseError.CannotSendEmail, "cannot_send_email"},
                     {AitResponseError.CannotFindActivationCode, "activation_code_not_found"},
-                    {AitResponseError.WrongRate, "wrong_rate"}
+                    {AitResponseError.WrongRate, "wrong_rate"},
+                    {AitResponseError.ExpireSession, "expire_session"},
+                    {AitResponseError.SessionRevoked, "session_revoked"},
+                    {AitResponseError.AuthenticationError, "authentication_error"}
                 };
             }
         }
@@ -94,6 +97,22 @@ namespace RalviDor.Core
                     {AitResponseStatus.BapStart, "baa_feature_started"},
                     {AitResponseStatus.BAARunning, "baa_feature_already_started"},
                     {AitResponseStatus.BAACompleted, "baa_feature_finished"},
+                    {AitResponseStatus.RejectedCountry, "rejected_country"},
+                    {AitResponseStatus.ValidSourceResellerNo, "valid_source_reseller_no"},
+                    {AitResponseStatus.ValidSourceGtiYes, "valid_source_gti_yes"},
+                    {AitResponseStatus.ScanLimitExceeded, "scan_limit_exceeded"},
+                    {AitResponseStatus.SMSLimitExceeded, "sms_limit_exceeded"},
+                    {AitResponseStatus.Inactive, "inactive"},
+                    {AitResponseStatus.LocalMarketingCampaign, "local_marketing_campaign"},
+                    {AitResponseStatus.KnockOff, "knock_off"},
+                    {AitResponseStatus.ProductAlreadyAuthenticated, "product_already_authenticated"},
+                    {AitResponseStatus.ProductAuthenticatedInvalidFormat, "product_authenticated_invalid_format"},
+                    {AitResponseStatus.ProductAuthenticatedPreRelease, "product_authenticated_pre_release"},
+                    {AitResponseStatus.ProductAuthenticatedPreReleaseExpired, "product_authenticated_pre_release_expired"},
+                    {AitResponseStatus.ProductEcpirationDate, "product_expiration_date"},
+                    {AitResponseStatus.ProductNotAuthenticated, "product_not_authenticated"},
+                    {AitResponseStatus.ProductSerialNumberOutOfRange, "product_serial_number_out_of_range"},
+                    {AitResponseStatus.ProductSerialNumberUnknown, "product_serial_number_unknown"},
                 };
             }
         }

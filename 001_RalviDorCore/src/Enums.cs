@@ -46,6 +46,11 @@ namespace RalviDor.Core
         ProductNameIsRequired,
         IncorrectEmailFormat,
         OldAndNewPasswordAreEquals,
+        InvalidPin,
+        EmptyRequiredFields,
+        EmptyTag,
+        EmptySubject,
+        InvalidSecurityCode,
     }
 
     /// <summary>
@@ -74,6 +79,23 @@ namespace RalviDor.Core
         BapStart = 18,
         BAARunning = 19,
         BAACompleted = 20,
+        RejectedCountry = 21,
+        ValidSourceResellerNo = 22,
+        ValidSourceGtiYes = 23,
+        ScanLimitExceeded = 24,
+        SMSLimitExceeded = 25,
+        Inactive = 26,
+        LocalMarketingCampaign = 27,
+        KnockOff = 28,
+        Error = 29,
+        ProductAlreadyAuthenticated = 30,
+        ProductAuthenticatedInvalidFormat = 31,
+        ProductAuthenticatedPreRelease = 32,
+        ProductAuthenticatedPreReleaseExpired = 33,
+        ProductEcpirationDate = 34,
+        ProductNotAuthenticated = 35,
+        ProductSerialNumberOutOfRange = 36,
+        ProductSerialNumberUnknown = 37,
     }
 
     /// <summary>
@@ -124,6 +146,9 @@ namespace RalviDor.Core
         CannotSendEmail = 40,
         CannotFindActivationCode = 41,
         WrongRate = 42,
+        ExpireSession = 43,
+        SessionRevoked = 44,
+        AuthenticationError = 45,
     }
 
     /// <summary>
@@ -193,6 +218,12 @@ namespace RalviDor.Core
         Certificate = 10,
         ChainOfCustody = 11,
         Color = 12,
+        LongText = 13,
+        ShowBarcode = 14,
+        Tag = 15,
+        Email = 16,
+        LinksAndImages = 17,
+        TransparentPhoto = 18,
     }
 
     public enum ProductInfoClass
@@ -207,6 +238,7 @@ namespace RalviDor.Core
         ScanDatabar = 6,
         ChainOfCustody = 7,
         RawMaterialInfo = 8,
+        ProductDetails = 9,
     }
 
     public enum ProductInfoName
@@ -220,6 +252,9 @@ namespace RalviDor.Core
         SKU = 5,
         RGB = 6,
         Location = 7,
+        EeErlaucht = 8,
+        SerialNumber = 9,
+        TrueFalseStatus = 10,
     }
 
     /// <summary>
@@ -306,7 +341,15 @@ namespace RalviDor.Core
         RegisterProduct = 30,
         EnterProductInformation = 31,
         Gift = 32,
-        AmbassadorActivation = 33
+        AmbassadorActivation = 33,
+        AgreementAccepted = 34,
+        CCFRContest = 35,
+        ChatAccepted = 36,
+        RequestExtendedWarranty = 37,
+        SubmitPurchase = 38,
+        PurchasePhoto = 39,
+        VideoClick = 40,
+        VideoComplete = 41
     }
 
     public enum MessageType
@@ -333,6 +376,8 @@ namespace RalviDor.Core
         Purchase = 1,
         ByReceipt = 2,
         BySerialNumber = 3,
+        ExtendedWarranty = 4,
+        ActivationCode = 5,
     }
 
     /// <summary>
@@ -344,5 +389,7 @@ namespace RalviDor.Core
         Accepted = 1,
         Rejected = 2,
         WarrantyMonitoring = 3,
+        Expired = 4,
+        None = 5,
     }
 }

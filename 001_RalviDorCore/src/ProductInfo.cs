@@ -160,7 +160,13 @@ namespace RalviDor.Core
                     { ProductInfoType.Expert,           "Expert" },
                     { ProductInfoType.Certificate,      "Certificate" },
                     { ProductInfoType.ChainOfCustody,   "Chain of Custody" },
-                    { ProductInfoType.Color,            "Color" }
+                    { ProductInfoType.Color,            "Color" },
+                    { ProductInfoType.LongText,         "Long Text" },
+                    { ProductInfoType.ShowBarcode,      "Show Barcode" },
+                    { ProductInfoType.Tag,              "Tag" },
+                    { ProductInfoType.Email,            "Email" },
+                    { ProductInfoType.LinksAndImages,   "Links and Images" },
+                    { ProductInfoType.TransparentPhoto, "Transparent Photo" }
                 };
             }
         }
@@ -183,6 +189,7 @@ namespace RalviDor.Core
                     { ProductInfoClass.ScanDatabar,		"scan_databar" },
                     { ProductInfoClass.ChainOfCustody,	"chain_of_custody" },
                     { ProductInfoClass.RawMaterialInfo,	"raw_material" },
+                    { ProductInfoClass.ProductDetails,	"product_details" },
                 };
             }
         }
@@ -216,6 +223,15 @@ namespace RalviDor.Core
 
                 if (String.Equals(Name, "Current Location", StringComparison.OrdinalIgnoreCase))
                     return ProductInfoName.Location;
+
+                if (String.Equals(Name, "EE Erlaucht", StringComparison.OrdinalIgnoreCase))
+                    return ProductInfoName.EeErlaucht;
+
+                if (String.Equals(Name, "Serial Number", StringComparison.OrdinalIgnoreCase))
+                    return ProductInfoName.SerialNumber;
+
+                if (String.Equals(Name, "True False Status", StringComparison.OrdinalIgnoreCase))
+                    return ProductInfoName.TrueFalseStatus;
 
                 return ProductInfoName.Common;
 			}

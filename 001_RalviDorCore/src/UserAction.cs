@@ -141,6 +141,14 @@ namespace RalviDor.Core
                     { UserActionType.EnterProductInformation, "ENTERPRODUCTINFO" },
                     { UserActionType.Gift, "RECEIVEDGIFT" },
                     { UserActionType.AmbassadorActivation, "AMBASSADORAUTHENTICATION" },
+                    { UserActionType.AgreementAccepted, "AGREEMENTACCEPTED" },
+                    { UserActionType.CCFRContest, "CCFRCONTEST" },
+                    { UserActionType.ChatAccepted, "CHATACCEPTED" },
+                    { UserActionType.RequestExtendedWarranty, "REQUESTEXTENDEDWARRANTY" },
+                    { UserActionType.SubmitPurchase, "SUBMITPURCHASE" },
+                    { UserActionType.PurchasePhoto, "PURCHASEPHOTO" },
+                    { UserActionType.VideoClick, "VIDEOCLICK" },
+                    { UserActionType.VideoComplete, "VIDEOCOMPLETE" },
                 };
             }
         }

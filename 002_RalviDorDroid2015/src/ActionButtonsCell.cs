@@ -53,11 +53,11 @@ namespace RalviDor.Droid2015
                     supportButton.GetBadgeContainer().Visibility = ViewStates.Gone;
                 }
 
-                if (WarrantyProcessType != WarrantyProcess.No)
+                if (WarrantyProcessType != WarrantyProcess.None)
                 {
                     // CodeOnPack gets the activate code title. Every other process except No gets
                     // the activate warranty title.
-                    var stringId = WarrantyProcessType == WarrantyProcess.CodeOnPack ? Resource.String.activate_code_btn_title : Resource.String.activate_warranty_btn_title;
+                    var stringId = WarrantyProcessType == WarrantyProcess.BySerialNumber ? Resource.String.activate_code_btn_title : Resource.String.activate_warranty_btn_title;
 
                     warrantyButton.SetText(stringId);
                     warrantyButton.Click += ActivateWarranty;

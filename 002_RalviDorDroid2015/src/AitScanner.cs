@@ -72,7 +72,7 @@ namespace RalviDor.Droid2015
                 Bitmap bitmap = RenderCroppedGreyscaleBitmap(data, width, height);
                 File cache = Application.Context.CacheDir;
                 ScannerCapturedImageModel.CachedImagePath = BitmapHelper.SaveBitmap(File.CreateTempFile("scan_image", ".jpg", cache), bitmap, 70);
-                ScannerCapturedImageModel.UploadAndSend();
+                ScannerCapturedImageModel.UploadAndSend(null);
             }
         }
 

@@ -127,7 +127,7 @@ namespace RalviDor.Droid2015
         {
             var status = new ClientStatusModel(
                 channelId: ChannelId, 
-                status: (online) ? ClientStatus.Online : ClientStatus.Offline);
+                status: (online) ? ClientStatus.ChatOpened : ClientStatus.ChatClosed);
 
             status.Send();
         }

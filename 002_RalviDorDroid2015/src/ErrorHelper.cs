@@ -10,20 +10,20 @@ namespace RalviDor.Droid2015
 		{
 			switch (error)
 			{
-				case ValidationError.InvalidEmail:
-				case ValidationError.InvalidPhoneNumber:
+				case ValidationError.IncorrectEmailFormat:
+				case ValidationError.IncorrectPhoneNumber:
 					return Resource.String.error_code_1;
-				case ValidationError.EmptyPassword:
+				case ValidationError.PasswordIsRequired:
 					return Resource.String.error_code_2;
-				case ValidationError.NotMatchPassword:
+				case ValidationError.ConfirmPasswordMismatch:
 					return Resource.String.error_code_3;
-				case ValidationError.InvalidCode:
+				case ValidationError.DatabarIsRequired:
 					return Resource.String.error_code_4;
-				case ValidationError.EmptyFirstName:
+				case ValidationError.FirstNameIsRequired:
 					return Resource.String.error_code_5;
-				case ValidationError.EmptyLastName:
+				case ValidationError.LastNameIsRequired:
 					return Resource.String.error_code_7;
-				case ValidationError.EmptyPin:
+				case ValidationError.PinIsRequired:
 					return Resource.String.error_code_6;
 				case ValidationError.InvalidPin:
 					return Resource.String.error_code_8;
@@ -33,7 +33,7 @@ namespace RalviDor.Droid2015
 					return Resource.String.error_empty_tag;
 				case ValidationError.EmptySubject:
 					return Resource.String.error_empty_subject;
-				case ValidationError.EmptyFeedback:
+				case ValidationError.MessageIsRequired:
 					return Resource.String.error_empty_feedback;
                 case ValidationError.InvalidSecurityCode:
                     return Resource.String.error_code_18;

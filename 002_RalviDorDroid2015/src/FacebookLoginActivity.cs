@@ -174,7 +174,7 @@ namespace RalviDor.Droid2015
         private void FinishWithOkResult()
         {
             // The same reward event is logged after both a login and a link.
-            ActionHelper.LogWithRewardEvent(AitApplication, UserActionType.LinkedProfileFacebook);
+            ActionHelper.LogWithRewardEvent(AitApplication, UserActionType.RegisterFacebook);
 
             SetResult(Result.Ok);
             Finish();

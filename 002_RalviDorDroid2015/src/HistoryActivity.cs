@@ -34,7 +34,7 @@ namespace RalviDor.Droid2015
             InitLayout();
             GetLastScans();
 
-            UserAction.Log(UserActionType.ViewedHistory);
+            UserAction.Log(UserActionType.ViewHistory);
         }
 
         protected override void OnStop()

@@ -62,7 +62,7 @@ namespace RalviDor.Droid2015
                 ShowMessages();
             }
 
-            UserAction.Log(UserActionType.OpenChat);
+            UserAction.Log(UserActionType.OpenLiveChat);
         }
 
         public override void OnDestroy()
@@ -259,7 +259,7 @@ namespace RalviDor.Droid2015
                 var message = new MessageModel
                 {
                     Id = response.Id,
-                    MessageType = MessageType.Question,
+                    MessageType = MessageType.Outcome,
                     ChannelId = Model.ChannelId,
                     Date = response.Date,
                     Text = mMessageView.Text
@@ -299,7 +299,7 @@ namespace RalviDor.Droid2015
                         var noOnlineMessage = new MessageModel
                         {
                             Date = response.Date,
-                            MessageType = MessageType.Answer,
+                            MessageType = MessageType.Income,
                             Text = Resources.GetString(Resource.String.support_status_offline),
                             ChannelId = Model.ChannelId
                         };

@@ -152,7 +152,7 @@ namespace RalviDor.Droid2015
             RunOnUiThread(() =>
             {
                 HideProgressDialog();
-                if (Settings.SmsSent && response.AitError == AitResponseError.RecentlySent)
+                if (Settings.SmsSent && response.AitError == AitResponseError.SmsSendLimitReached)
                 {
                     Settings.PhoneNumber = mPhone.EditText.RawPhone();
                     StartActivity(typeof (ResetPasswordActivity));

@@ -377,7 +377,7 @@ namespace RalviDor.Droid2015
                 // ownership and empty checks below then run on the converted multipack. For
                 // example, a pallet code becomes a response carrying only the multipack id, the
                 // owner and the barcodes.
-                if (response.ItemType != LogisticItemType.Pack)
+                if (response.ItemType != LogisticItemType.Databar)
                     response = MultiLevelConverter(response.MultipackInfo);
 
                 //check if authentication for third party, when owner expected
@@ -700,7 +700,7 @@ namespace RalviDor.Droid2015
             {
                 iconView.SetImageResource(Resource.Drawable.icon_status_prerelease);
             }
-            else if (mStatus == AitResponseStatus.ProductRecalled)
+            else if (mStatus == AitResponseStatus.Recalled)
             {
                 iconView.SetImageResource(Resource.Drawable.icon_status_recall);
             }
@@ -733,7 +733,7 @@ namespace RalviDor.Droid2015
                 titleView.SetText(Resource.String.auth_result_prerelease_descr);
                 commentView.SetText(Resource.String.auth_result_prerelease_details);
             }
-            else if (mStatus == AitResponseStatus.ProductRecalled)
+            else if (mStatus == AitResponseStatus.Recalled)
             {
                 titleView.SetText(Resource.String.auth_result_recall_descr_RE);
                 commentView.SetText(Resource.String.auth_result_recall_RE_details);
@@ -842,7 +842,7 @@ namespace RalviDor.Droid2015
                 // This runs on both paths, so the page visit is always logged after the activity
                 // is started.
                 context.StartActivity(intent);
-                LogActionIfNeeded(context, UserActionType.FacebookPageVisit, null);
+                LogActionIfNeeded(context, UserActionType.FollowFacebook, null);
             }
         }
     }
@@ -855,7 +855,7 @@ namespace RalviDor.Droid2015
         {
             // The query is deferred. It is evaluated again on every ToList, Count and Any call
             // against the source collection.
-            mImages = from p in productInfoCollection where p.TypeCode == ProductInfoType.LinksAndImages || p.TypeCode == ProductInfoType.ImageWithText select p;
+            mImages = from p in productInfoCollection where p.TypeCode == ProductInfoType.LinksAndImages || p.TypeCode == ProductInfoType.CarouselImage select p;
         }
 
         public override CellType Type

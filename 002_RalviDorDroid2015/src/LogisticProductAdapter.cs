@@ -60,7 +60,7 @@ namespace RalviDor.Droid2015
 
             if (item.ProductInfo != null)
             {
-                if (item.ProductInfo.ItemType == LogisticItemType.Product)
+                if (item.ProductInfo.ItemType == LogisticItemType.Databar)
                 {
                     tvName.Text = item.ProductInfo.ProductName;
                     // Packs with children show the GTIN and child count; single items show their

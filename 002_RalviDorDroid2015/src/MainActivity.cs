@@ -167,7 +167,7 @@ namespace RalviDor.Droid2015
                     Task.Factory.StartNew(async () => await SendLogIfNeeded());
                     break;
                 case PageType.Settings:
-                    UserAction.Log(UserActionType.SETTINGS_TAPPED);
+                    UserAction.Log(UserActionType.ViewSettings);
                     break;
 			}
         }
@@ -208,8 +208,8 @@ namespace RalviDor.Droid2015
                     return;
                 }
 
-                NotificationModel model = new NotificationModel(PushAction.Register, regId);
-                model.Register(RegisterPushSuccess);
+                NotificationModel model = new NotificationModel(PushAction.Subscribe, regId);
+                model.Register(RegisterPushSuccess, null);
             }
         }
 

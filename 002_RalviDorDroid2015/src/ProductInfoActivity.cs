@@ -154,8 +154,8 @@ namespace RalviDor.Droid2015
             if (requestCode == WarrantyRequest) {
                 if (resultCode == Android.App.Result.Ok) {
                     var type = ((ModulesResponse)AuthResult).WarrantyProcessType;
-                    if (type == WarrantyProcess.Warranty || type == WarrantyProcess.ExtendedWarranty) {
-                        var userActionType = (type == WarrantyProcess.Warranty) ? UserActionType.RequestWarrany : UserActionType.RequestExtendedWarranty;
+                    if (type == WarrantyProcess.Purchase || type == WarrantyProcess.ExtendedWarranty) {
+                        var userActionType = (type == WarrantyProcess.Purchase) ? UserActionType.RegisterProduct : UserActionType.RequestExtendedWarranty;
                         var userRewardEvent = AuthResult.RewardEventForAction (userActionType);
                         ActionHelper.LogWithRewardEvent (ApplicationContext, userActionType, userRewardEvent, true);
                     }
@@ -257,7 +257,7 @@ namespace RalviDor.Droid2015
 
                 if (pi.ExpertId != null || pi.CertificateId != null) {
                     containerMaterial = expertContainer;
-                } else if (pi.ClassCode == ProductInfoClass.RawMaterial) {
+                } else if (pi.ClassCode == ProductInfoClass.RawMaterialInfo) {
                     pi.Content = RawMaterial.ParseRawMeterialFields (pi);
                     rawMaterialContainer.AddCell (new TextCell (pi));
                     continue;
@@ -295,7 +295,7 @@ namespace RalviDor.Droid2015
                         continue;
                     }
                 }
-                else if(pi.TypeCode == ProductInfoType.Nutrition) {
+                else if(pi.TypeCode == ProductInfoType.NutritionInfo) {
                     productInsightContainer.AddCell(new NutritionInfoCell(pi));
                 }
                 else if(pi.TypeCode == ProductInfoType.Color) {
@@ -348,7 +348,7 @@ namespace RalviDor.Droid2015
             // Every CellType value gets its own view type, which lets convert views be recycled
             // per cell type.
             mProductInfoAdapter.CellTypeCount = Enum.GetNames(typeof(CellType)).Length;
-            mProductInfoAdapter.HeaderVisibile = ModulesEnabled(expertDetailsMode) && productInfoCollection.Any(pi => pi.ClassCode == ProductInfoClass.ProductInsight || pi.ClassCode == ProductInfoClass.RawMaterial || pi.ClassCode == ProductInfoClass.ExpertInfo);
+            mProductInfoAdapter.HeaderVisibile = ModulesEnabled(expertDetailsMode) && productInfoCollection.Any(pi => pi.ClassCode == ProductInfoClass.ProductInsight || pi.ClassCode == ProductInfoClass.RawMaterialInfo || pi.ClassCode == ProductInfoClass.Expert);
 
 
             if(AuthResult.ProductInsightColors != null){
@@ -381,14 +381,14 @@ namespace RalviDor.Droid2015
 
             if (((ModulesResponse)AuthResult).RatingModuleEnabled) {
                 var ratingEvent = hideRewardPoints ? null
-                    : AuthResult.RewardEventForAction (UserActionType.Rating);
+                    : AuthResult.RewardEventForAction (UserActionType.RateProduct);
 
                 productInfoContainer.AddCell (new RatingCell(AuthResult.ScanId, AitApplication.LastBarcode, ratingEvent));
             }
 
             if (((ModulesResponse)AuthResult).FacebookModuleEnabled) {
                 var facebookEvent = hideRewardPoints ? null
-                    : AuthResult.RewardEventForAction (UserActionType.Facebook);
+                    : AuthResult.RewardEventForAction (UserActionType.FollowFacebook);
 
                 var fbUrl = ((ModulesResponse)AuthResult).FacebookUrl.Replace(',', '.');
                 if (!fbUrl.Contains("https"))
@@ -403,8 +403,8 @@ namespace RalviDor.Droid2015
 
                 // No reward is attached when the warranty type is Wrong. Any type other than
                 // Warranty maps to the extended-warranty action.
-                if (!hideRewardPoints && warrantyType != WarrantyProcess.Wrong) {
-                    UserActionType actionType = (warrantyType == WarrantyProcess.Warranty) ? UserActionType.RequestWarrany : UserActionType.RequestExtendedWarranty;
+                if (!hideRewardPoints && warrantyType != WarrantyProcess.None) {
+                    UserActionType actionType = (warrantyType == WarrantyProcess.Purchase) ? UserActionType.RegisterProduct : UserActionType.RequestExtendedWarranty;
                     userRewardEvent = AuthResult.RewardEventForAction (actionType);
                 }
 
@@ -412,7 +412,7 @@ namespace RalviDor.Droid2015
                     (int?) AuthResult.ChannelId : null;
                 // The action buttons row appears only when chat or some warranty process is
                 // available.
-                if(((ModulesResponse)AuthResult).ChatModuleEnabled || warrantyType != WarrantyProcess.Wrong)
+                if(((ModulesResponse)AuthResult).ChatModuleEnabled || warrantyType != WarrantyProcess.None)
                     topContainer.AddCell (new ActionButtonsCell (this, channelId, warrantyType, ((ModulesResponse)AuthResult).MaxWarrantyValue
                         ,((ModulesResponse)AuthResult).MaxExtendedWarrantyValue, userRewardEvent,
                         !AuthResult.HasImages && AitApplication.IsLogged));
@@ -463,7 +463,7 @@ namespace RalviDor.Droid2015
             return AuthResult.ProductInfoCollection
                 .FindAll( p => p.ExpertId == expertId && p.CertificateId == certificateId 
                     && p.TypeCode != ProductInfoType.Certificate && p.TypeCode != ProductInfoType.Expert
-                    && (p.ClassCode == ProductInfoClass.ExpertInfo || p.ClassCode == ProductInfoClass.RecallInfo));
+                    && (p.ClassCode == ProductInfoClass.Expert || p.ClassCode == ProductInfoClass.RecallInfo));
         }
 
         private IEnumerable<ProductInfo> ProductInsightCollection()
@@ -474,7 +474,7 @@ namespace RalviDor.Droid2015
 
         private IEnumerable<ProductInfo> ExpertCollection(long? expertId){
             return AuthResult.ProductInfoCollection.FindAll( p => p.ExpertId == expertId
-                && (p.ClassCode == ProductInfoClass.ExpertInfo ||  p.ClassCode == ProductInfoClass.RecallInfo));
+                && (p.ClassCode == ProductInfoClass.Expert ||  p.ClassCode == ProductInfoClass.RecallInfo));
         }
 
         private IEnumerable<ProductInfo> ScanDatabarCollection()
@@ -497,7 +497,7 @@ namespace RalviDor.Droid2015
 
         private bool ScanDatabarInfo (ProductInfo productInfo)
         {
-            return (productInfo.ClassCode == ProductInfoClass.ScanDatabarInfo);
+            return (productInfo.ClassCode == ProductInfoClass.ScanDatabar);
         }
 
         private bool ScanDatabarAndProductInsightInfo(ProductInfo productInfo){
@@ -511,14 +511,14 @@ namespace RalviDor.Droid2015
         private bool ProductInsightInfo ( ProductInfo productInfo ){
             return productInfo.ClassCode == ProductInfoClass.ProductInsight ||
             productInfo.ClassCode == ProductInfoClass.Common || 
-            productInfo.ClassCode == ProductInfoClass.RawMaterial || 
+            productInfo.ClassCode == ProductInfoClass.RawMaterialInfo || 
             productInfo.TypeCode == ProductInfoType.Certificate ||
             productInfo.TypeCode == ProductInfoType.Expert;
         }
 
         private bool RecallInfo (ProductInfo productInfo)
         {
-            return productInfo.ClassCode == ProductInfoClass.Recall ||
+            return productInfo.ClassCode == ProductInfoClass.RecallStatus ||
             productInfo.ClassCode == ProductInfoClass.ProductDetails || 
             productInfo.TypeCode == ProductInfoType.Certificate ||
             productInfo.TypeCode == ProductInfoType.Expert;

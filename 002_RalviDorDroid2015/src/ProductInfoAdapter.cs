@@ -123,7 +123,7 @@ namespace RalviDor.Droid2015
         public View GetHeaderView(int position, View convertView, ViewGroup parent) {
             
             ProductInfoHeaderType headerId = ((ProductInfoHeaderType)GetHeaderId(position));
-            if (headerId == ProductInfoHeaderType.Unknown) {
+            if (headerId == ProductInfoHeaderType.None) {
                 return new View (parent.Context);
             }
             
@@ -172,7 +172,7 @@ namespace RalviDor.Droid2015
         /// </summary>
         public long GetHeaderId(int position){
             if (!HeaderVisibile) {
-                return (long)(ProductInfoHeaderType.Unknown);
+                return (long)(ProductInfoHeaderType.None);
             }
 
             ProductInfoCell cell = Get (position);
@@ -191,7 +191,7 @@ namespace RalviDor.Droid2015
                 return (long)ProductInfoHeaderType.Raw;
             }
 
-            return (long)ProductInfoHeaderType.Unknown;
+            return (long)ProductInfoHeaderType.None;
         }
 
         public int FirstPositionOf(CellType cellType) {

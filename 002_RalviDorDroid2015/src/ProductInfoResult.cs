@@ -140,7 +140,7 @@ namespace RalviDor.Droid2015
 			fullImageIntent.PutExtras(fullImageData);
 			context.StartActivity(fullImageIntent);
 
-			LogActionIfNeeded(context, UserActionType.OpenOriginalImage, mImageInfo);
+			LogActionIfNeeded(context, UserActionType.ViewOriginalImage, mImageInfo);
 		}
 
 		private int LayoutResourceId
@@ -516,7 +516,7 @@ namespace RalviDor.Droid2015
 
 		public UserActionType UserAction 
 		{ 
-			get { return (Type == CellType.Image || Type == CellType.ImageProductDetails) ? UserActionType.ImageView : UserActionType.TextView; }
+			get { return (Type == CellType.Image || Type == CellType.ImageProductDetails) ? UserActionType.ViewImage : UserActionType.ViewLabel; }
 		}
 
 		public abstract View GetView(int position, View convertView, ViewGroup parent);
@@ -685,7 +685,7 @@ namespace RalviDor.Droid2015
 		{
 			// The rating is logged with no product info. A log is sent if nothing has been logged
 			// yet or if the reward has a Rate event.
-			LogActionIfNeeded(mContext, UserActionType.Rate, null);
+			LogActionIfNeeded(mContext, UserActionType.RateProduct, null);
 			(mContext as Activity).RunOnUiThread(() => 
 			{
 				mContext.HideProgressDialog();
@@ -811,7 +811,7 @@ namespace RalviDor.Droid2015
 			// The handler is removed before the type check, so a recycled view that used to show a
 			// link no longer logs link taps.
 			contentView.Touch -= LinkClick;
-			if (mProductInfo.TypeCode == ProductInfoType.Links)
+			if (mProductInfo.TypeCode == ProductInfoType.Link)
 			{
                 contentView.AutoLinkMask = MatchOptions.WebUrls | MatchOptions.EmailAddresses;
 				contentView.MovementMethod = LinkMovementMethod.Instance;
@@ -841,12 +841,12 @@ namespace RalviDor.Droid2015
 		{
 			if (e.Event.Action == MotionEventActions.Up)
 			{
-				if (Reward.HasEventWithAction(UserActionType.LinkTap))
+				if (Reward.HasEventWithAction(UserActionType.OpenLink))
 				{
 					var tView = sender as View;
 					if (tView != null)
 					{
-						LogActionIfNeeded(tView.Context, UserActionType.LinkTap, mProductInfo);
+						LogActionIfNeeded(tView.Context, UserActionType.OpenLink, mProductInfo);
 					}
 				}
 			}

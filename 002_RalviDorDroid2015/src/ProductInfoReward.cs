@@ -100,7 +100,7 @@ namespace RalviDor.Droid2015
                         action.LabelId = productInfo.LabelId;
                         action.ParticipantId = productInfo.ParticipantId;
                         action.Barcode = RalvidorFragment.mScannedCode;
-                        if (actionType == UserActionType.VideoClick || actionType == UserActionType.VideoView ||
+                        if (actionType == UserActionType.VideoClick || actionType == UserActionType.ViewVideo ||
                                 actionType == UserActionType.VideoComplete)
                         {
                             action.Url = productInfo.Content;

@@ -72,7 +72,7 @@ namespace RalviDor.Droid2015
             SupportActionBar.SetDisplayHomeAsUpEnabled(true);
 
             var titleId = mPurchaseModel.WarrantyProcessType
-                       == WarrantyProcess.Manufacturer
+                       == WarrantyProcess.Purchase
                 ? Resource.String.purchase_manufacturer_activity_title
                 : Resource.String.purchase_extended_activity_title;
             SupportActionBar.SetTitle(titleId);
@@ -102,7 +102,7 @@ namespace RalviDor.Droid2015
                 // Without a type extra the process defaults to manufacturer warranty.
                 var warrantyProcess = Intent.HasExtra(PurchaseTypeKey)
                     ? (WarrantyProcess) Intent.GetIntExtra(PurchaseTypeKey, 0)
-                    : WarrantyProcess.Manufacturer;
+                    : WarrantyProcess.Purchase;
 
 
                 var purchaseModel = new PurchaseModel
@@ -258,7 +258,7 @@ namespace RalviDor.Droid2015
         private void PurchaseSuccess(BasePurchaseModel response)
         {
             // Only extended warranty submissions are logged as user actions.
-            if (mPurchaseModel.WarrantyProcessType == WarrantyProcess.Extended)
+            if (mPurchaseModel.WarrantyProcessType == WarrantyProcess.ExtendedWarranty)
             {
                 UserAction.Log(new UserAction()
                 {
@@ -305,7 +305,7 @@ namespace RalviDor.Droid2015
 
         private void ShowSuccessDialog()
         {
-            var message = mPurchaseModel.WarrantyProcessType == WarrantyProcess.Manufacturer
+            var message = mPurchaseModel.WarrantyProcessType == WarrantyProcess.Purchase
                 ? Resource.String.purchase_purchase_manufacturer_success_message
                 : Resource.String.purchase_purchase_extended_success_message;
             Alert(Resource.String.purchase_success_title, message,

@@ -108,7 +108,7 @@ namespace RalviDor.Droid2015
             if (purchase.PurchaseStatus == PurchaseStatus.Pending)
                 return;
 
-            if (purchase.PurchaseStatus == PurchaseStatus.Activated)
+            if (purchase.PurchaseStatus == PurchaseStatus.Accepted)
             {
                 if (string.IsNullOrEmpty(purchase.Certificate))
                 {
@@ -157,7 +157,7 @@ namespace RalviDor.Droid2015
             // Activated and Invalid purchases show the end date: purchase date plus manufacturer
             // months plus extended months. For example, 12 + 24 months from 1 Jan 2020 gives 1 Jan
             // 2023.
-            if (status == PurchaseStatus.Activated || status == PurchaseStatus.Invalid)
+            if (status == PurchaseStatus.Accepted || status == PurchaseStatus.Rejected)
             {
                 var exDate = purchase.PurchaseDate.AddMonths(purchase.ManufacturerWarranty).AddMonths(purchase.ExtendedWarranty);
                 view.Text = string.Format(format, exDate.ToShortDate());

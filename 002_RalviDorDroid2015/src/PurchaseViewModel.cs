@@ -31,8 +31,8 @@ namespace RalviDor.Droid2015
                 return new PurchaseViewModel {
                     Purchase = p,
                     RecordMode = RecordModeType.Edit,
-                    WarrantyProcessType = p.PurchaseStatus == PurchaseStatus.Invalid ? 
-                                          WarrantyProcess.CodeOnPack : WarrantyProcess.Manual,
+                    WarrantyProcessType = p.PurchaseStatus == PurchaseStatus.Rejected ? 
+                                          WarrantyProcess.BySerialNumber : WarrantyProcess.ByReceipt,
                     SubmitNotAllowed = true
                 };
             }
@@ -138,7 +138,7 @@ namespace RalviDor.Droid2015
             get
             {
                 // Only the Manual process needs at least one receipt photo.
-                return WarrantyProcessType != WarrantyProcess.Manual || (Purchase.ReceiptPhotos != null && Purchase.ReceiptPhotos.Any());
+                return WarrantyProcessType != WarrantyProcess.ByReceipt || (Purchase.ReceiptPhotos != null && Purchase.ReceiptPhotos.Any());
             }
         }
     }

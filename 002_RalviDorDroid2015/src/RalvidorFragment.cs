@@ -258,7 +258,7 @@ namespace RalviDor.Droid2015
                 return;
             }
             //anayltics
-            UserAction.Log(new UserAction() { ActionType = UserActionType.ScannedSkuLabel, Barcode = result });
+            UserAction.Log(new UserAction() { ActionType = UserActionType.ScanProduct, Barcode = result });
 
             AitActivity.ShowProgressDialog();
             AitActivity.AitApplication.LastBarcode = result;
@@ -325,7 +325,7 @@ namespace RalviDor.Droid2015
                 return;
             }
 
-            if (response.AitError != AitResponseError.Ok || !string.IsNullOrWhiteSpace(response.Message))
+            if (response.AitError != AitResponseError.UnknownError || !string.IsNullOrWhiteSpace(response.Message))
             {
                 AuthenticateError(response);
                 return;
@@ -362,7 +362,7 @@ namespace RalviDor.Droid2015
                             LaunchAuthenticationResultActivity(AuthenticationResult.AuthenticationFailed);
                         }
                     break;
-                    case AitResponseStatus.Suspicious:
+                    case AitResponseStatus.UnknownAuthenticity:
                         LaunchAuthenticationResultActivity(AuthenticationResult.UnknownAuthenticity, true, true, "barcode");
                     break;
                     case AitResponseStatus.ValidSourceResellerNo:
@@ -379,19 +379,19 @@ namespace RalviDor.Droid2015
                         UserScan.Add(mScannedCode, response);
                         StartActivity(typeof(GdtiActivity));
                     break;
-                    case AitResponseStatus.BapAprovedNotExists:
+                    case AitResponseStatus.BapUserError:
                         LaunchAuthenticationResultActivity(AuthenticationResult.UnknownBapUser, true, false);
                     break;
-                    case AitResponseStatus.BapNotApproved:
+                    case AitResponseStatus.BapCodeError:
                         LaunchAuthenticationResultActivity(AuthenticationResult.BapActivationFailed, true, false);
                     break;
-                    case AitResponseStatus.BapAgreementRequired:
+                    case AitResponseStatus.BapOk:
                         LogAuthenticationResult(response);
                         var agreementActivityIntent = new Intent(Activity, typeof(AgreementActivity));
                         agreementActivityIntent.PutExtra("scanned_databar",mScannedCode);
                         StartActivity(agreementActivityIntent);
                     break;
-                    case AitResponseStatus.BapRatingVoucherAvailable:
+                    case AitResponseStatus.BapStart:
                         LogAuthenticationResult(response);
                         StartActivity(typeof(ActivityBAAFeatures));
                     break;
@@ -440,10 +440,10 @@ namespace RalviDor.Droid2015
             ProductInfoActivity.giftsList = null;
             if (response.RewardEvents != null)
             {
-                var reward = response.RewardEventForAction(UserActionType.FullyAuthenticated);
+                var reward = response.RewardEventForAction(UserActionType.AuthenticationResult);
                 // For this status the reward for accepting the agreement replaces the one for full
                 // authentication.
-                if (response.AitStatus == AitResponseStatus.BapRatingVoucherAvailable)
+                if (response.AitStatus == AitResponseStatus.BapStart)
                 {
                     reward = response.RewardEventForAction(UserActionType.AgreementAccepted);
                 }
@@ -451,7 +451,7 @@ namespace RalviDor.Droid2015
                 if (reward != null)
                 {
                     // Gifts are shown only for the full authentication reward.
-                    if (reward.Gifts != null && reward.ActionType == UserActionType.FullyAuthenticated)
+                    if (reward.Gifts != null && reward.ActionType == UserActionType.AuthenticationResult)
                     {
                         ProductInfoActivity.giftsList = new ProductInfo()
                         {
@@ -485,7 +485,7 @@ namespace RalviDor.Droid2015
             RunOnUiThread(() =>
             {
                 AitActivity.HideProgressDialog();
-				if (response.ItemType == LogisticItemType.Pack)
+				if (response.ItemType == LogisticItemType.Databar)
 				{
 					AitActivity.AitApplication.LastAuthentication = response;
 

@@ -7,6 +7,7 @@ namespace RalviDor.Droid2015
         /// </summary>
         UsingExistingPhone = 0,
         NeedPhone = 1,
-        NeedEmail = 2
+        NeedEmail = 2,
+        NoMethod = 3
     }
 }

@@ -172,8 +172,8 @@ namespace RalviDor.Droid2015
             ShowProgressDialog();
 
             RedeemModel.Redeem.ActivateRedeem(
-                onSuccess: RedeemRewardSuccess,
-                onFailure: RedeemRewardError);
+                successCallback: RedeemRewardSuccess,
+                errorCallback: RedeemRewardError);
         }
 
         void RedeemRewardSuccess(BaseResponse response)

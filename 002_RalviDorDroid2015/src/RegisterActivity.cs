@@ -116,7 +116,7 @@ namespace RalviDor.Droid2015
                         // Saved as the raw number so later screens, such as PIN verification, send
                         // the same form the server registered.
                         Settings.PhoneNumber = mPhone.EditText.RawPhone();
-                        ActionHelper.LogWithRewardEvent(ApplicationContext, UserActionType.CreadeAccount, null);
+                        ActionHelper.LogWithRewardEvent(ApplicationContext, UserActionType.UserRegistration, null);
                         Alert(Resource.String.title_done, Resource.String.message_account_activation, delegate
                         {
                             // Posting the action log runs off the UI thread and is not awaited, so

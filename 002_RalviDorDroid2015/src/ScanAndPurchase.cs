@@ -104,7 +104,7 @@ namespace RalviDor.Droid2015
                         if (string.IsNullOrEmpty(url) && Scan.Content.ProductInfoCollection != null)
                         {
                             var photoInfo = Scan.Content.ProductInfoCollection.FirstOrDefault(p =>
-                                p.TypeCode == ProductInfoType.Photo ||
+                                p.TypeCode == ProductInfoType.Image ||
                                 p.TypeCode == ProductInfoType.TransparentPhoto
                             );
                             if (photoInfo != null)

@@ -114,8 +114,8 @@ namespace RalviDor.Droid2015
 
         private void UpdateBadges()
         {
-            mAboutUsBtn.GetBadgeContainer().AssignPoints(UserActionType.ViewedAboutUs);
-            mHowItWorksBtn.GetBadgeContainer().AssignPoints(UserActionType.ViewedHowItWorks);
+            mAboutUsBtn.GetBadgeContainer().AssignPoints(UserActionType.ViewAboutUs);
+            mHowItWorksBtn.GetBadgeContainer().AssignPoints(UserActionType.ViewHowTo);
         }
 	}
 }

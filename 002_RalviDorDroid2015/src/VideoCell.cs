@@ -231,7 +231,7 @@ namespace RalviDor.Droid2015
 
 	    private void OnVideoWatched(object sender, int percent)
 	    {
-	        LogActionIfNeeded(mVideo.Context, UserActionType.ProductInfoVideo, mVideoInfo, percent);
+	        LogActionIfNeeded(mVideo.Context, UserActionType.ViewVideo, mVideoInfo, percent);
 	    }
 	}
 }
