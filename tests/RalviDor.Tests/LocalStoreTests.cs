@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Threading.Tasks;
 using RalviDor.Core;
 using Xunit;
@@ -8,13 +7,6 @@ namespace RalviDor.Tests
 {
     public class LocalStoreTests
     {
-        static LocalStoreTests()
-        {
-            var home = Path.Combine(Path.GetTempPath(), "ralvidor-tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(home);
-            Environment.SetEnvironmentVariable("HOME", home);
-        }
-
         [Fact]
         public async Task ScanHistoryIsKeptInTheLocalDatabase()
         {

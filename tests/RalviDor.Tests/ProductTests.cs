@@ -1,0 +1,153 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using RalviDor.Core;
+using Xunit;
+using static RalviDor.Tests.TestHost;
+
+namespace RalviDor.Tests
+{
+    public class ProductTests
+    {
+        [Fact]
+        public async Task AuthenticateByCodeAndAnswerItsQuestion()
+        {
+            var session = new Session();
+            var scan = await session.Scan("4000000000001");
+            Assert.Equal(AitResponseStatus.Databar, scan.AitStatus);
+            Assert.Equal("Pure Spring Water 0.5 l", scan.ProductName);
+            Assert.Equal("Nordic Pure", scan.BrandName);
+            Assert.True(scan.ChatModuleEnabled && scan.FacebookModuleEnabled);
+            Assert.NotNull(scan.RewardEventForAction(UserActionType.AuthenticationResult));
+            await Ok<BaseResponse>(new AuthenticateModel { ScanId = scan.ScanId, InformationMatchProduct = true }.Approve);
+            Assert.True((bool)Store.Scans.Single(s => (long)s["id"] == scan.ScanId)["is_answered"]);
+        }
+
+        [Fact]
+        public async Task AuthenticateByBrandAndSerialNumber()
+        {
+            new Session();
+            var scan = await new AuthenticateModel { BrandId = 2, SerialNumber = "AC-77", Language = "en" }.AuthenticateRequestAsync();
+            Assert.Equal("Chef Knife 20 cm", scan.ProductName);
+            Assert.Equal(WarrantyProcess.Purchase, scan.WarrantyProcessType);
+            var unknown = await new AuthenticateModel { BrandId = 2, SerialNumber = "AC-00", Language = "en" }.AuthenticateRequestAsync();
+            Assert.Equal(AitResponseError.InvalidSerialNumber, unknown.AitError);
+        }
+
+        [Fact]
+        public async Task EveryStatusTheAppRoutesOnCountsAsASuccess()
+        {
+            var session = new Session();
+            foreach (var product in Store.List("products"))
+                Assert.Equal((string)product["status"], (await session.Scan((string)product["code"])).Status);
+        }
+
+        [Fact]
+        public async Task WhereItWasBoughtIsConfirmedFromPagedShops()
+        {
+            var session = new Session();
+            var scan = await session.Scan("4000000000023");
+            Assert.Equal(AitResponseStatus.ValidSourceResellerNo, scan.AitStatus);
+            var page = await Ok<AuthenticateLocationResponse>((ok, fail) => AuthenticateLocationModel.GetLocations(scan.ScanId.ToString(), false, 0, 1, ok, fail));
+            Assert.Equal(2, page.TotalCount);
+            Assert.Single(page.Locations);
+            var online = await Ok<AuthenticateLocationResponse>((ok, fail) => AuthenticateLocationModel.GetLocations(scan.ScanId.ToString(), true, 0, ok, fail));
+            Assert.Contains(online.Locations, l => l.Url != null);
+            var confirm = new AuthenticateConfirmModel { ScanId = scan.ScanId.ToString(), LocationId = page.Locations[0].Id.ToString() };
+            Assert.Equal("valid_source_reseller_no", (await Ok<AuthenticateConfirmResponse>(confirm.Confirm)).NewStatus);
+        }
+
+        [Fact]
+        public async Task ScanHistoryListsTheScansOfThisUserOnly()
+        {
+            var session = new Session();
+            await session.SignUp();
+            var first = await session.Scan("4000000000002");
+            var second = await session.Scan("4000000000008");
+            var ids = await Ok<ScanIdResponse>(ScanModel.PreviousIds);
+            Assert.Equal(new[] { second.ScanId, first.ScanId }, ids.ScanIds);
+            Assert.Equal(new[] { first.ScanId }, (await Ok<ScanIdResponse>((ok, fail) => ScanModel.PreviousIds(second.ScanId, ok, fail))).ScanIds);
+
+            var scans = await Ok<ScanRespose>((ok, fail) => ScanModel.PreviousScans(ids.ScanIds, ok, fail));
+            Assert.Equal("4000000000008", scans.Scans.Single(s => s.ScanId == second.ScanId).Barcode);
+            UserScan.Add(scans.Scans);
+            var stored = await Until(() => UserScan.GetByScanIdAsync(second.ScanId), s => true);
+            Assert.Equal("Chef Knife 20 cm", stored.Content.ProductName);
+
+            new Session();
+            Assert.Empty((await ScanModel.GetPreviousScansAsync(ids.ScanIds)).Scans);
+            Assert.True((await Ok<ModulesResponse>((ok, fail) => ScanModel.EnabledModules(first.ChannelId, ok, fail))).RatingModuleEnabled);
+        }
+
+        [Fact]
+        public async Task RateAProductOnce()
+        {
+            var session = new Session();
+            var scan = await session.Scan("4000000000002");
+            var rating = new RatingModel { ScanId = scan.ScanId, Barcode = "4000000000002", Rating = 4 };
+            var before = (await Ok<RatingResponse>(rating.GetRating)).PeopleAmount;
+            Assert.Equal(before + 1, (await Ok<RatingResponse>(rating.Rate)).PeopleAmount);
+            await Fails<RatingResponse>("revote_forbidden", rating.Rate);
+        }
+
+        [Fact]
+        public async Task IngredientAndNutritionTextsComeFromTheServiceThenTheLocalCache()
+        {
+            new Session();
+            var fetched = await Ok<IngredientResponse>(new IngredientModel { Id = 1, Language = "de", TS = 1 }.GetDescription);
+            Assert.Equal("Wasser aus einer geschützten Quelle.", fetched.Ingredient.Description);
+            IngredientDescription.UpdateOrInsert(new IngredientModel { Id = 77, Language = "en", Description = "Kept on the phone", TS = 5 });
+            await Until(() => IngredientDescription.GetByLanguage(77, "en"), d => true);
+            var cached = await Ok<IngredientResponse>(new IngredientModel { Id = 77, Language = "en", TS = 5 }.GetDescription);
+            Assert.Equal("Kept on the phone", cached.Ingredient.Description);
+
+            var stuff = await Ok<StuffResponse>(new StuffModel { Id = 2, Language = "en", TS = 1 }.GetDescription);
+            Assert.StartsWith("Part of salt", stuff.Stuff.Description);
+        }
+
+        [Fact]
+        public async Task LabelSchemaAndCustomProductInformation()
+        {
+            var session = new Session();
+            await session.SignUp();
+            var scan = await session.Scan("4000000000001");
+            var schema = await Ok<ProductInfoSchemaModel>((ok, fail) => ProductInfoSchemaModel.GetSchema(scan.ScanId, ok, fail));
+            schema.FilterImageLabels();
+            Assert.Equal(15, schema.Labels.Single().RewardPoints);
+            schema.Labels[0].Content = "~/my-photo.jpg";
+            await Ok<BaseResponse>(CustomProductInfoModel.Create(scan.ScanId, "en", schema.Labels).SubmitProductInfo);
+        }
+
+        [Fact]
+        public async Task ScannerImageIsUploadedInChunksAndSentForTheScan()
+        {
+            var session = new Session();
+            var scan = await session.Scan("4000000000002");
+            var path = Path.GetTempFileName();
+            File.WriteAllBytes(path, new byte[250000]);
+            var uploaded = await Ok<UploadPictureResponse>((ok, fail) => UploadPictureModel.Upload(path, "shot.jpg", ok, fail));
+            Assert.EndsWith("/files/shot.jpg", uploaded.FileUrl);
+            Assert.Equal(250000, Store.Uploads["shot.jpg"].Count);
+
+            new ScannerCapturedImageModel { ScanId = scan.ScanId, ImageUrl = uploaded.FileUrl, FilePath = path }.Send();
+            await Until(() => Task.FromResult(File.Exists(path)), exists => !exists);
+            Assert.Equal(uploaded.FileUrl, (string)Store.Scans.Single(s => (long)s["id"] == scan.ScanId)["image_url"]);
+        }
+
+        [Fact]
+        public async Task ReportAProduct()
+        {
+            var session = new Session();
+            var scan = await session.Scan("4000000000029");
+            var brand = (await Ok<BrandsResponse>(ReportModel.GetBrands)).Brands.Single(b => b.Name == "Alpen Craft");
+            Assert.Equal(CountryDisplayType.SingleCountry, brand.AuthenticityCheckCountryDisplay);
+            var shop = (await Ok<LocationsResponse>((ok, fail) => ReportModel.GetLocations(59915000, 10757000, 50, ok, fail))).Locations.First();
+            Assert.Equal("Corner Kiosk", shop.Name);
+            var type = (await Ok<ProductTypesResponse>((ok, fail) => ReportModel.GetProductTypes(brand.Id, ok, fail))).ProductTypes.Single();
+            var report = new ReportModel { ScanId = scan.ScanId, BrandId = brand.Id, LocationId = shop.Id, LocationName = shop.Name, ProductTypeCode = type.Code, ProductTypeName = type.Description };
+            Assert.Equal(30, (await Ok<ReportResponse>(report.Report)).RewardPoints);
+            await Fails<ReportResponse>("already_informed", report.Report);
+        }
+    }
+}
