@@ -58,6 +58,8 @@ namespace RalviDor.Server
                     throw new Fail("wrong_password", "The password is too short");
                 if (s.Users.Any(u => u.Phone == phone))
                     throw new Fail("already_registered", "The phone is already registered");
+                if (s.Seed["blocked_phones"].Values<string>().Contains(phone))
+                    throw new Fail("authentication_error", "The service refuses to authenticate this phone");
                 var user = new User { Id = s.NextId(), Phone = phone, Password = password, Name = c.B("name").Trim() };
                 s.Users.Add(user);
                 return s.LogIn(user);
