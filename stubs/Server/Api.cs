@@ -50,7 +50,7 @@ namespace RalviDor.Server
                     throw new Fail("missing_phone", "The phone is missing");
                 if (!phone.IsValidPhoneNumber())
                     throw new Fail("wrong_phone", "The phone number is not valid");
-                if (string.IsNullOrWhiteSpace(c.B("name")))
+                if (c.B("name") == null)
                     throw new Fail("wrong_name", "The name is missing");
                 if (string.IsNullOrEmpty(password))
                     throw new Fail("missing_password", "The password is missing");
@@ -304,7 +304,7 @@ namespace RalviDor.Server
                 };
                 answer["scanid"] = scan["id"];
                 answer["ts"] = scan["ts"];
-                scan["json_result"] = answer.ToString(Newtonsoft.Json.Formatting.None);
+                scan["json_result"] = ServerApp.Clean(answer).ToString(Newtonsoft.Json.Formatting.None);
                 s.Scans.Add(scan);
                 return answer;
             });
@@ -502,7 +502,7 @@ namespace RalviDor.Server
                 var purchase = find(c);
                 foreach (var field in c.Body.Properties().Where(f => f.Value.Type != JTokenType.Null && f.Name != "id" && f.Name != "purchase_status"))
                     purchase[field.Name] = field.Value;
-                purchase["purchase_status"] = PurchaseStatus(s, s.Product((string)purchase["barcode"]), purchase);
+                purchase["purchase_status"] = PurchaseStatus(s, s.Product((string)purchase["barcode"]) ?? s.Product((string)s.Scans.FirstOrDefault(x => (long)x["id"] == ((long?)purchase["scan_id"] ?? 0))?["code"]), purchase);
                 return answer(purchase);
             });
 

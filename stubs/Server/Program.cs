@@ -60,6 +60,16 @@ namespace RalviDor.Server
         }
 
         /// <summary>
+        /// Leaves empty fields out of an answer: the library cannot read null into its numbers.
+        /// </summary>
+        public static JObject Clean(JObject json)
+        {
+            foreach (var empty in json.Properties().Where(p => p.Value is JValue v && v.Value == null).ToList())
+                empty.Remove();
+            return json;
+        }
+
+        /// <summary>
         /// Adds a route: the Device-Id and the ticket are checked as the endpoint needs, the body is
         /// parsed, and the answer is written with status ok unless the handler set another.
         /// </summary>
@@ -100,9 +110,7 @@ namespace RalviDor.Server
                         result = new JObject { ["status"] = "failed", ["error_msg"] = e.Message };
                     }
                 }
-                var json = result as JObject ?? JObject.FromObject(result);
-                foreach (var empty in json.Properties().Where(p => p.Value is JValue v && v.Value == null).ToList())
-                    empty.Remove();
+                var json = Clean(result as JObject ?? JObject.FromObject(result));
                 if (json["status"] == null)
                     json.AddFirst(new JProperty("status", "ok"));
                 var files = ctx.Request.Scheme + "://" + ctx.Request.Host + Prefix + "/files/";
