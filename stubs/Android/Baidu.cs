@@ -1,0 +1,23 @@
+// Stands in for the Baidu push SDK (Baidu.Android.PushService): starting work binds and hands back a channel id;
+// nothing is pushed.
+using System;
+using Android.Content;
+
+namespace Baidu.Android.PushService
+{
+    public static class PushConstants
+    {
+        public const int LoginTypeApiKey = 0;
+    }
+
+    public static class PushSettings
+    {
+        public static void EnableDebugMode(Context context, bool debugEnabled) { }
+    }
+
+    public static class PushManager
+    {
+        public static string ChannelId { get; private set; }
+        public static void StartWork(Context context, int loginType, string apiKey) { ChannelId = "baidu-" + Guid.NewGuid().ToString("N"); }
+    }
+}
