@@ -179,7 +179,7 @@ namespace Android.App
             return true;
         }
 
-        internal virtual string Describe()
+        public virtual string Describe()
         {
             var parts = new List<string>();
             if (mTitle != null) parts.Add("title: " + mTitle);
@@ -192,7 +192,7 @@ namespace Android.App
     public class ProgressDialog : Dialog
     {
         public ProgressDialog(Context context) : base(context) { }
-        internal override string Describe() { return "progress" + (string.IsNullOrEmpty(mMessage) ? "" : ": " + mMessage); }
+        public override string Describe() { return "progress" + (string.IsNullOrEmpty(mMessage) ? "" : ": " + mMessage); }
     }
 }
 

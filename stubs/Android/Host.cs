@@ -48,6 +48,8 @@ namespace AndroidHost
         static readonly List<string> sOutput = new List<string>();
         static HttpWatch sHttp;
         static int sStartId;
+        /// <summary>Pool threads the host program itself keeps busy (a test runner's), counted before the app starts.</summary>
+        static int sHostBusy;
 
         /// <summary>A small PNG the camera and the gallery hand back.</summary>
         static readonly byte[] sPicture = Convert.FromBase64String("iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAYAAAAfFcSJAAAADUlEQVR42mP8z8BQDwAEhQGAhKmMIQAAAABJRU5ErkJggg==");
@@ -87,11 +89,14 @@ namespace AndroidHost
             DataFolder = Path.GetFullPath(dataFolder ?? System.Environment.GetEnvironmentVariable("RALVIDOR_DEVICE_DATA") ?? Path.Combine(Path.GetTempPath(), "ralvidor-device"));
             Directory.CreateDirectory(DataFolder);
             System.Environment.SetEnvironmentVariable("HOME", DataFolder);
+            // The app's personal folder (its database) exists on a phone; here it is HOME/Documents.
+            Directory.CreateDirectory(System.Environment.GetFolderPath(System.Environment.SpecialFolder.Personal, System.Environment.SpecialFolderOption.DoNotVerify));
             AppAssembly = app ?? AppAssembly ?? FindApp();
             var appType = AppAssembly.GetTypes().FirstOrDefault(t => typeof(Application).IsAssignableFrom(t) && t.GetCustomAttribute<ApplicationAttribute>() != null) ?? typeof(Application);
             PackageName = PackageName ?? PackageOf(appType);
             sHttp = sHttp ?? new HttpWatch();
             Looper.Crash += Crashed;
+            sHostBusy = BusyPoolThreads() - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
             Ui(() =>
             {
                 var ctor = appType.GetConstructor(System.Type.EmptyTypes);
@@ -143,10 +148,10 @@ namespace AndroidHost
 
         // ---- what a person does ----
 
-        static T Ui<T>(Func<T> f) { T r = default(T); Ui(() => { r = f(); }); return r; }
+        public static T Ui<T>(Func<T> f) { T r = default(T); Ui(() => { r = f(); }); return r; }
 
         /// <summary>Runs on the UI thread; what the app throws there is a crash (recorded, printed, and thrown to the caller).</summary>
-        static void Ui(Action a)
+        public static void Ui(Action a)
         {
             try { Looper.MainLooper.Invoke(a); }
             catch (System.Exception e) when (!(e is DeviceException)) { Crashed(e); throw; }
@@ -162,23 +167,26 @@ namespace AndroidHost
         public static bool Wait(int timeoutMillis = 30000)
         {
             var clock = Stopwatch.StartNew();
-            long quietSince = -1, completed = -1;
+            long quietSince = -1;
             int self = Thread.CurrentThread.IsThreadPoolThread ? 1 : 0;
             while (clock.ElapsedMilliseconds < timeoutMillis)
             {
                 Thread.Sleep(20);
-                long now = ThreadPool.CompletedWorkItemCount;
-                ThreadPool.GetMaxThreads(out int max, out _);
-                ThreadPool.GetAvailableThreads(out int available, out _);
-                bool idle = Looper.MainLooper.IsIdle(2500) && HttpWatch.InFlight == 0 && ThreadPool.PendingWorkItemCount == 0 && now == completed && max - available <= self;
-                completed = now;
+                bool idle = Looper.MainLooper.IsIdle(2500) && HttpWatch.InFlight == 0 && ThreadPool.PendingWorkItemCount == 0 && BusyPoolThreads() <= self + sHostBusy;
                 if (!idle) { quietSince = -1; continue; }
                 if (quietSince < 0) quietSince = clock.ElapsedMilliseconds;
                 bool progress;
                 lock (sDialogs) progress = sDialogs.Any(d => d is ProgressDialog);
-                if (clock.ElapsedMilliseconds - quietSince >= (progress ? 1500 : 100)) return true;
+                if (clock.ElapsedMilliseconds - quietSince >= (progress ? 1500 : 200)) return true;
             }
             return false;
+        }
+
+        static int BusyPoolThreads()
+        {
+            ThreadPool.GetMaxThreads(out int max, out _);
+            ThreadPool.GetAvailableThreads(out int available, out _);
+            return max - available;
         }
 
         /// <summary>A view on screen by its id name ("login_button"), else by the text it shows; "name#2" is the third such view (rows of a list).</summary>

@@ -1,0 +1,71 @@
+using System;
+using System.IO;
+using System.Linq;
+using AndroidHost;
+using com.ait.ralvidor;
+using RalviDor.Droid2015;
+using Xunit;
+
+namespace RalviDor.Tests
+{
+    /// <summary>
+    /// The app on the device stand-in, driven as a person does: one device for the test run (as on
+    /// a phone, one app process), started again for each test.
+    /// </summary>
+    public static class Phone
+    {
+        static Phone()
+        {
+            Device.Boot(Path.Combine(Environment.GetEnvironmentVariable("HOME"), "device"), typeof(MainActivity).Assembly);
+        }
+
+        public static AitApplication App => (AitApplication)Device.App;
+
+        /// <summary>
+        /// Starts the app from the launcher; signs out whoever the last test left signed in.
+        /// </summary>
+        public static void Start()
+        {
+            App.InitializeRestClient();
+            Device.Launch();
+            Device.Wait();
+            if (App.IsLogged)
+            {
+                Device.Ui(() => ((BaseActivity)Device.Current).Logout());
+                Device.Wait();
+            }
+            Device.Toasts.Clear();
+            Device.Crashes.Clear();
+        }
+
+        public static void Tap(string id) { Device.Tap(id); Device.Wait(); }
+
+        public static void Type(string id, string text) => Device.Type(id, text);
+
+        public static string Text(string id) => Device.Text(id);
+
+        public static string Screen => Device.Current.GetType().Name;
+
+        public static string Dialog => Device.Dialog?.Describe();
+
+        public static void Press(bool positive = true) { Device.Press(positive); Device.Wait(); }
+
+        public static bool Shown(string id)
+        {
+            try { return Device.Find(id).Visibility == Android.Views.ViewStates.Visible; }
+            catch (DeviceException) { return false; }
+        }
+
+        /// <summary>
+        /// Logs in from the Settings tab's log-in screen.
+        /// </summary>
+        public static void LogIn(string phone, string password)
+        {
+            Tap("tab_settings");
+            Tap("login_btn");
+            Type("ask_phone", phone);
+            Type("ask_password", password);
+            Tap("login_button");
+        }
+    }
+}
