@@ -104,7 +104,7 @@ namespace RalviDor.Droid2015
             {
                 HideProgressDialog();
 
-                if (response == null)
+                if (response == null || !response.IsSuccess)
                 {
                     FacebookTokenError(response);
                     return;

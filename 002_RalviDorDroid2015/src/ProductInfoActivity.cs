@@ -322,9 +322,8 @@ namespace RalviDor.Droid2015
             rawMaterialContainer.MergeTo (productInfoCells, true);
 
             if (ProductInfoActivity.giftsList != null && AitApplication.IsLogged) {
-                // Hard-coded index 3 assumes at least three cells already exist; with fewer,
-                // Insert throws ArgumentOutOfRangeException.
-                productInfoCells.Insert (3, new TextCell (giftsList));  // Insert gift Cells after average score
+                // At index 3, or at the end of a shorter list (an expert's details).
+                productInfoCells.Insert (Math.Min (3, productInfoCells.Count), new TextCell (giftsList));  // Insert gift Cells after average score
 
                 Task.Factory.StartNew (async () => {
                     await UserAction.PostAndNotWait ();

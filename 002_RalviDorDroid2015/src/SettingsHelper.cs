@@ -31,7 +31,7 @@ namespace RalviDor.Droid2015
 		public string PhoneNumber { get => GetString(); set => SetString(value); }
 		public string Password { get => GetString(); set => SetString(value); }
 		public string Token { get => GetString(); set => SetString(value); }
-		public string LastSessionTicketTime { get => GetString(); set => SetString(value); }
+		public string LastSessionTicketTime { set => RalviDor.Core.Helpers.Settings.LastSessionTicketTime = DateTime.Parse(value); }
 
 		/// <summary>
 		/// The device is registered with the service; kept across logouts.

@@ -219,6 +219,8 @@ namespace RalviDor.Droid2015
             mPlayButton.Visibility = ViewStates.Visible;
             mPlaceholder.Visibility = ViewStates.Visible;
             mVideo.Prepared -= PrepareVideoSuccess;
+            // Keeps the timer fallback from opening the external player over the full-screen one.
+            mVideoPrepared = true;
 	    }
 
 	    private int LayoutResourceId

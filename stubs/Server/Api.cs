@@ -253,7 +253,7 @@ namespace RalviDor.Server
 
         static JObject Scan(Store s, Call c, long id)
         {
-            return s.Scans.FirstOrDefault(x => (long)x["id"] == id && (string)x["owner"] == c.Owner) ?? throw new Fail(null, "Unknown scan " + id, 404);
+            return s.Scans.FirstOrDefault(x => (long)x["id"] == id && ((string)x["owner"] == c.Owner || (string)x["device"] == c.DeviceId)) ?? throw new Fail(null, "Unknown scan " + id, 404);
         }
 
         /// <summary>
@@ -300,7 +300,7 @@ namespace RalviDor.Server
                 var scan = new JObject
                 {
                     ["id"] = s.NextId(), ["barcode"] = c.Q("code") ?? c.Q("sn"), ["code"] = code, ["ts"] = Now, ["channel"] = product["channel_id"],
-                    ["is_answered"] = false, ["owner"] = c.Owner, ["lat"] = c.QL("lat"), ["lng"] = c.QL("lng")
+                    ["is_answered"] = false, ["owner"] = c.Owner, ["device"] = c.DeviceId, ["lat"] = c.QL("lat"), ["lng"] = c.QL("lng")
                 };
                 answer["scanid"] = scan["id"];
                 answer["ts"] = scan["ts"];

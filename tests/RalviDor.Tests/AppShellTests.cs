@@ -1,12 +1,50 @@
+using System;
 using AndroidHost;
+using Xamarin.Facebook;
 using Xunit;
 using static RalviDor.Tests.Phone;
 
 namespace RalviDor.Tests
 {
     [Collection("phone")]
-    public class AppShellTests
+    public class AppShellTests : IDisposable
     {
+        public void Dispose() => Assert.Empty(Device.Crashes);
+
+        /// <summary>
+        /// Signs up a new phone from the Settings tab; the app then asks to log in.
+        /// </summary>
+        static string SignUp(string password = "pass123", string repeat = null, string phone = null)
+        {
+            phone = phone ?? "+47" + Random.Shared.Next(10000000, 99999999);
+            Tap("tab_settings");
+            Tap("signup_btn");
+            Type("Phone", phone);
+            Type("Password", password);
+            Type("PasswordRepeat", repeat ?? password);
+            Type("Name", "Test");
+            Type("Surname", "User");
+            Tap("Register");
+            return phone;
+        }
+
+        static string SignUpAndLogIn()
+        {
+            var phone = SignUp();
+            Press();
+            Type("ask_password", "pass123");
+            Tap("login_button");
+            Assert.True(App.IsLogged);
+            return phone;
+        }
+
+        static void FacebookSignIn(string token, string button)
+        {
+            FacebookDevice.SignedInUserToken = token;
+            try { Tap(button); }
+            finally { FacebookDevice.SignedInUserToken = null; }
+        }
+
         [Fact]
         public void StartsAsAGuestOnTheHomeTab()
         {
@@ -17,7 +55,41 @@ namespace RalviDor.Tests
             Tap("tab_settings");
             Assert.True(Shown("login_btn"));
             Assert.True(Shown("signup_btn"));
+            Assert.False(Shown("pushSettings"));
             Assert.Empty(Device.Crashes);
+        }
+
+        [Fact]
+        public void SignUpThenLogIn()
+        {
+            Start();
+            var phone = SignUp();
+            Assert.Contains("Your account is created", Dialog);
+            Press();
+            Assert.Equal("LoginActivity", Screen);
+            Assert.Equal(phone, Text("ask_phone").Replace(" ", ""));
+            Type("ask_password", "pass123");
+            Tap("login_button");
+            Assert.True(App.IsLogged);
+            Assert.Equal("MainActivity", Screen);
+            Tap("tab_settings");
+            Assert.True(Shown("logout_btn"));
+        }
+
+        [Fact]
+        public void SignUpIsRefusedForMismatchedPasswordsAndARefusedPhone()
+        {
+            Start();
+            SignUp("pass123", "pass124");
+            Assert.Contains("Passwords do not match", Dialog);
+            Press();
+            Type("PasswordRepeat", "pass123");
+            Type("Phone", "+4790000666");
+            Tap("Register");
+            Assert.Contains("Authentication failed", Dialog);
+            Press();
+            Assert.Equal("RegisterActivity", Screen);
+            Assert.False(App.IsLogged);
         }
 
         [Fact]
@@ -37,6 +109,149 @@ namespace RalviDor.Tests
             LogIn("+4790000001", "secret1");
             Assert.True(App.IsLogged);
             Assert.Equal("MainActivity", Screen);
+            Tap("tab_settings");
+            Tap("logout_btn");
+            Assert.False(App.IsLogged);
+            Assert.Equal("MainActivity", Screen);
+            Tap("tab_settings");
+            Assert.True(Shown("login_btn"));
+        }
+
+        [Fact]
+        public void ForgottenPasswordIsResetWithTheSmsPin()
+        {
+            Start();
+            var phone = SignUp();
+            Press();
+            Tap("resend_pin");
+            Assert.Equal("ResetPasswordActivity", Screen);
+            Device.Back();
+            Device.Wait();
+            Tap("resend_pin");
+            Assert.Null(Dialog);
+            Assert.Equal("ResetPasswordActivity", Screen);
+            var pin = TestHost.Store.Pins[phone].Pin;
+            Type("Pin", pin == "1111" ? "2222" : "1111");
+            Tap("ApprovePin");
+            Assert.Contains("Invalid PIN", Dialog);
+            Press();
+            Type("Pin", pin);
+            Tap("ApprovePin");
+            Type("new_password", "fresh12");
+            Type("confirm_password", "fresh12");
+            Tap("set_password_btn");
+            Assert.Contains("password is changed", Dialog);
+            Press();
+            Assert.Equal("MainActivity", Screen);
+            Assert.True(App.IsLogged);
+            Tap("tab_settings");
+            Tap("logout_btn");
+            LogIn(phone, "fresh12");
+            Assert.True(App.IsLogged);
+        }
+
+        [Fact]
+        public void FacebookLogInThenLinkAPhone()
+        {
+            Start();
+            Tap("tab_settings");
+            FacebookSignIn("fb-token-cara", "facebook_login_btn");
+            Assert.True(App.IsLogged);
+            Assert.Equal("MainActivity", Screen);
+            Tap("tab_settings");
+            Assert.False(Shown("link_facebook_btn"));
+            Tap("link_phone_btn");
+            Assert.Equal("LoginActivity", Screen);
+            Type("ask_phone", "+4790000001");
+            Type("ask_password", "nope1");
+            Tap("login_button");
+            Assert.Contains("Incorrect phone", Dialog);
+            Press();
+            var phone = "+47" + Random.Shared.Next(10000000, 99999999);
+            Type("ask_phone", phone);
+            Type("ask_password", "linked1");
+            Tap("login_button");
+            Assert.Equal("MainActivity", Screen);
+            Assert.False(Shown("link_phone_btn"));
+            Tap("logout_btn");
+            LogIn(phone, "linked1");
+            Assert.True(App.IsLogged);
+        }
+
+        [Fact]
+        public void FacebookSignInCancelledOrRefusedLeavesAGuest()
+        {
+            Start();
+            Tap("tab_settings");
+            Tap("facebook_login_btn");
+            Assert.Null(Dialog);
+            FacebookSignIn("fb-token-unknown", "facebook_login_btn");
+            Assert.Contains("Facebook sign-in failed", Dialog);
+            Press();
+            Assert.False(App.IsLogged);
+            Assert.Equal("MainActivity", Screen);
+            Assert.True(Shown("login_btn"));
+        }
+
+        [Fact]
+        public void PhoneAccountLinksFacebook()
+        {
+            Start();
+            SignUpAndLogIn();
+            Tap("tab_settings");
+            Tap("link_facebook_btn");
+            Assert.True(Shown("link_facebook_btn"));
+            FacebookSignIn("fb-token-dag", "link_facebook_btn");
+            Assert.Equal("MainActivity", Screen);
+            Assert.False(Shown("link_facebook_btn"));
+            Assert.Null(Dialog);
+        }
+
+        [Fact]
+        public void AboutUsAndHowItWorks()
+        {
+            Start();
+            Tap("tab_settings");
+            Tap("aboutUsBtn");
+            Assert.Equal("AboutUsActivity", Screen);
+            Assert.NotEmpty(Text("info_text"));
+            Device.Back();
+            Device.Wait();
+            Tap("howItWorksBtn");
+            Assert.Equal("HowItWorksActivity", Screen);
+            Assert.NotEmpty(Text("info_text"));
+        }
+
+        [Fact]
+        public void NotificationSettingsAreSavedAndReadBack()
+        {
+            Start();
+            SignUpAndLogIn();
+            Tap("tab_settings");
+            Tap("pushSettings");
+            Assert.Equal("NotificationSettingsActivity", Screen);
+            Assert.True(Device.Find<Android.Widget.CheckBox>("notifications_enabled").Checked);
+            Tap("notifications_enabled");
+            Tap("brand_offers");
+            Tap("save_notifications");
+            Assert.Contains("settings are saved", Dialog);
+            Press();
+            Assert.Equal("MainActivity", Screen);
+            Tap("pushSettings");
+            Assert.False(Device.Find<Android.Widget.CheckBox>("notifications_enabled").Checked);
+            Assert.False(Device.Find<Android.Widget.CheckBox>("brand_offers").Checked);
+            Assert.True(Device.Find<Android.Widget.CheckBox>("brand_info").Checked);
+        }
+
+        [Fact]
+        public void WeWorkWithListsTheBrands()
+        {
+            Start();
+            Device.Menu("we_work_with");
+            Device.Wait();
+            Assert.Equal("WeWorkWithActivity", Screen);
+            Assert.True(Shown("Nordic Pure"));
+            Assert.True(Shown("Alpen Craft"));
         }
     }
 }
