@@ -48,7 +48,7 @@ namespace AndroidHost
         static readonly List<string> sOutput = new List<string>();
         static HttpWatch sHttp;
         static int sStartId;
-        /// <summary>Pool threads the host program itself keeps busy (a test runner's), counted before the app starts.</summary>
+        /// <summary>Pool threads the host program itself keeps busy (a test runner's): counted before the app starts, and the fewest seen since.</summary>
         static int sHostBusy;
 
         /// <summary>A small PNG the camera and the gallery hand back.</summary>
@@ -172,7 +172,9 @@ namespace AndroidHost
             while (clock.ElapsedMilliseconds < timeoutMillis)
             {
                 Thread.Sleep(20);
-                bool idle = Looper.MainLooper.IsIdle(2500) && HttpWatch.InFlight == 0 && ThreadPool.PendingWorkItemCount == 0 && BusyPoolThreads() <= self + sHostBusy;
+                int busy = BusyPoolThreads() - self;
+                sHostBusy = Math.Min(sHostBusy, busy);
+                bool idle = Looper.MainLooper.IsIdle(2500) && HttpWatch.InFlight == 0 && ThreadPool.PendingWorkItemCount == 0 && busy <= sHostBusy;
                 if (!idle) { quietSince = -1; continue; }
                 if (quietSince < 0) quietSince = clock.ElapsedMilliseconds;
                 bool progress;
