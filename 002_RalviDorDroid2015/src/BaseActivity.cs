@@ -118,6 +118,8 @@ namespace RalviDor.Droid2015
 			FacebookController.Logout();
 			Settings.RemoveUser();
 			DropCachedData();
+			// The chat service keeps this user's channels and messages in memory.
+			StopService(new Intent(this, typeof(ChatService)));
 			StartNewTask(typeof(MainActivity));
 		}
 

@@ -45,6 +45,7 @@ namespace Android.Content
         public virtual void StartActivity(Intent intent) { Device.StartActivity(intent, this, -1); }
         public void StartActivity(Type type) { StartActivity(new Intent(this, type)); }
         public virtual ComponentName StartService(Intent service) { return Device.StartService(service); }
+        public virtual bool StopService(Intent service) { return Device.StopService(service); }
         public virtual bool BindService(Intent service, IServiceConnection conn, Bind flags) { return Device.BindService(service, conn, flags); }
         public virtual void UnbindService(IServiceConnection conn) { Device.UnbindService(conn); }
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter) { Device.RegisterReceiver(this, receiver, filter); return null; }

@@ -666,6 +666,18 @@ namespace AndroidHost
             return intent.Component;
         }
 
+        /// <summary>A started service stops now, or once its last connection unbinds.</summary>
+        internal static bool StopService(Intent intent)
+        {
+            Looper.MainLooper.Post(() =>
+            {
+                var s = ServiceFor(intent, false);
+                if (s == null || !sStarted.Remove(s)) return;
+                if (!sConnections.Values.Any(x => x.Service == s)) DestroyService(s);
+            });
+            return true;
+        }
+
         static void DestroyService(Service s)
         {
             if (!sServices.Values.Contains(s)) return;

@@ -58,6 +58,21 @@ namespace RalviDor.Tests
         }
 
         [Fact]
+        public void AfterLogOutTheChatNoLongerShowsTheUsersMessages()
+        {
+            Start();
+            LogIn("+4790000001", "secret1");
+            OpenChannel(1);
+            Type("live_chat_message", "Sent before logging out");
+            Tap("live_chat_send_button");
+            Assert.Contains("Sent before logging out", Rows("live_chat_item_text"));
+            Device.Ui(() => ((BaseActivity)Device.Current).Logout());
+            Device.Wait();
+            OpenChannel(1);
+            Assert.DoesNotContain("Sent before logging out", Rows("live_chat_item_text"));
+        }
+
+        [Fact]
         public void SendAMessageAndSeeTheOfflineReply()
         {
             Start();
