@@ -47,7 +47,6 @@ namespace Android.App
     public class ContextThemeWrapper : ContextWrapper
     {
         public ContextThemeWrapper() { }
-        protected ContextThemeWrapper(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
     }
 
     public class Activity : ContextThemeWrapper
@@ -66,7 +65,6 @@ namespace Android.App
         string mTitle;
 
         public Activity() { mDecor = new DecorView(this); }
-        protected Activity(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { mDecor = new DecorView(this); }
 
         public Intent Intent { get; set; }
         public Application Application { get { return Device.App; } }
@@ -129,7 +127,6 @@ namespace Android.App
     public abstract class Service : ContextWrapper
     {
         protected Service() { }
-        protected Service(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
         public virtual void OnCreate() { }
         public virtual void OnDestroy() { }
         [return: GeneratedEnum]

@@ -160,7 +160,6 @@ namespace Android.Content
     public abstract class BroadcastReceiver : Java.Lang.Object
     {
         protected BroadcastReceiver() { }
-        protected BroadcastReceiver(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
         public abstract void OnReceive(Context context, Intent intent);
     }
 

@@ -27,7 +27,6 @@ namespace Android.OS
     public class Binder : Java.Lang.Object, IBinder
     {
         public Binder() { }
-        public Binder(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
     }
 
     /// <summary>A message loop on its own thread; the device's UI thread is the main looper.</summary>

@@ -29,8 +29,6 @@ namespace Stickylistheaders
     {
         public StickyListHeadersListView(Context context) : base(context) { }
         public StickyListHeadersListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public StickyListHeadersListView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public StickyListHeadersListView(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
 
         public IOnHeaderListClickListener OnHeaderListClickListener { get; set; }
         public new IStickyListHeadersAdapter Adapter { get { return mAdapter as IStickyListHeadersAdapter; } set { SetAdapterInternal(value); } }

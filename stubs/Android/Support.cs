@@ -22,7 +22,6 @@ namespace Android.Support.V4.App
         readonly Dictionary<int, Fragment> mFragmentRequests = new Dictionary<int, Fragment>();
 
         public FragmentActivity() { }
-        protected FragmentActivity(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
 
         public FragmentManager SupportFragmentManager { get { return mFragments ?? (mFragments = new FragmentManager(this, null)); } }
         internal override void DispatchState(int state) { SupportFragmentManager.SetState(state); }
@@ -60,7 +59,6 @@ namespace Android.Support.V4.App
         bool mHasMenu;
 
         public Fragment() { }
-        protected Fragment(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
 
         public FragmentActivity Activity { get { return mActivity; } }
         public Context Context { get { return mActivity; } }
@@ -262,7 +260,6 @@ namespace Android.Support.V4.App
         FragmentTransaction mCurrent;
 
         protected FragmentStatePagerAdapter(FragmentManager fm) { mManager = fm; }
-        protected FragmentStatePagerAdapter(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
 
         public abstract Fragment GetItem(int position);
 
@@ -300,7 +297,6 @@ namespace Android.Support.V4.View
         internal ViewPager mPager;
 
         protected PagerAdapter() { }
-        protected PagerAdapter(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
 
         public abstract int Count { get; }
         public abstract bool IsViewFromObject(Android.Views.View view, Java.Lang.Object objectValue);
@@ -322,7 +318,6 @@ namespace Android.Support.V4.View
 
         public ViewPager(Context context) : base(context) { }
         public ViewPager(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected ViewPager(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
 
         public PagerAdapter Adapter
         {
@@ -393,7 +388,6 @@ namespace Android.Support.V7.App
     {
         ActionBar mActionBar;
         public AppCompatActivity() { }
-        protected AppCompatActivity(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
         public ActionBar SupportActionBar { get { return mActionBar ?? (mActionBar = new ActionBar(this, null)); } }
         public void SetSupportActionBar(Android.Support.V7.Widget.Toolbar toolbar) { mActionBar = new ActionBar(this, toolbar); }
     }
@@ -444,7 +438,6 @@ namespace Android.Support.V7.Widget
     {
         public Toolbar(Context context) : base(context) { }
         public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { Title = ResourceTable.Resolve((attrs as XmlAttributeSet)?.GetCustom("title")); }
-        protected Toolbar(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
 
         public string Title { get; set; }
         public void SetTitle(int resId) { Title = Context.GetString(resId); }
@@ -454,24 +447,18 @@ namespace Android.Support.V7.Widget
     {
         public AppCompatTextView(Context context) : base(context) { }
         public AppCompatTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public AppCompatTextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        protected AppCompatTextView(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
     }
 
     public class AppCompatButton : Button
     {
         public AppCompatButton(Context context) : base(context) { }
         public AppCompatButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public AppCompatButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        protected AppCompatButton(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
     }
 
     public class AppCompatEditText : EditText
     {
         public AppCompatEditText(Context context) : base(context) { }
         public AppCompatEditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public AppCompatEditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        protected AppCompatEditText(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
     }
 }
 
@@ -484,8 +471,6 @@ namespace Android.Support.Design.Widget
 
         public TextInputLayout(Context context) : base(context) { }
         public TextInputLayout(Context context, IAttributeSet attrs) : base(context, attrs) { mHint = ResourceTable.Resolve((attrs as XmlAttributeSet)?.Get("hint")); }
-        public TextInputLayout(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
-        protected TextInputLayout(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
 
         public EditText EditText { get; private set; }
         public string Hint { get { return mHint; } set { mHint = value; } }

@@ -84,8 +84,6 @@ namespace Android.Views
             var tag = a.Get("tag");
             if (tag != null) Tag = ResourceTable.Resolve(tag);
         }
-        public View(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
-        public View(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { Id = NoId; }
 
         public Context Context { get; }
         public Android.Content.Res.Resources Resources { get { return Android.Content.Res.Resources.Instance; } }
@@ -176,8 +174,6 @@ namespace Android.Views
 
         protected ViewGroup(Context context) : base(context) { }
         protected ViewGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected ViewGroup(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        protected ViewGroup(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
 
         internal IReadOnlyList<View> Children { get { return mChildren; } }
         public int ChildCount { get { return mChildren.Count; } }

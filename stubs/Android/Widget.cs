@@ -15,8 +15,6 @@ namespace Android.Widget
     {
         public FrameLayout(Context context) : base(context) { }
         public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public FrameLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public FrameLayout(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
         public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) { return new LayoutParams(Context, attrs); }
         protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() { return new LayoutParams(LayoutParams.MatchParent, LayoutParams.MatchParent); }
 
@@ -34,8 +32,6 @@ namespace Android.Widget
     {
         public LinearLayout(Context context) : base(context) { }
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { Orientation = (attrs as XmlAttributeSet)?.Get("orientation") == "vertical" ? Orientation.Vertical : Orientation.Horizontal; }
-        public LinearLayout(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
-        public LinearLayout(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
         public Orientation Orientation { get; set; }
         public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) { return new LayoutParams(Context, attrs); }
         protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() { return new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent); }
@@ -63,8 +59,6 @@ namespace Android.Widget
             mText = ResourceTable.Resolve(a.Get("text")) ?? string.Empty;
             Hint = ResourceTable.Resolve(a.Get("hint"));
         }
-        public TextView(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
-        public TextView(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
 
         public virtual string Text { get { return mText; } set { SetText(value, null); } }
         public Java.Lang.ICharSequence TextFormatted { get { return mFormatted ?? new Java.Lang.String(mText); } set { SetText(value?.ToString(), value); } }
@@ -117,16 +111,12 @@ namespace Android.Widget
     {
         public EditText(Context context) : base(context) { }
         public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public EditText(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
     }
 
     public class Button : TextView
     {
         public Button(Context context) : base(context) { }
         public Button(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public Button(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public Button(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
     }
 
     public abstract class CompoundButton : Button
@@ -136,8 +126,6 @@ namespace Android.Widget
 
         protected CompoundButton(Context context) : base(context) { }
         protected CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) { mChecked = (attrs as XmlAttributeSet)?.Get("checked") == "true"; }
-        protected CompoundButton(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
-        protected CompoundButton(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
 
         public virtual bool Checked
         {
@@ -169,16 +157,12 @@ namespace Android.Widget
     {
         public CheckBox(Context context) : base(context) { }
         public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public CheckBox(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public CheckBox(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
     }
 
     public class RadioButton : CompoundButton
     {
         public RadioButton(Context context) : base(context) { }
         public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public RadioButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public RadioButton(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
         public override void Toggle() { if (!Checked) base.Toggle(); }
     }
 
@@ -186,8 +170,6 @@ namespace Android.Widget
     {
         public ImageView(Context context) : base(context) { }
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { ImageResource = ResourceTable.Reference((attrs as XmlAttributeSet)?.Get("src")) ?? 0; }
-        public ImageView(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
-        public ImageView(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
 
         /// <summary>What the view shows: a drawable id or an image uri.</summary>
         internal int ImageResource;
@@ -208,8 +190,6 @@ namespace Android.Widget
     {
         public ImageButton(Context context) : base(context) { }
         public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ImageButton(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public ImageButton(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
     }
 
     public class ProgressBar : View
@@ -222,8 +202,6 @@ namespace Android.Widget
             if (int.TryParse(a?.Get("max"), out var max)) Max = max;
             if (int.TryParse(a?.Get("progress"), out var p)) mProgress = p;
         }
-        public ProgressBar(Context context, IAttributeSet attrs, int defStyleAttr) : this(context, attrs) { }
-        public ProgressBar(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
         public virtual int Max { get; set; } = 100;
         public virtual int Progress
         {
@@ -243,16 +221,12 @@ namespace Android.Widget
     {
         protected AbsSeekBar(Context context) : base(context) { }
         protected AbsSeekBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected AbsSeekBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        protected AbsSeekBar(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
     }
 
     public class SeekBar : AbsSeekBar
     {
         public SeekBar(Context context) : base(context) { }
         public SeekBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public SeekBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public SeekBar(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
         public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
         internal override void OnProgressRefresh(int progress) { ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, progress, false)); }
 
@@ -269,8 +243,6 @@ namespace Android.Widget
     {
         public RatingBar(Context context) : base(context) { }
         public RatingBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public RatingBar(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public RatingBar(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
         public float Rating { get; set; }
         public bool IsIndicator { get; set; }
     }
@@ -289,7 +261,6 @@ namespace Android.Widget
     {
         internal event Action Changed;
         protected BaseAdapter() { }
-        protected BaseAdapter(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
         public abstract int Count { get; }
         public abstract Java.Lang.Object GetItem(int position);
         public abstract long GetItemId(int position);
@@ -302,7 +273,6 @@ namespace Android.Widget
     public abstract class BaseAdapter<T> : BaseAdapter
     {
         protected BaseAdapter() { }
-        protected BaseAdapter(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
         public abstract T this[int position] { get; }
         public override Java.Lang.Object GetItem(int position) { return this[position] as Java.Lang.Object; }
     }
@@ -338,8 +308,6 @@ namespace Android.Widget
 
         protected AdapterView(Context context) : base(context) { }
         protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected AdapterView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        protected AdapterView(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
 
         public event EventHandler<ItemClickEventArgs> ItemClick;
         public IOnItemClickListener OnItemClickListener { get; set; }
@@ -414,8 +382,6 @@ namespace Android.Widget
     {
         protected AdapterView(Context context) : base(context) { }
         protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected AdapterView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        protected AdapterView(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
         public virtual T Adapter { get { return (T)mAdapter; } set { SetAdapterInternal(value); } }
     }
 
@@ -428,8 +394,6 @@ namespace Android.Widget
 
         protected AbsListView(Context context) : base(context) { }
         protected AbsListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        protected AbsListView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        protected AbsListView(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
 
         public TranscriptMode TranscriptMode { get; set; }
         public bool StackFromBottom { get; set; }
@@ -467,8 +431,6 @@ namespace Android.Widget
     {
         public ListView(Context context) : base(context) { }
         public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public ListView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public ListView(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
     }
 
     public enum ToastLength { Short = 0, Long = 1 }
@@ -491,8 +453,6 @@ namespace Android.Widget
     {
         public VideoView(Context context) : base(context) { }
         public VideoView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public VideoView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
-        public VideoView(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
         internal Android.Net.Uri VideoUri;
 
         /// <summary>The device plays no video: the source is kept and never prepares.</summary>
@@ -514,7 +474,6 @@ namespace Android.Widget
     {
         public MediaController(Context context) : base(context) { }
         public MediaController(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public MediaController(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
         public virtual void SetMediaPlayer(VideoView player) { }
         public virtual void SetAnchorView(View view) { }
         public virtual void Show(int timeout) { }
