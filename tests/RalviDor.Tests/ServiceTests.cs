@@ -117,10 +117,13 @@ namespace RalviDor.Tests
             Assert.Equal(MessageType.Income, messages.Messages[1].MessageType);
             foreach (var message in messages.Messages)
                 await ChatMessage.Add(message);
-            Assert.Equal(2, (await ChatMessage.GetAllAsync(care.Id)).Count);
+            // The app's tests share this local database, so other rows may stand beside these.
+            var stored = (await ChatMessage.GetAllAsync(care.Id)).Select(m => m.Id).ToList();
+            Assert.Contains(sent.Id, stored);
+            Assert.Contains(sent.Id + 1, stored);
             foreach (var channel in messages.Channels)
                 await ChatChannel.InserOrUpdate(new ChatChannel { Id = channel.Id, Name = channel.Name });
-            await Until(ChatChannel.GetAllAsync, stored => stored.Count == channels.Count);
+            await Until(ChatChannel.GetAllAsync, all => channels.All(c => all.Any(s => s.Id == c.Id)));
             Assert.Empty((await Ok<MessagesResponse>((ok, fail) => LocalMessageModel.GetMessages(sent.Id + 1, ok, fail))).Messages);
         }
 
