@@ -183,32 +183,24 @@ namespace RalviDor.Core
 		}
 
 		/// <summary>
-		/// When the first entry is not a single item, only that entry is sent with its multipack
-		/// id, and the rest of the list is skipped.
+		/// A pack entry is sent as its code with its multipack id, a group is walked, and a single
+		/// item carries the multipack id it was given.
 		/// </summary>
 		private void AddToApiModel(List<Barcode> targetList, List<AssignProductViewModel> sourceList, long? parentMultipackId)
 		{
-			// sourceList must be non-empty and its first entry needs ProductInfo.
-			if (sourceList [0].ProductInfo.ItemType != LogisticItemType.Databar) {
-				targetList.Add (new Barcode {
-					Code = sourceList[0].DisplayedBarcode,
-					MultipackId = sourceList[0].ProductInfo.MultipackId
-				});
-			} else {
-				foreach (var source in sourceList) {
-					if (source.HasChildren) {
-						long? parent_mp = null;
-						if (source.ProductInfo != null && source.ProductInfo.ItemType == LogisticItemType.Multipack)
-							parent_mp = source.ProductInfo.MultipackId;
-						// The outermost multipack id wins, so nested items report the top-level
-						// multipack.
-						this.AddToApiModel (targetList, source.Children, parentMultipackId ?? parent_mp);
-					} else {
-						targetList.Add (new Barcode {
-							Code = source.DisplayedBarcode,
-							MultipackId = parentMultipackId
-						});
-					}
+			foreach (var source in sourceList) {
+				if (source.ProductInfo != null && source.ProductInfo.ItemType != LogisticItemType.Databar) {
+					targetList.Add (new Barcode {
+						Code = source.DisplayedBarcode,
+						MultipackId = source.ProductInfo.MultipackId
+					});
+				} else if (source.HasChildren) {
+					this.AddToApiModel (targetList, source.Children, parentMultipackId);
+				} else {
+					targetList.Add (new Barcode {
+						Code = source.DisplayedBarcode,
+						MultipackId = parentMultipackId
+					});
 				}
 			}
 		}

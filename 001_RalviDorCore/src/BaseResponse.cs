@@ -97,7 +97,6 @@ namespace RalviDor.Core
                     {AitResponseStatus.BapStart, "baa_feature_started"},
                     {AitResponseStatus.BAARunning, "baa_feature_already_started"},
                     {AitResponseStatus.BAACompleted, "baa_feature_finished"},
-                    {AitResponseStatus.RejectedCountry, "rejected_country"},
                     {AitResponseStatus.ValidSourceResellerNo, "valid_source_reseller_no"},
                     {AitResponseStatus.ValidSourceGtiYes, "valid_source_gti_yes"},
                     {AitResponseStatus.ScanLimitExceeded, "scan_limit_exceeded"},

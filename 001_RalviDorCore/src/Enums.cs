@@ -79,7 +79,6 @@ namespace RalviDor.Core
         BapStart = 18,
         BAARunning = 19,
         BAACompleted = 20,
-        RejectedCountry = 21,
         ValidSourceResellerNo = 22,
         ValidSourceGtiYes = 23,
         ScanLimitExceeded = 24,

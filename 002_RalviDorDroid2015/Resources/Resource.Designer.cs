@@ -467,6 +467,7 @@ namespace RalviDor.Droid2015
             public const int error_noResultsFound = 2131558481;
             public const int error_not_logistic_user = 2131558482;
             public const int error_register = 2131558483;
+            public const int error_same_password = 2131558667;
             public const int error_session_expired = 2131558484;
             public const int error_title = 2131558485;
             public const int error_unknown_code = 2131558486;

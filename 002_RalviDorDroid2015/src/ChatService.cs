@@ -36,6 +36,11 @@ namespace RalviDor.Droid2015
         Handler mHandler;
         Timer mTimer;
         bool mRequesting;
+        /// <summary>
+        /// The highest id received from the service or the local store: the user's own sent
+        /// messages do not count, so an answer given before them is still fetched.
+        /// </summary>
+        int mLastReceivedId;
 
         #endregion
 
@@ -105,6 +110,7 @@ namespace RalviDor.Droid2015
                 mChannels.AddRange(channels.Where(c => FindChannel(c.Id) == null).ToList());
                 mMessages.InsertRange(0, messages.Select(m => (MessageModel)m)
                                                  .Where(m => !mMessages.Any(x => x.Id == m.Id)).ToList());
+                mLastReceivedId = messages.Select(m => m.Id).DefaultIfEmpty().Max();
                 Broadcast(new List<MessageModel>());
                 mTimer = new Timer(o => mHandler.Post(RequestMessages), null, 0, AppConfig.RequestChatMessagesInterval);
             });
@@ -127,8 +133,7 @@ namespace RalviDor.Droid2015
             }
 
             mRequesting = true;
-            int lastMessageId = mMessages.Any() ? mMessages.Max(m => m.Id) : 0;
-            LocalMessageModel.GetMessages(lastMessageId,
+            LocalMessageModel.GetMessages(mLastReceivedId,
                 response => mHandler.Post(() => OnMessagesReceived(response)),
                 response => mHandler.Post(() => mRequesting = false));
         }
@@ -136,6 +141,7 @@ namespace RalviDor.Droid2015
         void OnMessagesReceived(MessagesResponse response)
         {
             mRequesting = false;
+            mLastReceivedId = (response.Messages ?? new List<MessageModel>()).Select(m => m.Id).Append(mLastReceivedId).Max();
 
             foreach (Channel channel in response.Channels ?? new List<Channel>())
             {

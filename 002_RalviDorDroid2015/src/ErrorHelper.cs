@@ -17,6 +17,10 @@ namespace RalviDor.Droid2015
 					return Resource.String.error_code_2;
 				case ValidationError.ConfirmPasswordMismatch:
 					return Resource.String.error_code_3;
+				case ValidationError.NewPasswordIsRequired:
+					return Resource.String.error_wrong_password;
+				case ValidationError.OldAndNewPasswordAreEquals:
+					return Resource.String.error_same_password;
 				case ValidationError.DatabarIsRequired:
 					return Resource.String.error_code_4;
 				case ValidationError.FirstNameIsRequired:

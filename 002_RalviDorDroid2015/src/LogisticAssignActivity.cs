@@ -90,10 +90,9 @@ namespace RalviDor.Droid2015
             else
             {
                 // Leaving with unsaved scans asks for confirmation first. The positive action
-                // closes and deletes the saved backup, so pending scans are discarded rather than
-                // sent.
+                // submits them; a successful submit deletes the saved backup and closes.
                 if ( (mRoot != null) && mRoot.HasChildren) {
-                    Alert(TitleResourceId, mRMA ? Resource.String.logistic_search_backUnsaved_RMA : Resource.String.logistic_search_backUnsaved, Resource.String.common_action_submit, Resource.String.common_cancel_button, ClearCacheAndClose, null);
+                    Alert(TitleResourceId, mRMA ? Resource.String.logistic_search_backUnsaved_RMA : Resource.String.logistic_search_backUnsaved, Resource.String.common_action_submit, Resource.String.common_cancel_button, () => SubmitAssignments(null, null), null);
                 }
                 else
                 {

@@ -94,6 +94,12 @@ namespace RalviDor.Droid2015
                 return true;
             }
 
+            if (item.ItemId == Resource.Id.actionSettings)
+            {
+                mViewPager.SetCurrentItem((int)PageType.Settings, false);
+                return true;
+            }
+
             return false;
         }
 

@@ -230,8 +230,8 @@ namespace RalviDor.Droid2015
             {
                 NeedCaptureImage = false
             };
-            // The progress dialog is shown before the scanner opens; an empty result returns in
-            // HandleScanAsyncResult without touching it.
+            // The progress dialog is shown before the scanner opens; HandleScanAsyncResult hides it
+            // on an empty result.
             RunOnUiThread(AitActivity.ShowProgressDialog);
             var result = await scanner.ScanAsync(Activity);
             HandleScanAsyncResult(result);
@@ -241,6 +241,7 @@ namespace RalviDor.Droid2015
             // Cleared first so that a cancelled or empty scan still lets the scanner open again.
             scannerIsRunning = false;
             if(string.IsNullOrEmpty(result)){
+                AitActivity.HideProgressDialog();
                 return;
             }
 
@@ -305,6 +306,8 @@ namespace RalviDor.Droid2015
         void Authenticate(long brandId, string serialNumber)
         {
             AitActivity.ShowProgressDialog();
+            AitActivity.AitApplication.LastBarcode = serialNumber;
+            mScannedCode = serialNumber;
             var ralvidorModel = AitActivity.GetRalvidorModel(brandId, serialNumber);
             // The continuation runs on a worker thread, so AuthenticateSuccess posts UI work
             // through RunOnUiThread.
@@ -332,8 +335,8 @@ namespace RalviDor.Droid2015
             }
 
             // ScanId -1 means the answer is not final: wait 1 s and ask again with the same code,
-            // up to maxRequestCount times. RejectedCountry is never retried.
-            if (response.ScanId == -1 && requestCount < maxRequestCount && response.AitStatus != AitResponseStatus.RejectedCountry)
+            // up to maxRequestCount times. AuthenticationFailed is never retried.
+            if (response.ScanId == -1 && requestCount < maxRequestCount && response.AitStatus != AitResponseStatus.AuthenticationFailed)
             {
 				// Cleared so that Authenticate calls made during the retry are not tied to the
 				// finished task.
@@ -352,7 +355,7 @@ namespace RalviDor.Droid2015
                 AitActivity.AitApplication.LastAuthentication = response;
                 switch (response.AitStatus)
                 {
-                    case AitResponseStatus.RejectedCountry:
+                    case AitResponseStatus.AuthenticationFailed:
                         if (response.ScanId == -1)
                         {
                             AitActivity.Alert(Resource.String.error_title, Resource.String.error_message);

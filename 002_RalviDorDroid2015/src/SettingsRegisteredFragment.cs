@@ -55,6 +55,7 @@ namespace RalviDor.Droid2015
 			if (resultCode == Result.Ok)
 			{
 				UpdateAccounts();
+				LoadProfile();
 			}
 		}
 

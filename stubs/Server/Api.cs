@@ -390,10 +390,8 @@ namespace RalviDor.Server
 
             app.On(s, Post, "/product/rating", Need.Device, c =>
             {
-                var code = c.B("code");
+                var code = (string)(s.Product(c.B("code"), c.Body["scanid"]) ?? throw new Fail("unknown_databar", "The code is not known"))["code"];
                 var rate = (float?)c.Body["rate"] ?? 0;
-                if (s.Product(code) == null)
-                    throw new Fail("unknown_databar", "The code is not known");
                 if (rate < 1 || rate > 5)
                     throw new Fail("wrong_rate", "The rate must be 1 to 5");
                 if (!s.Ratings.TryGetValue(code, out var votes))
@@ -482,7 +480,7 @@ namespace RalviDor.Server
 
             app.On(s, Post, "/purchase", Need.User, c =>
             {
-                var product = s.Product(c.B("barcode")) ?? s.Product((string)s.Scans.FirstOrDefault(x => (long)x["id"] == ((long?)c.Body["scan_id"] ?? 0))?["code"]);
+                var product = s.Product(c.B("barcode"), c.Body["scan_id"]);
                 if (product == null)
                     throw new Fail("wrong_purchase_object", "The purchase names no known product or scan");
                 var purchase = (JObject)c.Body.DeepClone();
@@ -502,7 +500,7 @@ namespace RalviDor.Server
                 var purchase = find(c);
                 foreach (var field in c.Body.Properties().Where(f => f.Value.Type != JTokenType.Null && f.Name != "id" && f.Name != "purchase_status"))
                     purchase[field.Name] = field.Value;
-                purchase["purchase_status"] = PurchaseStatus(s, s.Product((string)purchase["barcode"]) ?? s.Product((string)s.Scans.FirstOrDefault(x => (long)x["id"] == ((long?)purchase["scan_id"] ?? 0))?["code"]), purchase);
+                purchase["purchase_status"] = PurchaseStatus(s, s.Product((string)purchase["barcode"], purchase["scan_id"]), purchase);
                 return answer(purchase);
             });
 

@@ -73,6 +73,11 @@ namespace RalviDor.Server
 
         public JObject Product(string code) => Find("products", "code", code);
 
+        /// <summary>
+        /// The product of a code, else (a serial number is no product code) the one of the scan.
+        /// </summary>
+        public JObject Product(string code, JToken scanId) => Product(code) ?? Product((string)Scans.FirstOrDefault(x => (long)x["id"] == ((long?)scanId ?? 0))?["code"]);
+
         public Wallet Wallet(string owner) => Wallets.TryGetValue(owner, out var w) ? w : Wallets[owner] = new Wallet();
 
         /// <summary>

@@ -72,7 +72,8 @@ namespace RalviDor.Tests
             Tap("login_button");
             Assert.True(App.IsLogged);
             Assert.Equal("MainActivity", Screen);
-            Tap("tab_settings");
+            Device.Menu("actionSettings");
+            Device.Wait();
             Assert.True(Shown("logout_btn"));
         }
 
@@ -173,6 +174,7 @@ namespace RalviDor.Tests
             Tap("login_button");
             Assert.Equal("MainActivity", Screen);
             Assert.False(Shown("link_phone_btn"));
+            Assert.Equal(phone, Text("registered_phone"));
             Tap("logout_btn");
             LogIn(phone, "linked1");
             Assert.True(App.IsLogged);
@@ -191,6 +193,32 @@ namespace RalviDor.Tests
             Assert.False(App.IsLogged);
             Assert.Equal("MainActivity", Screen);
             Assert.True(Shown("login_btn"));
+        }
+
+        [Fact]
+        public void ChangeThePasswordInSettings()
+        {
+            Start();
+            var phone = SignUpAndLogIn();
+            Tap("tab_settings");
+            Type("old_password", "pass123");
+            Type("new_password", "pass123");
+            Type("confirm_password", "pass123");
+            Tap("change_password_btn");
+            Assert.Contains("must differ from the current one", Dialog);
+            Press();
+            Type("new_password", "abc");
+            Tap("change_password_btn");
+            Assert.Contains("at least 5 characters", Dialog);
+            Press();
+            Type("new_password", "changed1");
+            Type("confirm_password", "changed1");
+            Tap("change_password_btn");
+            Assert.Contains("Your password is changed.", Dialog);
+            Press();
+            Tap("logout_btn");
+            LogIn(phone, "changed1");
+            Assert.True(App.IsLogged);
         }
 
         [Fact]

@@ -15,24 +15,6 @@ namespace RalviDor.Tests
         const string Water = "4000000000001", Sparkling = "4000000000002";
 
         /// <summary>
-        /// The scanner stays behind its licence check: the decoded code enters the home tab as the
-        /// scan path hands it over.
-        /// </summary>
-        static void Scan(string code)
-        {
-            Device.Ui(() =>
-            {
-                var main = (MainActivity)Device.Current;
-                var home = main.SupportFragmentManager.Fragments.OfType<RalvidorFragment>().First();
-                main.ShowProgressDialog();
-                App.LastBarcode = code;
-                RalvidorFragment.mScannedCode = code;
-                home.Authenticate(code);
-            });
-            Device.Wait();
-        }
-
-        /// <summary>
         /// A fresh user who made the given scans on another phone, logged in on this one.
         /// </summary>
         static Session SignedIn(params string[] scans)
@@ -81,6 +63,9 @@ namespace RalviDor.Tests
         public void ScannedCodeOpensTheProductScreenWithItsStatus()
         {
             Start();
+            // The scanner decodes nothing, and its progress dialog goes when it closes.
+            Tap("scanBtn");
+            Assert.DoesNotContain("dialog: progress", Device.Show());
             Scan(Water);
             Assert.Equal("ProductInfoActivity", Screen);
             Assert.True(Shown("Pure Spring Water 0.5 l"));
@@ -100,7 +85,7 @@ namespace RalviDor.Tests
         public void FailedAndUnknownResultsShowWhatTheyOffer()
         {
             Start();
-            Scan("4000000000022");
+            Scan("4000000000007");
             Assert.Equal("AuthenticationResultActivity", Screen);
             Assert.Equal("Authentication failed", Text("resultTitle"));
             Assert.False(Shown("productInfoBtn"));

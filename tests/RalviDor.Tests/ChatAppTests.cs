@@ -109,14 +109,19 @@ namespace RalviDor.Tests
         public void AnAnswerArrivesThroughTheService()
         {
             Start();
-            Tap("tab_live_chat");
-            int unread = int.Parse(SystemUnread());
+            OpenChannel(0);
             lock (TestHost.Store)
                 TestHost.Store.Messages.Add(new JObject
                 {
                     ["id"] = TestHost.Store.NextId(), ["owner"] = "d" + App.DeviceId, ["channel_id"] = ChatModel.SystemChannelId, ["text"] = "An agent answers",
                     ["type"] = (int)MessageType.Income, ["ts"] = "2026-01-01T10:00:00Z"
                 });
+            // A message the user sends before the next poll comes after the answer.
+            Type("live_chat_message", "Are you there?");
+            Tap("live_chat_send_button");
+            Tap("tab_settings");
+            Tap("tab_live_chat");
+            int unread = int.Parse(SystemUnread());
             // The service asks for new messages every AppConfig.RequestChatMessagesInterval.
             var clock = Stopwatch.StartNew();
             while (SystemUnread() == unread.ToString() && clock.ElapsedMilliseconds < AppConfig.RequestChatMessagesInterval + 10000)
@@ -126,8 +131,8 @@ namespace RalviDor.Tests
             Device.Item("live_chat_channels", 0);
             Device.Wait();
             Tap("live_chat_channels_button");
-            Assert.Equal("An agent answers", Rows("live_chat_item_text")[^1]);
-            Assert.Equal("RalviDor Pty Ltd.", Rows("live_chat_item_author")[^1]);
+            var answer = System.Array.IndexOf(Rows("live_chat_item_text"), "An agent answers");
+            Assert.Equal("RalviDor Pty Ltd.", Rows("live_chat_item_author")[answer]);
             Assert.Empty(Device.Crashes);
         }
 

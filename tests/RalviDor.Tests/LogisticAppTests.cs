@@ -11,7 +11,7 @@ namespace RalviDor.Tests
     [Collection("phone")]
     public class LogisticAppTests
     {
-        const string Water1 = "010400000000001121A001", Water3 = "010400000000001121A003", Sparkling2 = "010400000000002821B002";
+        const string Water1 = "010400000000001121A001", Water3 = "010400000000001121A003", Water4 = "010400000000001121A004", Sparkling2 = "010400000000002821B002";
 
         /// <summary>
         /// Starts the app signed in as a logistic user on the home tab: the seed's distributor, or a
@@ -153,6 +153,9 @@ namespace RalviDor.Tests
             Tap("button_edit");
             Assert.Equal("2 scans", Text("title_count_label"));
             Assert.Equal("Multipack #502", Text("tv_product_name"));
+            // A multipack first, then a group of two items of one product.
+            Decoded(Water3);
+            Decoded(Water4);
             Tap("submit");
             Assert.Contains("The products are assigned to the location.", Dialog);
             Press();
@@ -161,6 +164,8 @@ namespace RalviDor.Tests
             {
                 Assert.Equal("City store Oslo", (string)TestHost.Store.Assignments["00340000000000000031"].Last()["location"]["name"]);
                 Assert.False(TestHost.Store.Assignments.ContainsKey(Water1));
+                foreach (var code in new[] { Water3, Water4 })
+                    Assert.Equal("City store Oslo", (string)TestHost.Store.Assignments[code].Last()["location"]["name"]);
             }
         }
 
@@ -175,7 +180,9 @@ namespace RalviDor.Tests
             Assert.Contains("This product is already yours and cannot be returned.", Device.Toasts);
             Decoded(Sparkling2);
             Assert.Equal("1 scans", Text("title_count_label"));
-            Tap("submit");
+            Device.Back();
+            Assert.Contains("Submit them before leaving?", Dialog);
+            Press();
             Assert.Contains("The return is submitted.", Dialog);
             Press();
             lock (TestHost.Store)

@@ -38,6 +38,24 @@ namespace RalviDor.Tests
             Device.Crashes.Clear();
         }
 
+        /// <summary>
+        /// The scanner stays behind its licence check: the decoded code enters the home tab as the
+        /// scan path hands it over.
+        /// </summary>
+        public static void Scan(string code)
+        {
+            Device.Ui(() =>
+            {
+                var main = (MainActivity)Device.Current;
+                var home = main.SupportFragmentManager.Fragments.OfType<RalvidorFragment>().First();
+                main.ShowProgressDialog();
+                App.LastBarcode = code;
+                RalvidorFragment.mScannedCode = code;
+                home.Authenticate(code);
+            });
+            Device.Wait();
+        }
+
         public static void Tap(string id) { Device.Tap(id); Device.Wait(); }
 
         public static void Type(string id, string text) => Device.Type(id, text);

@@ -142,6 +142,9 @@ namespace RalviDor.Tests
         public void ActivateAWarrantyByCode()
         {
             var phone = StartAsNewUser();
+            Tap("tab_ralvidor");
+            Scan("4000000000038");
+            Device.Back();
             OpenProduct("AC-12");
             Tap("warranyButton");
             Assert.Equal("WarrantyActivationByCodeActivity", Screen);
