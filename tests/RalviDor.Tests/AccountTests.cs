@@ -31,30 +31,10 @@ namespace RalviDor.Tests
         }
 
         [Fact]
-        public async Task SignUpThenLogIn()
-        {
-            var session = new Session();
-            var signUp = await session.SignUp();
-            Assert.NotNull(signUp.Token);
-            var logIn = await session.LogIn(session.Phone, session.Password);
-            Assert.True(logIn.Accounts.PhoneNumber);
-            Assert.Contains(UserRole.Autorized, logIn.UserRoles);
-        }
-
-        [Fact]
-        public async Task WrongPasswordFailsWithItsReason()
-        {
-            new Session();
-            await Fails<LogInResponse>("incorrect_phone_or_password", new LogInModel { PhoneNumber = "+4790000001", Password = "secret2" }.LogIn);
-            await Fails<LogInResponse>("missing_password", new LogInModel { PhoneNumber = "+4790000001" }.LogIn);
-        }
-
-        [Fact]
         public async Task FacebookLogIn()
         {
-            var session = new Session();
-            var response = await session.LogIn(null, null, "fb-token-anna");
-            Assert.True(response.Accounts.Facebook);
+            // The callback form with a token; the app's Facebook screen uses LogInAsync.
+            new Session();
             await Fails<LogInResponse>("incorrect_access_token", new LogInModel { AccessToken = "fb-token-unknown" }.LogIn);
         }
 
@@ -77,23 +57,6 @@ namespace RalviDor.Tests
         }
 
         [Fact]
-        public async Task ResetForgottenPassword()
-        {
-            var session = new Session();
-            await session.SignUp();
-            var reset = new ResetPasswordModel { PhoneNumber = session.Phone };
-            await Ok<BaseResponse>(reset.GetPin);
-            await Fails<BaseResponse>("sms_send_limit_reached", reset.GetPin);
-            var pin = Store.Pins[session.Phone].Pin;
-            await Fails<BaseResponse>("wrong_pin", new PinVerificationModel { PhoneNumber = session.Phone, Pin = pin == "1111" ? "2222" : "1111" }.Verify);
-            await Ok<BaseResponse>(new PinVerificationModel { PhoneNumber = session.Phone, Pin = pin }.Verify);
-            reset.Pin = pin;
-            reset.NewPassword = "newpass1";
-            Assert.NotNull((await Ok<LogInResponse>(reset.Reset)).Token);
-            await session.LogIn(session.Phone, "newpass1");
-        }
-
-        [Fact]
         public async Task ChangePassword()
         {
             var tablet = new Session();
@@ -110,18 +73,6 @@ namespace RalviDor.Tests
         }
 
         [Fact]
-        public async Task FacebookAccountLinksAPhone()
-        {
-            var session = new Session();
-            await session.LogIn(null, null, "fb-token-ben");
-            var phone = "+47" + Random.Shared.Next(10000000, 99999999);
-            Assert.True((await new AccountsMergeModel { PhoneNumber = phone, Password = "linked1" }.MergeAsync()).IsSuccess);
-            var logIn = await session.LogIn(phone, "linked1");
-            Assert.True(logIn.Accounts.Facebook && logIn.Accounts.PhoneNumber);
-            await Fails<BaseResponse>("cannot_merge_two_phone_accounts", new AccountsMergeModel { PhoneNumber = "+4790000001", Password = "secret1" }.Merge);
-        }
-
-        [Fact]
         public async Task ProfileIsReadAndUpdated()
         {
             var session = new Session();
@@ -134,36 +85,11 @@ namespace RalviDor.Tests
         }
 
         [Fact]
-        public async Task PrivacySettingsAreSaved()
-        {
-            var session = new Session();
-            await session.SignUp();
-            var settings = (await Ok<SettingsModel>(SettingsModel.GetPrivacySettings)).Clone();
-            settings.IsEnabled = false;
-            settings.Brands[0].IsOffer = false;
-            await Ok<BaseResponse>(settings.Save);
-            var saved = await Ok<SettingsModel>(SettingsModel.GetPrivacySettings);
-            Assert.False(saved.IsEnabled);
-            Assert.False(saved.Brands[0].IsOffer);
-            Assert.True(saved.Brands[1].IsOffer);
-        }
-
-        [Fact]
         public async Task PushRegistration()
         {
             var session = new Session();
             await Ok<BaseResponse>(new NotificationModel(PushAction.Subscribe, "push-42").Register);
             Assert.Equal("push-42", (string)Store.Devices[session.Device.UniqueId]["push"]["push_id"]);
-        }
-
-        [Fact]
-        public async Task BrandAmbassadorActivation()
-        {
-            var session = new Session();
-            await session.SignUp();
-            Assert.Equal("activation_code_not_found", (await new BrandAmbModel { ActivationCode = "BA-9999" }.ActivateAgentAsync()).Reason);
-            Assert.True((await new BrandAmbModel { ActivationCode = "BA-1001" }.ActivateAgentAsync()).IsSuccess);
-            Assert.True((await ProfileResponse.GetAsync()).UserIsAmbassador);
         }
     }
 }

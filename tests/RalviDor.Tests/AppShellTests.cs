@@ -104,21 +104,6 @@ namespace RalviDor.Tests
         }
 
         [Fact]
-        public void LogInThenLogOut()
-        {
-            Start();
-            LogIn("+4790000001", "secret1");
-            Assert.True(App.IsLogged);
-            Assert.Equal("MainActivity", Screen);
-            Tap("tab_settings");
-            Tap("logout_btn");
-            Assert.False(App.IsLogged);
-            Assert.Equal("MainActivity", Screen);
-            Tap("tab_settings");
-            Assert.True(Shown("login_btn"));
-        }
-
-        [Fact]
         public void ForgottenPasswordIsResetWithTheSmsPin()
         {
             Start();

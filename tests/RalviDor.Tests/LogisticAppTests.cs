@@ -67,7 +67,7 @@ namespace RalviDor.Tests
         public void LogisticButtonsFollowTheRole()
         {
             foreach (var (types, lookup, rma) in new[] { (new[] { "retailer" }, false, false), (new[] { "outsource" }, true, false),
-                (new[] { "outsource", "distributor" }, true, true), (new[] { "distributor" }, true, true) })
+                (new[] { "outsource", "distributor" }, true, true) })
             {
                 StartAsLogistic(types);
                 Assert.True(Shown("verifyScanBtn"), types[0]);

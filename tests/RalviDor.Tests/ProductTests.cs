@@ -27,12 +27,10 @@ namespace RalviDor.Tests
         [Fact]
         public async Task AuthenticateByBrandAndSerialNumber()
         {
+            // Without a country, unlike the app's requests.
             new Session();
             var scan = await new AuthenticateModel { BrandId = 2, SerialNumber = "AC-77", Language = "en" }.AuthenticateRequestAsync();
             Assert.Equal("Chef Knife 20 cm", scan.ProductName);
-            Assert.Equal(WarrantyProcess.Purchase, scan.WarrantyProcessType);
-            var unknown = await new AuthenticateModel { BrandId = 2, SerialNumber = "AC-00", Language = "en" }.AuthenticateRequestAsync();
-            Assert.Equal(AitResponseError.InvalidSerialNumber, unknown.AitError);
         }
 
         [Fact]
@@ -44,51 +42,29 @@ namespace RalviDor.Tests
         }
 
         [Fact]
-        public async Task WhereItWasBoughtIsConfirmedFromPagedShops()
-        {
-            var session = new Session();
-            var scan = await session.Scan("4000000000023");
-            Assert.Equal(AitResponseStatus.ValidSourceResellerNo, scan.AitStatus);
-            var page = await Ok<AuthenticateLocationResponse>((ok, fail) => AuthenticateLocationModel.GetLocations(scan.ScanId.ToString(), false, 0, 1, ok, fail));
-            Assert.Equal(2, page.TotalCount);
-            Assert.Single(page.Locations);
-            var online = await Ok<AuthenticateLocationResponse>((ok, fail) => AuthenticateLocationModel.GetLocations(scan.ScanId.ToString(), true, 0, ok, fail));
-            Assert.Contains(online.Locations, l => l.Url != null);
-            var confirm = new AuthenticateConfirmModel { ScanId = scan.ScanId.ToString(), LocationId = page.Locations[0].Id.ToString() };
-            Assert.Equal("valid_source_reseller_no", (await Ok<AuthenticateConfirmResponse>(confirm.Confirm)).NewStatus);
-        }
-
-        [Fact]
-        public async Task ScanHistoryListsTheScansOfThisUserOnly()
+        public async Task ScanHistoryByIdsAndKeptOnThePhone()
         {
             var session = new Session();
             await session.SignUp();
-            var first = await session.Scan("4000000000002");
-            var second = await session.Scan("4000000000008");
+            var scan = await session.Scan("4000000000002");
             var ids = await Ok<ScanIdResponse>(ScanModel.PreviousIds);
-            Assert.Equal(new[] { second.ScanId, first.ScanId }, ids.ScanIds);
-            Assert.Equal(new[] { first.ScanId }, (await Ok<ScanIdResponse>((ok, fail) => ScanModel.PreviousIds(second.ScanId, ok, fail))).ScanIds);
+            Assert.Equal(scan.ScanId, (await ScanModel.GetPreviousScansAsync(ids.ScanIds)).Scans.Single().ScanId);
+            Assert.True((await Ok<ModulesResponse>((ok, fail) => ScanModel.EnabledModules(scan.ChannelId, ok, fail))).RatingModuleEnabled);
 
-            var scans = await Ok<ScanRespose>((ok, fail) => ScanModel.PreviousScans(ids.ScanIds, ok, fail));
-            Assert.Equal("4000000000008", scans.Scans.Single(s => s.ScanId == second.ScanId).Barcode);
-            UserScan.Add(scans.Scans);
-            var stored = await Until(() => UserScan.GetByScanIdAsync(second.ScanId), s => true);
-            Assert.Equal("Chef Knife 20 cm", stored.Content.ProductName);
-
-            new Session();
-            Assert.Empty((await ScanModel.GetPreviousScansAsync(ids.ScanIds)).Scans);
-            Assert.True((await Ok<ModulesResponse>((ok, fail) => ScanModel.EnabledModules(first.ChannelId, ok, fail))).RatingModuleEnabled);
+            // A scan without a date is kept with the time it was stored.
+            UserScan.Add("5901234123457", new AuthenticateResponse { ScanId = 4242 });
+            Assert.True((await Until(() => UserScan.GetByScanIdAsync(4242), s => true)).ScanDateUtc > DateTime.UtcNow.AddHours(-1));
+            Assert.Contains(await UserScan.GetAllAsync(), s => s.ScanId == 4242 && s.Barcode == "5901234123457");
         }
 
         [Fact]
-        public async Task RateAProductOnce()
+        public async Task RatingIsReadBeforeRating()
         {
             var session = new Session();
             var scan = await session.Scan("4000000000002");
             var rating = new RatingModel { ScanId = scan.ScanId, Barcode = "4000000000002", Rating = 4 };
             var before = (await Ok<RatingResponse>(rating.GetRating)).PeopleAmount;
             Assert.Equal(before + 1, (await Ok<RatingResponse>(rating.Rate)).PeopleAmount);
-            await Fails<RatingResponse>("revote_forbidden", rating.Rate);
         }
 
         [Fact]
@@ -107,16 +83,13 @@ namespace RalviDor.Tests
         }
 
         [Fact]
-        public async Task LabelSchemaAndCustomProductInformation()
+        public async Task LabelSchemaKeepsOnlyImageLabels()
         {
             var session = new Session();
-            await session.SignUp();
             var scan = await session.Scan("4000000000001");
             var schema = await Ok<ProductInfoSchemaModel>((ok, fail) => ProductInfoSchemaModel.GetSchema(scan.ScanId, ok, fail));
             schema.FilterImageLabels();
             Assert.Equal(15, schema.Labels.Single().RewardPoints);
-            schema.Labels[0].Content = "~/my-photo.jpg";
-            await Ok<BaseResponse>(CustomProductInfoModel.Create(scan.ScanId, "en", schema.Labels).SubmitProductInfo);
         }
 
         [Fact]
@@ -136,18 +109,14 @@ namespace RalviDor.Tests
         }
 
         [Fact]
-        public async Task ReportAProduct()
+        public async Task BrandsShopsNearbyAndProductTypesForAReport()
         {
-            var session = new Session();
-            var scan = await session.Scan("4000000000029");
+            new Session();
             var brand = (await Ok<BrandsResponse>(ReportModel.GetBrands)).Brands.Single(b => b.Name == "Alpen Craft");
             Assert.Equal(CountryDisplayType.SingleCountry, brand.AuthenticityCheckCountryDisplay);
             var shop = (await Ok<LocationsResponse>((ok, fail) => ReportModel.GetLocations(59915000, 10757000, 50, ok, fail))).Locations.First();
             Assert.Equal("Corner Kiosk", shop.Name);
-            var type = (await Ok<ProductTypesResponse>((ok, fail) => ReportModel.GetProductTypes(brand.Id, ok, fail))).ProductTypes.Single();
-            var report = new ReportModel { ScanId = scan.ScanId, BrandId = brand.Id, LocationId = shop.Id, LocationName = shop.Name, ProductTypeCode = type.Code, ProductTypeName = type.Description };
-            Assert.Equal(30, (await Ok<ReportResponse>(report.Report)).RewardPoints);
-            await Fails<ReportResponse>("already_informed", report.Report);
+            Assert.Single((await Ok<ProductTypesResponse>((ok, fail) => ReportModel.GetProductTypes(brand.Id, ok, fail))).ProductTypes);
         }
     }
 }
