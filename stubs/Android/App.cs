@@ -74,7 +74,6 @@ namespace Android.App
         public string Title { get { return mTitle; } set { mTitle = value; } }
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
-        protected virtual void OnStart() { }
         protected virtual void OnResume() { }
         protected virtual void OnPause() { }
         protected virtual void OnStop() { }
@@ -87,7 +86,6 @@ namespace Android.App
         public virtual void InvalidateOptionsMenu() { Device.InvalidateMenu(this); }
 
         internal void PerformCreate(Bundle b) { OnCreate(b); }
-        internal void PerformStart() { OnStart(); }
         internal void PerformResume() { OnResume(); }
         internal void PerformPause() { OnPause(); }
         internal void PerformStop() { OnStop(); }
@@ -129,14 +127,8 @@ namespace Android.App
         protected Service() { }
         public virtual void OnCreate() { }
         public virtual void OnDestroy() { }
-        [return: GeneratedEnum]
-        public virtual StartCommandResult OnStartCommand(Intent intent, [GeneratedEnum] StartCommandFlags flags, int startId) { return StartCommandResult.Sticky; }
         public abstract IBinder OnBind(Intent intent);
-        public virtual bool OnUnbind(Intent intent) { return false; }
     }
-
-    public enum StartCommandResult { Sticky = 1 }
-    [Flags] public enum StartCommandFlags { }
 
     /// <summary>A dialog; shown ones are held by the device until a button is pressed or it is dismissed.</summary>
     public class Dialog : Java.Lang.Object, IDialogInterface
@@ -171,7 +163,7 @@ namespace Android.App
         internal bool Press(int which)
         {
             if (!mButtons.TryGetValue(which, out var button)) return false;
-            button.Handler?.Invoke(this, new DialogClickEventArgs(which));
+            button.Handler?.Invoke(this, new DialogClickEventArgs());
             Dismiss();
             return true;
         }

@@ -1,6 +1,4 @@
-// Stands in for the Baidu push SDK (Baidu.Android.PushService): starting work binds and hands back a channel id;
-// nothing is pushed.
-using System;
+// Stands in for the Baidu push SDK (Baidu.Android.PushService): starting work is accepted; nothing is pushed.
 using Android.Content;
 
 namespace Baidu.Android.PushService
@@ -17,7 +15,6 @@ namespace Baidu.Android.PushService
 
     public static class PushManager
     {
-        public static string ChannelId { get; private set; }
-        public static void StartWork(Context context, int loginType, string apiKey) { ChannelId = "baidu-" + Guid.NewGuid().ToString("N"); }
+        public static void StartWork(Context context, int loginType, string apiKey) { }
     }
 }

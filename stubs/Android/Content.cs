@@ -64,8 +64,7 @@ namespace Android.Content
 
     public sealed class ComponentName : Java.Lang.Object
     {
-        public ComponentName(string pkg, string cls) { PackageName = pkg; ClassName = cls; }
-        public ComponentName(Context context, Type type) : this(Device.PackageName, type.FullName) { Type = type; }
+        public ComponentName(Context context, Type type) { PackageName = Device.PackageName; ClassName = type.FullName; Type = type; }
         internal Type Type { get; }
         public string PackageName { get; }
         public string ClassName { get; }
@@ -99,7 +98,6 @@ namespace Android.Content
         public ComponentName Component { get; set; }
         internal Bundle ExtrasBundle { get { return mExtras ?? (mExtras = new Bundle()); } }
 
-        public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetData(Android.Net.Uri data) { Data = data; Type = null; return this; }
         public Intent SetType(string type) { Type = type; Data = null; return this; }
         public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
@@ -175,11 +173,7 @@ namespace Android.Content
         void Dismiss();
     }
 
-    public class DialogClickEventArgs : EventArgs
-    {
-        public DialogClickEventArgs(int which) { Which = which; }
-        public int Which { get; }
-    }
+    public class DialogClickEventArgs : EventArgs { }
 
     public static class DialogInterface
     {
@@ -298,7 +292,7 @@ namespace Android.Content.PM
         public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags)
         {
             if (packageName != Device.PackageName) throw new NameNotFoundException(packageName);
-            return new PackageInfo { PackageName = packageName, VersionName = Device.VersionName, VersionCode = Device.VersionCode };
+            return new PackageInfo();
         }
         public PackageInfo GetPackageInfo(string packageName, int flags) { return GetPackageInfo(packageName, (PackageInfoFlags)flags); }
 
@@ -309,12 +303,7 @@ namespace Android.Content.PM
         }
     }
 
-    public class PackageInfo : Java.Lang.Object
-    {
-        public string PackageName;
-        public string VersionName;
-        public int VersionCode;
-    }
+    public class PackageInfo : Java.Lang.Object { }
 
     public class ResolveInfo : Java.Lang.Object { }
 }

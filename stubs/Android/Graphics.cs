@@ -10,8 +10,7 @@ namespace Android.Graphics
     {
         readonly int mArgb;
         public Color(int argb) { mArgb = argb; }
-        public Color(int r, int g, int b) : this(r, g, b, 255) { }
-        public Color(int r, int g, int b, int a) { mArgb = (a & 0xff) << 24 | (r & 0xff) << 16 | (g & 0xff) << 8 | (b & 0xff); }
+        public Color(int r, int g, int b) { mArgb = 0xff << 24 | (r & 0xff) << 16 | (g & 0xff) << 8 | (b & 0xff); }
         public static implicit operator int(Color c) { return c.mArgb; }
         public static Color Red { get { return new Color(unchecked((int)0xffff0000)); } }
         public static Color White { get { return new Color(-1); } }

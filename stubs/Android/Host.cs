@@ -41,13 +41,11 @@ namespace AndroidHost
         static readonly List<Dialog> sDialogs = new List<Dialog>();
         static readonly List<(Context Context, BroadcastReceiver Receiver, IntentFilter Filter)> sReceivers = new List<(Context, BroadcastReceiver, IntentFilter)>();
         static readonly Dictionary<System.Type, Service> sServices = new Dictionary<System.Type, Service>();
-        static readonly Dictionary<IServiceConnection, (Service Service, Intent Intent)> sConnections = new Dictionary<IServiceConnection, (Service, Intent)>();
+        static readonly Dictionary<IServiceConnection, Service> sConnections = new Dictionary<IServiceConnection, Service>();
         static readonly HashSet<Service> sStarted = new HashSet<Service>();
         static readonly Dictionary<string, Java.Lang.Object> sSystemServices = new Dictionary<string, Java.Lang.Object>();
         static readonly Dictionary<string, string> sContent = new Dictionary<string, string>();
-        static readonly List<string> sOutput = new List<string>();
         static HttpWatch sHttp;
-        static int sStartId;
         /// <summary>Pool threads the host program itself keeps busy (a test runner's): counted before the app starts, and the fewest seen since.</summary>
         static int sHostBusy;
 
@@ -61,9 +59,6 @@ namespace AndroidHost
         public static string AppFolder { get { return Path.GetDirectoryName(AppAssembly.Location); } }
         public static Application App { get; private set; }
         public static string PackageName { get; set; }
-        public static string VersionName { get; set; } = "1.0";
-        public static int VersionCode { get; set; } = 1;
-        public static bool KeyboardShown { get; set; }
         /// <summary>Prints log lines (Android.Util.Log) too.</summary>
         public static bool PrintLogcat { get; set; }
         /// <summary>Raised for each line the device prints (toasts, dialogs, other apps, crashes).</summary>
@@ -72,11 +67,8 @@ namespace AndroidHost
         public static readonly List<string> Toasts = new List<string>();
         public static readonly List<Intent> OtherApps = new List<Intent>();
         public static readonly List<System.Exception> Crashes = new List<System.Exception>();
-        public static readonly List<string> Log = new List<string>();
 
-        public static IReadOnlyList<string> Output { get { lock (sOutput) return sOutput.ToArray(); } }
         public static Activity Current { get { return Ui(() => sStack.LastOrDefault()); } }
-        public static bool Closed { get { return Current == null; } }
         /// <summary>The alert on screen (progress dialogs aside), or null.</summary>
         public static Dialog Dialog { get { return Ui(() => sDialogs.LastOrDefault(d => !(d is ProgressDialog))); } }
 
@@ -233,7 +225,6 @@ namespace AndroidHost
                 if (edit == null) throw new DeviceException(id + " takes no typing");
                 if (!edit.Enabled) throw new DeviceException(id + " is disabled");
                 edit.RequestFocus();
-                KeyboardShown = true;
                 edit.Text = text;
             });
         }
@@ -395,7 +386,6 @@ namespace AndroidHost
 
         static void Print(string line)
         {
-            lock (sOutput) sOutput.Add(line);
             Printed?.Invoke(line);
         }
 
@@ -407,7 +397,6 @@ namespace AndroidHost
 
         internal static void Logcat(string line)
         {
-            lock (Log) Log.Add(line);
             if (PrintLogcat) Print("log: " + line);
         }
 
@@ -428,7 +417,6 @@ namespace AndroidHost
         {
             var caller = from as Activity;
             var type = intent.Component?.Type;
-            if (type == null && intent.Component != null) type = AppAssembly.GetType(intent.Component.ClassName);
             if (type == null) { OtherApp(intent, caller, requestCode); return; }
             if (!typeof(Activity).IsAssignableFrom(type)) throw new ActivityNotFoundException("Unable to find explicit activity class " + type.FullName);
             Looper.MainLooper.Post(() => Launch(type, new Intent(intent), caller, requestCode));
@@ -521,7 +509,6 @@ namespace AndroidHost
         {
             if (a.mStage == Activity.Stage.Stopped || a.mStage == Activity.Stage.Created)
             {
-                a.PerformStart();
                 a.DispatchState(2);
                 a.DispatchState(3);
                 a.mStage = Activity.Stage.Started;
@@ -661,7 +648,6 @@ namespace AndroidHost
             {
                 var s = ServiceFor(intent, true);
                 sStarted.Add(s);
-                s.OnStartCommand(intent, 0, ++sStartId);
             });
             return intent.Component;
         }
@@ -673,7 +659,7 @@ namespace AndroidHost
             {
                 var s = ServiceFor(intent, false);
                 if (s == null || !sStarted.Remove(s)) return;
-                if (!sConnections.Values.Any(x => x.Service == s)) DestroyService(s);
+                if (!sConnections.Values.Contains(s)) DestroyService(s);
             });
             return true;
         }
@@ -691,7 +677,7 @@ namespace AndroidHost
             {
                 var s = ServiceFor(intent, flags.HasFlag(Bind.AutoCreate));
                 if (s == null) return;
-                sConnections[conn] = (s, intent);
+                sConnections[conn] = s;
                 var binder = s.OnBind(intent);
                 if (binder != null) conn.OnServiceConnected(intent.Component, binder);
             });
@@ -702,11 +688,10 @@ namespace AndroidHost
         {
             Looper.MainLooper.Post(() =>
             {
-                if (!sConnections.TryGetValue(conn, out var c)) return;
+                if (!sConnections.TryGetValue(conn, out var s)) return;
                 sConnections.Remove(conn);
-                if (sConnections.Values.Any(x => x.Service == c.Service)) return;
-                c.Service.OnUnbind(c.Intent);
-                if (!sStarted.Contains(c.Service)) DestroyService(c.Service);
+                if (sConnections.Values.Contains(s)) return;
+                if (!sStarted.Contains(s)) DestroyService(s);
             });
         }
 
@@ -731,7 +716,6 @@ namespace AndroidHost
             readonly List<View> mViews = new List<View>();
             public void AddView(View view, ViewGroup.LayoutParams @params) { view.LayoutParameters = @params; mViews.Add(view); }
             public void RemoveView(View view) { mViews.Remove(view); }
-            public void UpdateViewLayout(View view, ViewGroup.LayoutParams @params) { view.LayoutParameters = @params; }
         }
 
         /// <summary>Counts HTTP requests in flight (the runtime's own request events).</summary>

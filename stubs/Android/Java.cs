@@ -76,7 +76,6 @@ namespace Java.Lang
     {
         public Throwable() { }
         public Throwable(string message) : base(message) { }
-        public Throwable(string message, System.Exception inner) : base(message, inner) { }
     }
 
     public class Exception : Throwable
@@ -108,7 +107,6 @@ namespace Java.Util
 {
     public class Locale : Java.Lang.Object
     {
-        public Locale(string language) : this(language, "") { }
         public Locale(string language, string country) { Language = language.ToLowerInvariant(); Country = country.ToUpperInvariant(); }
         public string Language { get; }
         public string Country { get; }

@@ -45,11 +45,6 @@ namespace Android.Util
         {
             return mAttrs.FirstOrDefault(a => a.Name.LocalName == name && a.Name.NamespaceName != AndroidNs)?.Value ?? Get(name);
         }
-
-        public int AttributeCount { get { return mAttrs.Length; } }
-        public string GetAttributeName(int index) { return mAttrs[index].Name.LocalName; }
-        public string GetAttributeValue(int index) { return mAttrs[index].Value; }
-        public string GetAttributeValue(string namespaceUri, string name) { return mAttrs.FirstOrDefault(a => a.Name.LocalName == name && (namespaceUri == null || a.Name.NamespaceName == namespaceUri))?.Value; }
     }
 }
 

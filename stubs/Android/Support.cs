@@ -84,15 +84,12 @@ namespace Android.Support.V4.App
         public void StartActivityForResult(Intent intent, int requestCode) { var a = AttachedActivity; a.StartActivityForResult(intent, a.FragmentRequest(this, requestCode)); }
         FragmentActivity AttachedActivity { get { return mActivity ?? throw new Java.Lang.IllegalStateException("Fragment " + GetType().Name + " not attached to Activity"); } }
 
-        public virtual void OnAttach(Context context) { }
         public virtual void OnCreate(Bundle savedInstanceState) { }
         public virtual View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) { return null; }
         public virtual void OnActivityCreated(Bundle savedInstanceState) { }
-        public virtual void OnStart() { }
         public virtual void OnResume() { }
         public virtual void OnPause() { }
         public virtual void OnStop() { }
-        public virtual void OnDestroyView() { }
         public virtual void OnDestroy() { }
         public virtual void OnDetach() { }
         public virtual void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data) { }
@@ -164,7 +161,6 @@ namespace Android.Support.V4.App
                     case Initializing:
                         f.mActivity = mActivity;
                         f.mChild = new FragmentManager(mActivity, f);
-                        f.OnAttach(mActivity);
                         f.OnCreate(null);
                         break;
                     case Created:
@@ -173,7 +169,6 @@ namespace Android.Support.V4.App
                         if (f.View != null && f.View.mParent == null) container.AddView(f.View);
                         f.OnActivityCreated(null);
                         break;
-                    case ActivityCreated: f.OnStart(); break;
                     case Started: f.OnResume(); break;
                 }
                 f.mState++;
@@ -188,7 +183,6 @@ namespace Android.Support.V4.App
                     case Resumed: f.OnPause(); break;
                     case Started: f.OnStop(); break;
                     case ActivityCreated:
-                        f.OnDestroyView();
                         (f.View?.mParent as ViewGroup)?.RemoveView(f.View);
                         f.View = null;
                         if (f.HasOptionsMenu) mActivity.InvalidateOptionsMenu();

@@ -10,13 +10,7 @@ using AndroidHost;
 
 namespace Android.Util
 {
-    public interface IAttributeSet : IJavaObject
-    {
-        int AttributeCount { get; }
-        string GetAttributeName(int index);
-        string GetAttributeValue(int index);
-        string GetAttributeValue(string namespaceUri, string name);
-    }
+    public interface IAttributeSet : IJavaObject { }
 
     public class AndroidException : Java.Lang.Exception
     {
@@ -47,9 +41,6 @@ namespace Android.Views
 
     [Flags]
     public enum SoftInput { StateHidden = 2, AdjustResize = 16 }
-
-    [Flags]
-
 
     public enum MotionEventActions { Down = 0, Up = 1 }
 
@@ -306,7 +297,6 @@ namespace Android.Views
     {
         void AddView(View view, ViewGroup.LayoutParams @params);
         void RemoveView(View view);
-        void UpdateViewLayout(View view, ViewGroup.LayoutParams @params);
     }
 
     public class WindowManagerLayoutParams : ViewGroup.LayoutParams
@@ -322,6 +312,6 @@ namespace Android.Views.InputMethods
     public class InputMethodManager : Java.Lang.Object
     {
         internal InputMethodManager() { }
-        public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags) { Device.KeyboardShown = false; return true; }
+        public bool HideSoftInputFromWindow(Android.OS.IBinder windowToken, HideSoftInputFlags flags) { return true; }
     }
 }

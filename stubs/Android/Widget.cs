@@ -88,7 +88,7 @@ namespace Android.Widget
             mFormatted = formatted;
             var now = new Java.Lang.String(text);
             foreach (var w in watchers) w.OnTextChanged(now, 0, old.Length(), text.Length);
-            TextChanged?.Invoke(this, new TextChangedEventArgs(text, 0, old.Length(), text.Length));
+            TextChanged?.Invoke(this, new TextChangedEventArgs());
             if (watchers.Length > 0)
             {
                 var editable = new SpannableStringBuilder().Append(text);
@@ -135,7 +135,7 @@ namespace Android.Widget
                 if (mChecked == value) return;
                 mChecked = value;
                 mListener?.OnCheckedChanged(this, value);
-                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(this, value));
+                CheckedChange?.Invoke(this, new CheckedChangeEventArgs(value));
             }
         }
         public virtual void Toggle() { Checked = !Checked; }
@@ -147,8 +147,7 @@ namespace Android.Widget
 
         public class CheckedChangeEventArgs : EventArgs
         {
-            public CheckedChangeEventArgs(CompoundButton buttonView, bool isChecked) { ButtonView = buttonView; IsChecked = isChecked; }
-            public CompoundButton ButtonView { get; }
+            public CheckedChangeEventArgs(bool isChecked) { IsChecked = isChecked; }
             public bool IsChecked { get; }
         }
     }
@@ -232,8 +231,7 @@ namespace Android.Widget
 
         public class ProgressChangedEventArgs : EventArgs
         {
-            public ProgressChangedEventArgs(SeekBar seekBar, int progress, bool fromUser) { SeekBar = seekBar; Progress = progress; FromUser = fromUser; }
-            public SeekBar SeekBar { get; }
+            public ProgressChangedEventArgs(SeekBar seekBar, int progress, bool fromUser) { Progress = progress; FromUser = fromUser; }
             public int Progress { get; }
             public bool FromUser { get; }
         }
@@ -352,7 +350,7 @@ namespace Android.Widget
         public bool PerformItemClick(View view, int position, long id)
         {
             if (OnItemClickListener != null) { OnItemClickListener.OnItemClick(this, view, position, id); return true; }
-            if (ItemClick != null) { ItemClick(this, new ItemClickEventArgs(this, view, position, id)); return true; }
+            if (ItemClick != null) { ItemClick(this, new ItemClickEventArgs(view, position, id)); return true; }
             return false;
         }
 
@@ -369,8 +367,7 @@ namespace Android.Widget
 
         public class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
-            public AdapterView Parent { get; }
+            public ItemClickEventArgs(View view, int position, long id) { View = view; Position = position; Id = id; }
             public View View { get; }
             public int Position { get; }
             public long Id { get; }
@@ -398,7 +395,6 @@ namespace Android.Widget
         public TranscriptMode TranscriptMode { get; set; }
         public bool StackFromBottom { get; set; }
         public void SetOnScrollListener(IOnScrollListener l) { mScrollListener = l; }
-        public event EventHandler<ScrollEventArgs> Scroll;
 
         /// <summary>The device scrolls the list to its end: the listener sees the last rows visible.</summary>
         internal void ScrollToEnd()
@@ -406,7 +402,6 @@ namespace Android.Widget
             int total = Count, visible = Math.Min(total, 10), first = total - visible;
             mScrollListener?.OnScrollStateChanged(this, ScrollState.TouchScroll);
             mScrollListener?.OnScroll(this, first, visible, total);
-            Scroll?.Invoke(this, new ScrollEventArgs(this, first, visible, total));
             mScrollListener?.OnScrollStateChanged(this, ScrollState.Idle);
         }
 
@@ -414,16 +409,6 @@ namespace Android.Widget
         {
             void OnScroll(AbsListView view, int firstVisibleItem, int visibleItemCount, int totalItemCount);
             void OnScrollStateChanged(AbsListView view, [GeneratedEnum] ScrollState scrollState);
-        }
-
-        public class ScrollEventArgs : EventArgs
-        {
-            public ScrollEventArgs(AbsListView view, int firstVisibleItem, int visibleItemCount, int totalItemCount)
-            { View = view; FirstVisibleItem = firstVisibleItem; VisibleItemCount = visibleItemCount; TotalItemCount = totalItemCount; }
-            public AbsListView View { get; }
-            public int FirstVisibleItem { get; }
-            public int VisibleItemCount { get; }
-            public int TotalItemCount { get; }
         }
     }
 
