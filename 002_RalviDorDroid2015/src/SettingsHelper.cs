@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Android.Content;
 using RalviDor.Core;
 
@@ -17,9 +16,9 @@ namespace RalviDor.Droid2015
 		/// <summary>
 		/// Keys of the signed-in user, removed on logout; the device's own keys stay.
 		/// </summary>
-		static readonly string[] UserKeys = { nameof(PhoneNumber), nameof(Password), nameof(Token), nameof(SmsSent), nameof(GuestUser),
-			nameof(PointsAccepted), nameof(PointsPending), nameof(ParticipantId), nameof(ParticipantTypes), nameof(LastSessionTicketTime),
-			nameof(AccountType.Phone), nameof(AccountType.Facebook) };
+		static readonly string[] UserKeys = { "PhoneNumber", "Password", "Token", "SmsSent", "GuestUser",
+			"PointsAccepted", "PointsPending", "ParticipantId", "ParticipantTypes", "LastSessionTicketTime",
+			AccountType.Phone.ToString(), AccountType.Facebook.ToString() };
 
 		readonly ISharedPreferences mPreferences;
 
@@ -28,48 +27,48 @@ namespace RalviDor.Droid2015
 			mPreferences = context.GetSharedPreferences("ralvidor_settings", FileCreationMode.Private);
 		}
 
-		public string PhoneNumber { get => GetString(); set => SetString(value); }
-		public string Password { get => GetString(); set => SetString(value); }
-		public string Token { get => GetString(); set => SetString(value); }
-		public string LastSessionTicketTime { set => RalviDor.Core.Helpers.Settings.LastSessionTicketTime = DateTime.Parse(value); }
+		public string PhoneNumber { get { return GetString("PhoneNumber"); } set { SetString("PhoneNumber", value); } }
+		public string Password { get { return GetString("Password"); } set { SetString("Password", value); } }
+		public string Token { get { return GetString("Token"); } set { SetString("Token", value); } }
+		public string LastSessionTicketTime { set { RalviDor.Core.Helpers.Settings.LastSessionTicketTime = DateTime.Parse(value); } }
 
 		/// <summary>
 		/// The device is registered with the service; kept across logouts.
 		/// </summary>
-		public bool Registered { get => GetBool(); set => SetBool(value); }
-		public bool RegisteredGooglePush { get => GetBool(); set => SetBool(value); }
+		public bool Registered { get { return GetBool("Registered"); } set { SetBool("Registered", value); } }
+		public bool RegisteredGooglePush { get { return GetBool("RegisteredGooglePush"); } set { SetBool("RegisteredGooglePush", value); } }
 		/// <summary>
 		/// A password reset PIN was sent to PhoneNumber.
 		/// </summary>
-		public bool SmsSent { get => GetBool(); set => SetBool(value); }
-		public bool GuestUser { get => mPreferences.GetBoolean(nameof(GuestUser), true); set => SetBool(value); }
+		public bool SmsSent { get { return GetBool("SmsSent"); } set { SetBool("SmsSent", value); } }
+		public bool GuestUser { get { return mPreferences.GetBoolean("GuestUser", true); } set { SetBool("GuestUser", value); } }
 
-		public int PointsAccepted { get => GetInt(); set => SetInt(value); }
-		public int PointsPending { get => GetInt(); set => SetInt(value); }
-		public int PointsTotal => PointsAccepted + PointsPending;
+		public int PointsAccepted { get { return GetInt("PointsAccepted"); } set { SetInt("PointsAccepted", value); } }
+		public int PointsPending { get { return GetInt("PointsPending"); } set { SetInt("PointsPending", value); } }
+		public int PointsTotal { get { return PointsAccepted + PointsPending; } }
 
 		/// <summary>
 		/// Stored only for mobile logistic users, so a participant id marks one.
 		/// </summary>
-		public int ParticipantId { get => GetInt(); set => SetInt(value); }
+		public int ParticipantId { get { return GetInt("ParticipantId"); } set { SetInt("ParticipantId", value); } }
 
 		public List<string> ParticipantTypes
 		{
-			get => (GetString() ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-			set => SetString(value == null ? null : string.Join(",", value));
+			get { return (GetString("ParticipantTypes") ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList(); }
+			set { SetString("ParticipantTypes", value == null ? null : string.Join(",", value)); }
 		}
 
-		public bool IsMobileLogisticUser => ParticipantId != 0;
-		public bool IsRetailerUser => Participant.IsRetailerUser;
-		public bool IsOutsourceUser => Participant.IsOutsourceUser;
-		public bool IsDistributorUser => Participant.IsDistributorUser;
+		public bool IsMobileLogisticUser { get { return ParticipantId != 0; } }
+		public bool IsRetailerUser { get { return Participant.IsRetailerUser; } }
+		public bool IsOutsourceUser { get { return Participant.IsOutsourceUser; } }
+		public bool IsDistributorUser { get { return Participant.IsDistributorUser; } }
 
-		LogInResponse Participant => new LogInResponse { ParticipantTypes = ParticipantTypes };
+		LogInResponse Participant { get { return new LogInResponse { ParticipantTypes = ParticipantTypes }; } }
 
 		public void UpdateAccounts(UserAccounts accounts)
 		{
-			mPreferences.Edit().PutBoolean(nameof(AccountType.Phone), accounts?.PhoneNumber ?? false)
-				.PutBoolean(nameof(AccountType.Facebook), accounts?.Facebook ?? false).Apply();
+			mPreferences.Edit().PutBoolean(AccountType.Phone.ToString(), accounts?.PhoneNumber ?? false)
+				.PutBoolean(AccountType.Facebook.ToString(), accounts?.Facebook ?? false).Apply();
 		}
 
 		public void SetUserLinked(AccountType type)
@@ -105,11 +104,11 @@ namespace RalviDor.Droid2015
 			editor.Apply();
 		}
 
-		string GetString([CallerMemberName] string key = null) => mPreferences.GetString(key, null);
-		void SetString(string value, [CallerMemberName] string key = null) => mPreferences.Edit().PutString(key, value).Apply();
-		bool GetBool([CallerMemberName] string key = null) => mPreferences.GetBoolean(key, false);
-		void SetBool(bool value, [CallerMemberName] string key = null) => mPreferences.Edit().PutBoolean(key, value).Apply();
-		int GetInt([CallerMemberName] string key = null) => mPreferences.GetInt(key, 0);
-		void SetInt(int value, [CallerMemberName] string key = null) => mPreferences.Edit().PutInt(key, value).Apply();
+		string GetString(string key) { return mPreferences.GetString(key, null); }
+		void SetString(string key, string value) { mPreferences.Edit().PutString(key, value).Apply(); }
+		bool GetBool(string key) { return mPreferences.GetBoolean(key, false); }
+		void SetBool(string key, bool value) { mPreferences.Edit().PutBoolean(key, value).Apply(); }
+		int GetInt(string key) { return mPreferences.GetInt(key, 0); }
+		void SetInt(string key, int value) { mPreferences.Edit().PutInt(key, value).Apply(); }
 	}
 }
