@@ -141,7 +141,8 @@ namespace RalviDor.Droid2015
         void OnMessagesReceived(MessagesResponse response)
         {
             mRequesting = false;
-            mLastReceivedId = (response.Messages ?? new List<MessageModel>()).Select(m => m.Id).Append(mLastReceivedId).Max();
+            List<MessageModel> received = response.Messages ?? new List<MessageModel>();
+            mLastReceivedId = received.Select(m => m.Id).Append(mLastReceivedId).Max();
 
             foreach (Channel channel in response.Channels ?? new List<Channel>())
             {
@@ -156,7 +157,7 @@ namespace RalviDor.Droid2015
                 }
             }
 
-            List<MessageModel> newMessages = (response.Messages ?? new List<MessageModel>())
+            List<MessageModel> newMessages = received
                 .Where(m => !mMessages.Any(x => x.Id == m.Id))
                 .ToList();
 
