@@ -31,17 +31,21 @@ namespace RalviDor.Droid2015
 		}
 
 		/// <summary>
-		/// Shows the points the stored system rewards give for the action.
+		/// Shows the points the stored system rewards give for the action. A lookup that fails,
+		/// as it does while a sync replaces the stored rewards, shows no badge.
 		/// </summary>
-		public async void AssignPoints(UserActionType actionType)
+		public void AssignPoints(UserActionType actionType)
 		{
-			int points = await SystemRewardEvent.PointsForEventAsync(actionType, 0, 0);
-			Post(() =>
+			SystemRewardEvent.PointsForEventAsync(actionType, 0, 0).ContinueWith(t =>
 			{
-				if (points > 0)
-					ShowBadge(points);
-				else
-					HideBadge(false);
+				int points = t.Exception == null ? t.Result : 0;
+				Post(() =>
+				{
+					if (points > 0)
+						ShowBadge(points);
+					else
+						HideBadge(false);
+				});
 			});
 		}
 	}
