@@ -152,12 +152,12 @@ namespace RalviDor.Core
 		}
 
 		/// <summary>
-		/// Drops and recreates the table, so every stored row goes, not just matching ones.
+		/// Deletes every stored row; the table stays, so a lookup during a sync finds no rows
+		/// rather than no table.
 		/// </summary>
 		public static async Task DeleteAll()
 		{
-			await DataContext.Instance.DB.DropTableAsync<SystemRewardEvent> ();
-			await DataContext.Instance.DB.CreateTableAsync<SystemRewardEvent> ();
+			await DataContext.Instance.DB.DeleteAllAsync<SystemRewardEvent> ();
 		}
 
 		public static async Task<int> InsertAllAsync(IEnumerable<SystemRewardEvent> events)

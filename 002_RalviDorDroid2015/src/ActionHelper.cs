@@ -12,19 +12,11 @@ namespace RalviDor.Droid2015
 
 		/// <summary>
 		/// Logs the action and adds its reward to the pending points. Without a reward event the
-		/// stored system reward for the action is taken, looked up before the action is logged; a
-		/// lookup that fails while a sync replaces the stored rewards gives no points.
+		/// stored system reward for the action is taken, looked up before the action is logged.
 		/// </summary>
 		public static async void LogWithRewardEvent(Context context, UserAction action, RewardEventModel rewardEvent, bool animated = false)
 		{
-			int points = 0;
-			try
-			{
-				points = rewardEvent != null ? rewardEvent.Points ?? 0 : (await SystemRewardEvent.GetAppropriateEventAsync(action))?.Points ?? 0;
-			}
-			catch (SQLite.SQLiteException)
-			{
-			}
+			int points = rewardEvent != null ? rewardEvent.Points ?? 0 : (await SystemRewardEvent.GetAppropriateEventAsync(action))?.Points ?? 0;
 			UserAction.Log(action);
 			if (points > 0)
 			{

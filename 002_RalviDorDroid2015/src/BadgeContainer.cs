@@ -31,21 +31,17 @@ namespace RalviDor.Droid2015
 		}
 
 		/// <summary>
-		/// Shows the points the stored system rewards give for the action. A lookup that fails,
-		/// as it does while a sync replaces the stored rewards, shows no badge.
+		/// Shows the points the stored system rewards give for the action.
 		/// </summary>
-		public void AssignPoints(UserActionType actionType)
+		public async void AssignPoints(UserActionType actionType)
 		{
-			SystemRewardEvent.PointsForEventAsync(actionType, 0, 0).ContinueWith(t =>
+			int points = await SystemRewardEvent.PointsForEventAsync(actionType, 0, 0);
+			Post(() =>
 			{
-				int points = t.Exception == null ? t.Result : 0;
-				Post(() =>
-				{
-					if (points > 0)
-						ShowBadge(points);
-					else
-						HideBadge(false);
-				});
+				if (points > 0)
+					ShowBadge(points);
+				else
+					HideBadge(false);
 			});
 		}
 	}
