@@ -11,33 +11,6 @@ namespace RalviDor.Tests
     {
         public void Dispose() => Assert.Empty(Device.Crashes);
 
-        /// <summary>
-        /// Signs up a new phone from the Settings tab; the app then asks to log in.
-        /// </summary>
-        static string SignUp(string password = "pass123", string repeat = null, string phone = null)
-        {
-            phone = phone ?? "+47" + Random.Shared.Next(10000000, 99999999);
-            Tap("tab_settings");
-            Tap("signup_btn");
-            Type("Phone", phone);
-            Type("Password", password);
-            Type("PasswordRepeat", repeat ?? password);
-            Type("Name", "Test");
-            Type("Surname", "User");
-            Tap("Register");
-            return phone;
-        }
-
-        static string SignUpAndLogIn()
-        {
-            var phone = SignUp();
-            Press();
-            Type("ask_password", "pass123");
-            Tap("login_button");
-            Assert.True(App.IsLogged);
-            return phone;
-        }
-
         static void FacebookSignIn(string token, string button)
         {
             FacebookDevice.SignedInUserToken = token;
@@ -111,8 +84,7 @@ namespace RalviDor.Tests
             Press();
             Tap("resend_pin");
             Assert.Equal("ResetPasswordActivity", Screen);
-            Device.Back();
-            Device.Wait();
+            Back();
             Tap("resend_pin");
             Assert.Null(Dialog);
             Assert.Equal("ResetPasswordActivity", Screen);
@@ -228,8 +200,7 @@ namespace RalviDor.Tests
             Tap("aboutUsBtn");
             Assert.Equal("AboutUsActivity", Screen);
             Assert.NotEmpty(Text("info_text"));
-            Device.Back();
-            Device.Wait();
+            Back();
             Tap("howItWorksBtn");
             Assert.Equal("HowItWorksActivity", Screen);
             Assert.NotEmpty(Text("info_text"));

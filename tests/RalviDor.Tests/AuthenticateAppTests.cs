@@ -14,32 +14,11 @@ namespace RalviDor.Tests
     {
         const string Water = "4000000000001", Sparkling = "4000000000002";
 
-        /// <summary>
-        /// A fresh user who made the given scans on another phone, logged in on this one.
-        /// </summary>
-        static Session SignedIn(params string[] scans)
-        {
-            var user = new Session();
-            user.SignUp().Wait();
-            foreach (var code in scans)
-                user.Scan(code).Wait();
-            Start();
-            LogIn(user.Phone, user.Password);
-            Tap("tab_ralvidor");
-            return user;
-        }
-
-        static void Back() { Device.Back(); Device.Wait(); }
-
         [Fact]
         public void SerialNumberFromTheHomeTabShowsTheProduct()
         {
             Start();
-            Tap("enterBtn");
-            Device.Item("brandsList", 0);
-            Type("serialNumber", "NP-1001");
-            Tap("authenticateBtn");
-            Assert.Equal("ProductInfoActivity", Screen);
+            OpenProduct(0, "NP-1001");
             Assert.True(Shown("Pure Spring Water 0.5 l"));
             Assert.True(Shown("NP-1001"));
         }

@@ -42,8 +42,7 @@ namespace RalviDor.Tests
         static void OpenChannel(int row)
         {
             Tap("tab_live_chat");
-            Device.Item("live_chat_channels", row);
-            Device.Wait();
+            Row("live_chat_channels", row);
             Tap("live_chat_channels_button");
         }
 
@@ -128,8 +127,7 @@ namespace RalviDor.Tests
                 Thread.Sleep(200);
             Assert.True(int.Parse(SystemUnread()) > unread);
 
-            Device.Item("live_chat_channels", 0);
-            Device.Wait();
+            Row("live_chat_channels", 0);
             Tap("live_chat_channels_button");
             var answer = System.Array.IndexOf(Rows("live_chat_item_text"), "An agent answers");
             Assert.Equal("RalviDor Pty Ltd.", Rows("live_chat_item_author")[answer]);
@@ -140,11 +138,7 @@ namespace RalviDor.Tests
         public void ProductScreenChatButtonOpensTheProductsChannel()
         {
             Start();
-            Tap("enterBtn");
-            Device.Item("brandsList", 1);
-            Type("serialNumber", "AC-77");
-            Tap("authenticateBtn");
-            Assert.Equal("ProductInfoActivity", Screen);
+            OpenProduct(1, "AC-77");
             Tap("supportBtn");
             Assert.Equal("MainActivity", Screen);
             Assert.True(Shown("live_chat_message"));

@@ -39,8 +39,6 @@ namespace RalviDor.Tests
             Tap("tab_ralvidor");
         }
 
-        static void Row(string list, int position) { Device.Item(list, position); Device.Wait(); }
-
         /// <summary>
         /// The scanner stays behind its licence check and decodes nothing: the code goes in where a
         /// decoded one enters the screen (the home tab's HandleScanAsyncResult, the assign screen's
@@ -96,8 +94,7 @@ namespace RalviDor.Tests
             // Logistic mode shows no rating, warranty or chat buttons.
             Assert.False(Shown("ratingButton") || Shown("warranyButton"));
 
-            Device.Back();
-            Device.Wait();
+            Back();
             LookUp("0104999999999999");
             Assert.Contains("not known", Dialog);
             Assert.Equal("MainActivity", Screen);

@@ -68,6 +68,10 @@ namespace RalviDor.Tests
 
         public static void Press(bool positive = true) { Device.Press(positive); Device.Wait(); }
 
+        public static void Back() { Device.Back(); Device.Wait(); }
+
+        public static void Row(string list, int position) { Device.Item(list, position); Device.Wait(); }
+
         public static bool Shown(string id)
         {
             try { return Device.Find(id).Visibility == Android.Views.ViewStates.Visible; }
@@ -84,6 +88,65 @@ namespace RalviDor.Tests
             Type("ask_phone", phone);
             Type("ask_password", password);
             Tap("login_button");
+        }
+
+        /// <summary>
+        /// Signs up a new phone from the Settings tab; the app then asks to log in.
+        /// </summary>
+        public static string SignUp(string password = "pass123", string repeat = null)
+        {
+            var phone = "+47" + Random.Shared.Next(10000000, 99999999);
+            Tap("tab_settings");
+            Tap("signup_btn");
+            Type("Phone", phone);
+            Type("Password", password);
+            Type("PasswordRepeat", repeat ?? password);
+            Type("Name", "Test");
+            Type("Surname", "User");
+            Tap("Register");
+            return phone;
+        }
+
+        /// <summary>
+        /// Signs up a new phone from the Settings tab (the sign-up earns 50 points) and logs in.
+        /// </summary>
+        public static string SignUpAndLogIn()
+        {
+            var phone = SignUp();
+            Press();
+            Type("ask_password", "pass123");
+            Tap("login_button");
+            Assert.True(App.IsLogged);
+            return phone;
+        }
+
+        /// <summary>
+        /// A fresh user who made the given scans on another phone, logged in on this one, on the
+        /// home tab.
+        /// </summary>
+        public static Session SignedIn(params string[] scans)
+        {
+            var user = new Session();
+            user.SignUp().Wait();
+            foreach (var code in scans)
+                user.Scan(code).Wait();
+            Start();
+            LogIn(user.Phone, user.Password);
+            Tap("tab_ralvidor");
+            return user;
+        }
+
+        /// <summary>
+        /// Authenticates a product by its brand (the row in the brand list) and serial number from
+        /// the home tab.
+        /// </summary>
+        public static void OpenProduct(int brand, string serialNumber)
+        {
+            Tap("enterBtn");
+            Row("brandsList", brand);
+            Type("serialNumber", serialNumber);
+            Tap("authenticateBtn");
+            Assert.Equal("ProductInfoActivity", Screen);
         }
     }
 }

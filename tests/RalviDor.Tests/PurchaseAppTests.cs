@@ -10,33 +10,6 @@ namespace RalviDor.Tests
     [Collection("phone")]
     public class PurchaseAppTests
     {
-        /// <summary>
-        /// Starts the app signed in as a fresh user: purchases are kept per user.
-        /// </summary>
-        static string StartAsNewUser()
-        {
-            var session = new Session();
-            session.SignUp().Wait();
-            Start();
-            LogIn(session.Phone, session.Password);
-            return session.Phone;
-        }
-
-        /// <summary>
-        /// Authenticates an Alpen Craft product by its serial number from the home tab.
-        /// </summary>
-        static void OpenProduct(string serialNumber)
-        {
-            Tap("tab_ralvidor");
-            Tap("enterBtn");
-            Row("brandsList", 1);
-            Type("serialNumber", serialNumber);
-            Tap("authenticateBtn");
-            Assert.Equal("ProductInfoActivity", Screen);
-        }
-
-        static void Row(string list, int position) { Device.Item(list, position); Device.Wait(); }
-
         static JObject[] PurchasesOf(string phone)
         {
             lock (TestHost.Store)
@@ -49,8 +22,8 @@ namespace RalviDor.Tests
         [Fact]
         public void RegisterAPurchaseFromTheProductScreen()
         {
-            var phone = StartAsNewUser();
-            OpenProduct("AC-77");
+            var phone = SignedIn().Phone;
+            OpenProduct(1, "AC-77");
             Tap("warranyButton");
             Assert.Equal("PurchaseActivity", Screen);
             Assert.Equal("Chef Knife 20 cm", Text("purchaseProductName"));
@@ -87,8 +60,8 @@ namespace RalviDor.Tests
         [Fact]
         public void LeavingAPurchaseHalfWayAsksFirst()
         {
-            var phone = StartAsNewUser();
-            OpenProduct("AC-77");
+            var phone = SignedIn().Phone;
+            OpenProduct(1, "AC-77");
             Tap("warranyButton");
             Tap("purchaseNextButton");
             Device.Back();
@@ -105,8 +78,8 @@ namespace RalviDor.Tests
         [Fact]
         public void CommonInfoRefusesAFutureDateAndAWrongEmail()
         {
-            StartAsNewUser();
-            OpenProduct("AC-77");
+            SignedIn();
+            OpenProduct(1, "AC-77");
             Tap("warranyButton");
             Type("purchaseDate", DateTime.UtcNow.AddDays(3).ToString("yyyy-MM-dd"));
             Tap("purchaseNextButton");
@@ -129,7 +102,7 @@ namespace RalviDor.Tests
         public void AGuestIsAskedToSignInBeforeAWarranty()
         {
             Start();
-            OpenProduct("AC-77");
+            OpenProduct(1, "AC-77");
             Tap("warranyButton");
             Assert.Contains("Please log in or sign up first.", Dialog);
             Press();
@@ -141,11 +114,10 @@ namespace RalviDor.Tests
         [Fact]
         public void ActivateAWarrantyByCode()
         {
-            var phone = StartAsNewUser();
-            Tap("tab_ralvidor");
+            var phone = SignedIn().Phone;
             Scan("4000000000038");
-            Device.Back();
-            OpenProduct("AC-12");
+            Back();
+            OpenProduct(1, "AC-12");
             Tap("warranyButton");
             Assert.Equal("WarrantyActivationByCodeActivity", Screen);
             Tap("warrantyActivateButton");
@@ -163,8 +135,8 @@ namespace RalviDor.Tests
         [Fact]
         public void EditARejectedPurchaseFromTheListAndResubmit()
         {
-            var phone = StartAsNewUser();
-            OpenProduct("AC-12");
+            var phone = SignedIn().Phone;
+            OpenProduct(1, "AC-12");
             Tap("warranyButton");
             Type("warrantyCode", "AC-99");
             Tap("warrantyActivateButton");
@@ -172,8 +144,7 @@ namespace RalviDor.Tests
             Press();
             Assert.Equal("reject", (string)Assert.Single(PurchasesOf(phone))["purchase_status"]);
 
-            Device.Back();
-            Device.Wait();
+            Back();
             Tap("tab_purchases");
             Row("purchasesList", 0);
             Assert.Equal("PurchaseActivity", Screen);
@@ -199,8 +170,8 @@ namespace RalviDor.Tests
         [Fact]
         public void EnterAndSubmitCustomProductInformation()
         {
-            StartAsNewUser();
-            OpenProduct("AC-12");
+            SignedIn();
+            OpenProduct(1, "AC-12");
             Tap("TakePhoto");
             Assert.Equal("CustomProductInfoPreviewActivity", Screen);
             Assert.Equal("Product Image (+10 points)", Text("title"));

@@ -1,4 +1,3 @@
-using System;
 using AndroidHost;
 using Xunit;
 using static RalviDor.Tests.Phone;
@@ -8,28 +7,6 @@ namespace RalviDor.Tests
     [Collection("phone")]
     public class RewardsAppTests
     {
-        /// <summary>
-        /// Signs up a fresh user from the Settings tab (the sign-up earns 50 points) and logs in.
-        /// </summary>
-        static string SignUp()
-        {
-            var phone = "+47" + Random.Shared.Next(10000000, 99999999);
-            Tap("tab_settings");
-            Tap("signup_btn");
-            Type("Phone", phone);
-            Type("Password", "pass123");
-            Type("PasswordRepeat", "pass123");
-            Type("Name", "Test");
-            Type("Surname", "User");
-            Tap("Register");
-            Press();
-            Type("ask_phone", phone);
-            Type("ask_password", "pass123");
-            Tap("login_button");
-            Assert.True(App.IsLogged);
-            return phone;
-        }
-
         static int Accepted(string phone)
         {
             lock (TestHost.Store)
@@ -50,7 +27,7 @@ namespace RalviDor.Tests
         public void SignedInUserSeesPointsAndTheRedeemList()
         {
             Start();
-            SignUp();
+            SignUpAndLogIn();
             Tap("tab_rewards");
             Assert.Equal("50 POINTS", Text("rewardsTextTotalPoints"));
             Assert.Equal("0 points pending", Text("rewardsTextPendingPoints"));
@@ -66,16 +43,11 @@ namespace RalviDor.Tests
         public void PointsOfAnActionReachTheTabThenTheService()
         {
             Start();
-            var phone = SignUp();
-            Tap("enterBtn");
-            Device.Item("brandsList", 0);
-            Type("serialNumber", "NP-1001");
-            Tap("authenticateBtn");
-            Assert.Equal("ProductInfoActivity", Screen);
+            var phone = SignUpAndLogIn();
+            OpenProduct(0, "NP-1001");
             // The genuine product in a new shop earns 20 points: pending until the log is sent.
             Assert.Equal("70", Text("tab_rewards"));
-            Device.Back();
-            Device.Wait();
+            Back();
             Assert.Equal("Rewards 70", Text("tab_rewards"));
             Assert.Equal(20, App.Settings.PointsPending);
             Tap("tab_rewards");
@@ -89,7 +61,7 @@ namespace RalviDor.Tests
         public void RedeemByEmail()
         {
             Start();
-            var phone = SignUp();
+            var phone = SignUpAndLogIn();
             Tap("tab_rewards");
             Tap("item_title");
             Assert.Equal("RedeemRewardActivity", Screen);
@@ -116,7 +88,7 @@ namespace RalviDor.Tests
         public void RedeemRefusalsAndTheSavedPhone()
         {
             Start();
-            var phone = SignUp();
+            var phone = SignUpAndLogIn();
             Tap("tab_rewards");
             Tap("item_title#1");
             Assert.Contains("You do not have enough points for this reward.", Dialog);

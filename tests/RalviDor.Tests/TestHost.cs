@@ -92,7 +92,7 @@ namespace RalviDor.Tests
         };
         public bool Registered;
         public string Token;
-        public string Phone, Password, FacebookToken;
+        public string Phone, Password;
 
         public Session()
         {
@@ -105,7 +105,7 @@ namespace RalviDor.Tests
         public void Use()
         {
             HttpClientFactory.Get = () => new AitRestClient(Device, Registered,
-                new LogInModel { PhoneNumber = Phone, Password = Password, AccessToken = FacebookToken }, Token,
+                new LogInModel { PhoneNumber = Phone, Password = Password }, Token,
                 r => Registered = true, r => Token = r.Token,
                 new AitProxyDelegates { GetLastErrorDate = url => null, SetLastErrorDate = (url, date) => { } });
         }
@@ -113,13 +113,12 @@ namespace RalviDor.Tests
         /// <summary>
         /// Logs in as the log-in screen does and keeps the credentials and ticket.
         /// </summary>
-        public async Task<LogInResponse> LogIn(string phone, string password, string facebookToken = null)
+        public async Task<LogInResponse> LogIn(string phone, string password)
         {
-            var response = await new LogInModel { PhoneNumber = phone, Password = password, AccessToken = facebookToken }.LogInAsync();
+            var response = await new LogInModel { PhoneNumber = phone, Password = password }.LogInAsync();
             Assert.True(response.IsSuccess, response.Reason);
             Phone = phone;
             Password = password;
-            FacebookToken = facebookToken;
             Token = response.Token;
             return response;
         }
