@@ -300,7 +300,7 @@ namespace RalviDor.Server
                 var scan = new JObject
                 {
                     ["id"] = s.NextId(), ["barcode"] = c.Q("code") ?? c.Q("sn"), ["code"] = code, ["ts"] = Now, ["channel"] = product["channel_id"],
-                    ["is_answered"] = false, ["owner"] = c.Owner, ["device"] = c.DeviceId, ["lat"] = c.QL("lat"), ["lng"] = c.QL("lng")
+                    ["is_answered"] = false, ["owner"] = c.Owner, ["device"] = c.DeviceId
                 };
                 answer["scanid"] = scan["id"];
                 answer["ts"] = scan["ts"];
@@ -313,7 +313,6 @@ namespace RalviDor.Server
             {
                 var scan = Scan(s, c, (long?)c.Body["scanid"] ?? 0);
                 scan["is_answered"] = true;
-                scan["answer"] = c.Body["answer"];
                 return new JObject();
             });
 
@@ -321,7 +320,6 @@ namespace RalviDor.Server
             {
                 var scan = Scan(s, c, long.TryParse(c.B("scan_id"), out var id) ? id : 0);
                 var shop = s.Find("shops", "id", c.B("location_id")) ?? throw new Fail(null, "Unknown location", 404);
-                scan["location_id"] = shop["id"];
                 return new JObject { ["new_status"] = (bool?)shop["authorized"] == true ? (string)s.Product((string)scan["code"])["status"] : "unknown_authenticity" };
             });
 
@@ -507,7 +505,7 @@ namespace RalviDor.Server
             app.On(s, Get, "/purchase", Need.User, c =>
             {
                 var mine = s.Purchases.Where(p => (string)p["owner"] == c.Owner && (int)p["id"] > c.QL("ts_id")).OrderBy(p => (int)p["id"]).ToList();
-                var page = mine.Take(10).Select(p => { var o = (JObject)p.DeepClone(); o.Remove("owner"); return o; }).ToList();
+                var page = mine.Take(10).Select(p => Without(p, "owner")).ToList();
                 return new JObject { ["purchases"] = new JArray(page), ["next_ts_id"] = page.LastOrDefault()?["id"], ["next_package_ready"] = mine.Count > page.Count };
             });
 
@@ -556,8 +554,7 @@ namespace RalviDor.Server
 
             app.On(s, Get, "/reward/events", Need.Device, c => new JObject
             {
-                ["events"] = new JArray(s.List("reward_events").Where(e => e["countries"] == null || e["countries"].Values<string>().Contains(c.Q("country_iso")?.TrimStart('0')))
-                    .Select(e => { var o = (JObject)e.DeepClone(); o.Remove("countries"); return o; }))
+                ["events"] = new JArray(s.List("reward_events").Where(e => InCountry(e, c.Q("country_iso"))).Select(e => Without(e, "countries")))
             });
 
             app.On(s, Get, "/reward/redeem", Need.Device, c => new JObject
@@ -590,8 +587,7 @@ namespace RalviDor.Server
                 {
                     var at = DateTime.TryParse((string)action["ts"], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal, out var t) ? t : DateTime.UtcNow;
                     int lat = (int?)action["lat"] ?? 0, lng = (int?)action["lng"] ?? 0;
-                    foreach (var e in s.List("reward_events").Where(e => (string)e["action"] == (string)action["action"]
-                        && (e["countries"] == null || e["countries"].Values<string>().Contains(c.B("country_iso")?.TrimStart('0')))))
+                    foreach (var e in s.List("reward_events").Where(e => (string)e["action"] == (string)action["action"] && InCountry(e, c.B("country_iso"))))
                     {
                         var id = (int)e["id"];
                         var last = wallet.Awards.Where(a => a.EventId == id).ToList();
@@ -606,6 +602,11 @@ namespace RalviDor.Server
                 return Points(s, c);
             });
         }
+
+        /// <summary>
+        /// A reward event that names no countries holds in every one.
+        /// </summary>
+        static bool InCountry(JObject e, string iso) => e["countries"] == null || e["countries"].Values<string>().Contains(iso?.TrimStart('0'));
 
         static bool Earns(string period, DateTime last, bool earned, DateTime at)
         {
@@ -630,7 +631,6 @@ namespace RalviDor.Server
             app.On(s, Put, "/device/chat", Need.Device, c =>
             {
                 channel(c.B("channel_id"));
-                s.ChatStatus[c.Owner + "/" + c.B("channel_id")] = (int?)c.Body["action"] ?? 0;
                 return new JObject();
             });
 
@@ -653,7 +653,7 @@ namespace RalviDor.Server
             {
                 var mine = s.Messages.Where(m => (string)m["owner"] == c.Owner && (int)m["id"] > c.QL("message_id")).ToList();
                 var answer = channels();
-                answer["messages"] = new JArray(mine.Take(50).Select(m => { var o = (JObject)m.DeepClone(); o.Remove("owner"); return o; }));
+                answer["messages"] = new JArray(mine.Take(50).Select(m => Without(m, "owner")));
                 answer["next_package_ready"] = mine.Count > 50;
                 return answer;
             });
@@ -694,7 +694,7 @@ namespace RalviDor.Server
             app.On(s, Get, "/logistic/location", Need.Logistic, c => new JObject
             {
                 ["locations"] = new JArray(s.List("logistic_locations").Where(l => ((bool?)l["rma"] == true) == (c.Q("rma") == "true"))
-                    .Select(l => { var o = (JObject)l.DeepClone(); o.Remove("rma"); return o; }))
+                    .Select(l => Without(l, "rma")))
             });
 
             app.On(s, Post, "/logistic/assign", Need.Logistic, c =>
@@ -715,6 +715,16 @@ namespace RalviDor.Server
                 }
                 return new JObject { ["result"] = result };
             });
+        }
+
+        /// <summary>
+        /// A copy of a stored item for an answer, without the field the store keeps for itself.
+        /// </summary>
+        static JObject Without(JObject item, string field)
+        {
+            var copy = (JObject)item.DeepClone();
+            copy.Remove(field);
+            return copy;
         }
 
         static JArray Assigned(Store s, string code) => new JArray(s.Assignments.TryGetValue(code, out var list) ? list : new List<JObject>());

@@ -50,7 +50,6 @@ namespace RalviDor.Server
         public readonly Dictionary<string, Dictionary<string, float>> Ratings = new Dictionary<string, Dictionary<string, float>>();
         public readonly Dictionary<string, List<JObject>> Assignments = new Dictionary<string, List<JObject>>();
         public readonly Dictionary<string, List<byte>> Uploads = new Dictionary<string, List<byte>>();
-        public readonly Dictionary<string, int> ChatStatus = new Dictionary<string, int>();
         public readonly HashSet<string> UsedAmbassadorCodes = new HashSet<string>();
         int mNextId = 1000;
 
@@ -86,13 +85,14 @@ namespace RalviDor.Server
         /// </summary>
         public User CheckTicket(string ticket)
         {
-            if (!Tickets.TryGetValue(ticket, out var t) || !Users.Any(u => u.Id == t.UserId))
+            var user = Tickets.TryGetValue(ticket, out var t) ? Users.FirstOrDefault(u => u.Id == t.UserId) : null;
+            if (user == null)
                 throw new Fail(null, "The ticket is not valid", 401);
             if (t.Revoked)
                 throw new Fail("session_revoked", "The session was closed after a password change", 401);
             if (t.Issued.AddHours(RalviDor.Core.AppConfig.SessionKeyLifetime) < DateTime.UtcNow)
                 throw new Fail("expire_session", "The session has expired", 401);
-            return Users.First(u => u.Id == t.UserId);
+            return user;
         }
 
         public JObject LogIn(User user)
