@@ -4,7 +4,8 @@ using Android.Widget;
 namespace RalviDor.Droid2015
 {
     /// <summary>
-    /// The app's list adapter over items of T; rows are reached through Get.
+    /// The app's list adapter over items of T: UpdateListItems replaces them, rows are reached
+    /// through Get.
     /// </summary>
     public abstract class AitAdapter<T> : BaseAdapter
     {
@@ -28,6 +29,17 @@ namespace RalviDor.Droid2015
         public T Get(int position)
         {
             return mItems[position];
+        }
+
+        public IEnumerable<T> GetAll()
+        {
+            return mItems;
+        }
+
+        public void UpdateListItems(IEnumerable<T> items)
+        {
+            mItems = new List<T>(items);
+            NotifyDataSetChanged();
         }
     }
 }

@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Android.Views;
 using Android.Widget;
 
@@ -29,12 +28,6 @@ namespace RalviDor.Droid2015
             ViewHolder.Get<TextView>(layout, Resource.Id.live_chat_item_date).Text = message.Date;
 
             return layout;
-        }
-
-        public void UpdateListItems(IEnumerable<MessageModel> messages)
-        {
-            mItems = new List<MessageModel>(messages);
-            NotifyDataSetChanged();
         }
     }
 }

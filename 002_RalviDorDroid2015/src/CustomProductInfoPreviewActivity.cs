@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Android.App;
 using Android.Content;
@@ -66,7 +65,7 @@ namespace RalviDor.Droid2015
                 if (schema.Empty)
                     Alert(Resource.String.take_photo_button, Resource.String.custom_info_empty, (s, e) => Finish());
                 else
-                    Labels.Update(schema.Labels);
+                    Labels.UpdateListItems(schema.Labels);
             });
         }
 
@@ -133,7 +132,7 @@ namespace RalviDor.Droid2015
         private void Submit(object sender, EventArgs e)
         {
             KeepText();
-            var filled = Labels.All.Where(l => !string.IsNullOrWhiteSpace(l.Content)).ToList();
+            var filled = Labels.GetAll().Where(l => !string.IsNullOrWhiteSpace(l.Content)).ToList();
             if (!filled.Any())
             {
                 Alert(Resource.String.take_photo_button, ValidationError.EmptyRequiredFields.GetLocalizableErrorMessage());
@@ -157,17 +156,6 @@ namespace RalviDor.Droid2015
             public static bool IsImage(ProductInfoSchemaItem label)
             {
                 return label.TypeCode == ProductInfoType.Image || label.TypeCode == ProductInfoType.StandaloneImage || label.TypeCode == ProductInfoType.CarouselImage;
-            }
-
-            public List<ProductInfoSchemaItem> All
-            {
-                get { return mItems; }
-            }
-
-            public void Update(List<ProductInfoSchemaItem> labels)
-            {
-                mItems = labels;
-                NotifyDataSetChanged();
             }
 
             public override View GetView(int position, View convertView, ViewGroup parent)

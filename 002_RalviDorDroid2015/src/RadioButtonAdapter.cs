@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Android.Widget;
 
 namespace RalviDor.Droid2015
@@ -13,17 +12,6 @@ namespace RalviDor.Droid2015
         /// -1 while nothing is checked.
         /// </summary>
         public int CheckedPosition { get; set; } = -1;
-
-        public IEnumerable<T> GetAll()
-        {
-            return mItems;
-        }
-
-        public void UpdateListItems(IEnumerable<T> items)
-        {
-            mItems = new List<T>(items);
-            NotifyDataSetChanged();
-        }
 
         public void OnCheckedChanged(CompoundButton buttonView, bool isChecked)
         {

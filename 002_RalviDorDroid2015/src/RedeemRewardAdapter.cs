@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using Android.Views;
 using Android.Widget;
 using Koush;
@@ -36,12 +35,6 @@ namespace RalviDor.Droid2015
             layout.SetOnClickListener(this);
 
             return layout;
-        }
-
-        public void UpdateListItems(List<RedeemRewardModel> items)
-        {
-            mItems = items;
-            NotifyDataSetChanged();
         }
 
         public void OnClick(View v)
