@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using Android.Content;
 using Android.OS;
 using Android.Support.V4.View;
@@ -16,7 +15,6 @@ namespace RalviDor.Droid2015
 	{
 		static readonly int[] TabIds = { Resource.Id.tab_purchases, Resource.Id.tab_live_chat, Resource.Id.tab_ralvidor, Resource.Id.tab_rewards, Resource.Id.tab_settings };
 
-		readonly List<(TextView View, int Icon, int LitIcon)> mTabs = new List<(TextView, int, int)>();
 		ViewPager mViewPager;
 
 		public TabBar(Context context, IAttributeSet attrs) : base(context, attrs)
@@ -24,7 +22,8 @@ namespace RalviDor.Droid2015
 		}
 
 		/// <summary>
-		/// The second id is the tab's title, or the icon of the selected tab when it is a drawable.
+		/// The second id is the tab's title when it names a string; the product screen, whose bar
+		/// selects no tab, passes its tabs' lit icons there.
 		/// </summary>
 		public void AddTab(PageType page, int iconId, int titleOrLitIconId)
 		{
@@ -40,8 +39,7 @@ namespace RalviDor.Droid2015
 
 		T Add<T>(T tab, PageType page, int iconId, int titleOrLitIconId) where T : TextView
 		{
-			bool titled = Resources.GetResourceTypeName(titleOrLitIconId) == "string";
-			if (titled)
+			if (Resources.GetResourceTypeName(titleOrLitIconId) == "string")
 			{
 				tab.SetText(titleOrLitIconId);
 			}
@@ -50,7 +48,6 @@ namespace RalviDor.Droid2015
 			tab.SetCompoundDrawablesWithIntrinsicBounds(0, iconId, 0, 0);
 			tab.Click += (sender, e) => OpenPage(page);
 			AddView(tab, new LayoutParams(0, ViewGroup.LayoutParams.WrapContent, 1));
-			mTabs.Add((tab, iconId, titled ? 0 : titleOrLitIconId));
 			return tab;
 		}
 
@@ -75,14 +72,9 @@ namespace RalviDor.Droid2015
 
 		void SelectTab(int position)
 		{
-			for (int i = 0; i < mTabs.Count; i++)
+			for (int i = 0; i < ChildCount; i++)
 			{
-				var tab = mTabs[i];
-				tab.View.Selected = i == position;
-				if (tab.LitIcon != 0)
-				{
-					tab.View.SetCompoundDrawablesWithIntrinsicBounds(0, i == position ? tab.LitIcon : tab.Icon, 0, 0);
-				}
+				GetChildAt(i).Selected = i == position;
 			}
 		}
 	}
