@@ -33,7 +33,7 @@ namespace RalviDor.Droid2015
 			RunOnUiThread(() =>
 			{
 				HideProgressDialog();
-				FindViewById<ListView>(Resource.Id.brands_list).Adapter = new ArrayAdapter<string>(this, Resource.Layout.we_work_with_item, names);
+				FindViewById<ListView>(Resource.Id.brands_list).Adapter = new ArrayAdapter<string>(this, Resource.Layout.item_brand, names);
 			});
 		}
 	}
