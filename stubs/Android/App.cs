@@ -62,7 +62,6 @@ namespace Android.App
         internal bool mMenuPosted;
         internal readonly List<(int Code, Result Result, Intent Data)> mPendingResults = new List<(int, Result, Intent)>();
         internal readonly DecorView mDecor;
-        string mTitle;
 
         public Activity() { mDecor = new DecorView(this); }
 
@@ -71,7 +70,6 @@ namespace Android.App
         public MenuInflater MenuInflater { get { return new MenuInflater(this); } }
         public LayoutInflater LayoutInflater { get { return LayoutInflater.From(this); } }
         public View CurrentFocus { get { return mDecor.FindFocus(); } }
-        public string Title { get { return mTitle; } set { mTitle = value; } }
 
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnResume() { }
@@ -181,7 +179,7 @@ namespace Android.App
     public class ProgressDialog : Dialog
     {
         public ProgressDialog(Context context) : base(context) { }
-        public override string Describe() { return "progress" + (string.IsNullOrEmpty(mMessage) ? "" : ": " + mMessage); }
+        public override string Describe() { return "progress"; }
     }
 }
 
@@ -196,7 +194,7 @@ namespace Android
 
         public sealed partial class String
         {
-            public const int Ok = 17039370, Cancel = 17039360;
+            public const int Ok = 17039370;
         }
     }
 }

@@ -64,9 +64,8 @@ namespace Android.Content
 
     public sealed class ComponentName : Java.Lang.Object
     {
-        public ComponentName(Context context, Type type) { PackageName = Device.PackageName; ClassName = type.FullName; Type = type; }
+        public ComponentName(Context context, Type type) { ClassName = type.FullName; Type = type; }
         internal Type Type { get; }
-        public string PackageName { get; }
         public string ClassName { get; }
         public override string ToString() { return ClassName; }
     }
@@ -117,7 +116,7 @@ namespace Android.Content
         public bool HasExtra(string name) { return mExtras != null && mExtras.ContainsKey(name); }
         public void RemoveExtra(string name) { mExtras?.Remove(name); }
         T Get<T>(string name, T defaultValue) { return mExtras == null ? defaultValue : mExtras.Typed(name, defaultValue); }
-        public string GetStringExtra(string name) { var v = mExtras?.Value(name); return v is Java.Lang.ICharSequence cs ? cs.ToString() : v as string; }
+        public string GetStringExtra(string name) { return Get<string>(name, null); }
         public int GetIntExtra(string name, int defaultValue) { return Get(name, defaultValue); }
         public long GetLongExtra(string name, long defaultValue) { return Get(name, defaultValue); }
         public bool GetBooleanExtra(string name, bool defaultValue) { return Get(name, defaultValue); }
@@ -138,8 +137,7 @@ namespace Android.Content
 
         static string Show(object value)
         {
-            if (value is string[] a) return "[" + string.Join(", ", a) + "]";
-            if (value is System.Collections.IEnumerable e && !(value is string) && !(value is Java.Lang.ICharSequence))
+            if (value is System.Collections.IEnumerable e && !(value is string))
                 return "[" + string.Join(", ", e.Cast<object>()) + "]";
             return value?.ToString() ?? "null";
         }
@@ -148,7 +146,6 @@ namespace Android.Content
     public class IntentFilter : Java.Lang.Object
     {
         readonly List<string> mActions = new List<string>();
-        public IntentFilter() { }
         public IntentFilter(string action) { AddAction(action); }
         public void AddAction(string action) { mActions.Add(action); }
         public bool HasAction(string action) { return mActions.Contains(action); }
@@ -164,7 +161,6 @@ namespace Android.Content
     public interface IServiceConnection : IJavaObject
     {
         void OnServiceConnected(ComponentName name, IBinder service);
-        void OnServiceDisconnected(ComponentName name);
     }
 
     public interface IDialogInterface : IJavaObject
@@ -343,8 +339,8 @@ namespace Android.Content.Res
         public string GetString(int id) { return ResourceTable.AndroidString(id) ?? Value<string>(id, "string"); }
         public string[] GetStringArray(int id) { return Value<string[]>(id, "array"); }
         public Java.Lang.ICharSequence[] GetTextArrayFormatted(int id) { return GetStringArray(id).Select(s => (Java.Lang.ICharSequence)new Java.Lang.String(s)).ToArray(); }
-        public Android.Graphics.Color GetColor(int id) { return new Android.Graphics.Color(ResourceTable.ColorValue(id)); }
-        public float GetDimension(int id) { return ResourceTable.DimenValue(id); }
+        public Android.Graphics.Color GetColor(int id) { return Android.Graphics.Color.ParseColor(Value<string>(id, "color")); }
+        public float GetDimension(int id) { return ResourceTable.ParseDimen(Value<string>(id, "dimen")); }
         public int GetDimensionPixelSize(int id) { return (int)Math.Round(GetDimension(id)); }
         public string GetResourceTypeName(int id) { return ResourceTable.KindOf(id) ?? throw new NotFoundException("Resource ID #0x" + id.ToString("x")); }
 

@@ -126,5 +126,6 @@ namespace Android.Graphics
 
 namespace Android.Graphics.Drawables
 {
-    public abstract class Drawable : Java.Lang.Object { }
+    /// <summary>The namespace the app imports; none of its types is called.</summary>
+    static class Namespace { }
 }

@@ -254,10 +254,9 @@ namespace AndroidHost
                 BuildMenu(a);
                 bool home = id == "home" || id == "up";
                 var item = home ? new Android.Views.MenuItem { mId = Android.Resource.Id.Home }
-                    : a.mOptionsMenu?.mItems.FirstOrDefault(i => i.mVisible && Named(i, id));
+                    : a.mOptionsMenu?.mItems.FirstOrDefault(i => Named(i, id));
                 if (item != null)
                 {
-                    if (!item.mEnabled) throw new DeviceException(id + " is disabled");
                     if (!a.OnOptionsItemSelected(item)) a.FragmentItemSelected(item);
                     return;
                 }
@@ -298,11 +297,11 @@ namespace AndroidHost
                 if (a == null) return "(the app is closed)";
                 BuildMenu(a);
                 var sb = new StringBuilder();
-                string title = (a as AppCompatActivity)?.SupportActionBar.Title ?? a.Title ?? a.GetType().GetCustomAttribute<ActivityAttribute>()?.Label;
+                string title = (a as AppCompatActivity)?.SupportActionBar.Title ?? a.GetType().GetCustomAttribute<ActivityAttribute>()?.Label;
                 sb.Append("activity: ").Append(a.GetType().Name);
                 if (title != null) sb.Append("  title: ").Append(Quote(title));
                 sb.AppendLine();
-                var items = a.mOptionsMenu?.mItems.Where(i => i.mVisible).ToList();
+                var items = a.mOptionsMenu?.mItems;
                 if (items != null && items.Count > 0)
                     sb.Append("menu: ").AppendLine(string.Join(", ", items.Select(i => (i.mIdName ?? ResourceTable.NameOf(i.mId) ?? i.mId.ToString()) + " " + Quote(i.mTitle))));
                 Tree(sb, a.mDecor, 0);

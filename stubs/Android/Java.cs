@@ -1,14 +1,12 @@
 // Stands in for Xamarin.Android's Java bindings (Java.Lang, Java.IO, Java.Util, Java.Interop) and Android.Runtime.
 using System;
-using System.Collections;
-using System.Collections.Generic;
 using System.IO;
 using Android.Runtime;
 
 namespace Android.Runtime
 {
     public enum JniHandleOwnership { DoNotTransfer = 0 }
-    public interface IJavaObject : IDisposable { IntPtr Handle { get; } }
+    public interface IJavaObject : IDisposable { }
     [AttributeUsage(AttributeTargets.All)] public class GeneratedEnumAttribute : Attribute { }
 
     public static class Extensions
@@ -27,18 +25,13 @@ namespace Java.Lang
     public class Object : IJavaObject
     {
         public Object() { }
-        public Object(IntPtr handle, JniHandleOwnership transfer) { Handle = handle; }
-        public IntPtr Handle { get; protected set; }
+        public Object(IntPtr handle, JniHandleOwnership transfer) { }
         public void Dispose() { Dispose(true); }
         protected virtual void Dispose(bool disposing) { }
         public static implicit operator Object(string value) { return value == null ? null : new String(value); }
         public static explicit operator string(Object value) { return value?.ToString(); }
         public static implicit operator Object(int value) { return new Boxed(value); }
-        public static implicit operator Object(long value) { return new Boxed(value); }
-        public static implicit operator Object(bool value) { return new Boxed(value); }
         public static explicit operator int(Object value) { return (int)((Boxed)value).Value; }
-        public static explicit operator long(Object value) { return (long)((Boxed)value).Value; }
-        public static explicit operator bool(Object value) { return (bool)((Boxed)value).Value; }
     }
 
     class Boxed : Object
@@ -50,11 +43,9 @@ namespace Java.Lang
         public override int GetHashCode() { return Value.GetHashCode(); }
     }
 
-    public interface ICharSequence : IJavaObject, IEnumerable<char>
+    public interface ICharSequence : IJavaObject
     {
-        char CharAt(int index);
         int Length();
-        ICharSequence SubSequenceFormatted(int start, int end);
         string ToString();
     }
 
@@ -62,14 +53,10 @@ namespace Java.Lang
     {
         readonly string mValue;
         public String(string value) { mValue = value ?? string.Empty; }
-        public char CharAt(int index) { return mValue[index]; }
         public int Length() { return mValue.Length; }
-        public ICharSequence SubSequenceFormatted(int start, int end) { return new String(mValue.Substring(start, end - start)); }
         public override string ToString() { return mValue; }
         public override bool Equals(object obj) { return obj is String s && s.mValue == mValue; }
         public override int GetHashCode() { return mValue.GetHashCode(); }
-        public IEnumerator<char> GetEnumerator() { return mValue.GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }
 
     public class Throwable : System.Exception
@@ -117,19 +104,14 @@ namespace Java.Util
 
 namespace Java.Interop
 {
-    [AttributeUsage(AttributeTargets.Method)]
-    public class ExportAttribute : Attribute
-    {
-        public ExportAttribute() { }
-        public ExportAttribute(string name) { }
-    }
+    /// <summary>The namespace the app imports; none of its types is called.</summary>
+    static class Namespace { }
 }
 
 namespace Java.IO
 {
     public class IOException : Java.Lang.Exception
     {
-        public IOException() { }
         public IOException(string message) : base(message) { }
     }
 

@@ -11,14 +11,13 @@ using Java.Lang;
 
 namespace Android.Telephony
 {
-    public enum SimState { Absent = 1, Ready = 5 }
+    public enum SimState { Ready = 5 }
 
     public class TelephonyManager : Java.Lang.Object
     {
-        public static SimState DeviceSimState { get; set; } = SimState.Ready;
         public static string DeviceSimCountryIso { get; set; } = "us";
         public static string DeviceNetworkCountryIso { get; set; } = "us";
-        public virtual SimState SimState { get { return DeviceSimState; } }
+        public virtual SimState SimState { get { return SimState.Ready; } }
         public virtual string SimCountryIso { get { return DeviceSimCountryIso; } }
         public virtual string NetworkCountryIso { get { return DeviceNetworkCountryIso; } }
     }
@@ -88,21 +87,17 @@ namespace Android.Locations
     public interface ILocationListener : IJavaObject
     {
         void OnLocationChanged(Location location);
-        void OnProviderDisabled(string provider);
-        void OnProviderEnabled(string provider);
-        void OnStatusChanged(string provider, [GeneratedEnum] Availability status, Bundle extras);
     }
 
     public class LocationManager : Java.Lang.Object
     {
-        public const string GpsProvider = "gps", NetworkProvider = "network", PassiveProvider = "passive";
-        public static bool DeviceLocationEnabled { get; set; } = true;
+        public const string GpsProvider = "gps", NetworkProvider = "network";
         public static Location DeviceLastKnownLocation { get; set; } = new Location(GpsProvider)
         {
             Latitude = 40.7128, Longitude = -74.006, Accuracy = 20, Time = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds()
         };
-        public virtual bool IsProviderEnabled(string provider) { return DeviceLocationEnabled; }
-        public virtual Location GetLastKnownLocation(string provider) { return DeviceLocationEnabled ? DeviceLastKnownLocation : null; }
+        public virtual bool IsProviderEnabled(string provider) { return true; }
+        public virtual Location GetLastKnownLocation(string provider) { return DeviceLastKnownLocation; }
 
         /// <summary>The device's location reaches the listener on the looper's thread (when there is one to report).</summary>
         public virtual void RequestSingleUpdate(string provider, ILocationListener listener, Looper looper)
@@ -117,10 +112,7 @@ namespace Android.Media
 {
     public class MediaPlayer : Java.Lang.Object
     {
-        public class ErrorEventArgs : EventArgs
-        {
-            public bool Handled { get; set; }
-        }
+        public class ErrorEventArgs : EventArgs { }
     }
 }
 

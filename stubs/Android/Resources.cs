@@ -117,7 +117,7 @@ namespace AndroidHost
 
         internal static string AndroidString(int id)
         {
-            return id == Android.Resource.String.Ok ? "OK" : id == Android.Resource.String.Cancel ? "Cancel" : null;
+            return id == Android.Resource.String.Ok ? "OK" : null;
         }
 
         internal static string NameOf(int id) { lock (sLock) { Load(); return sById.TryGetValue(id, out var e) ? e.Name : null; } }
@@ -178,17 +178,6 @@ namespace AndroidHost
             var path = Path.Combine(Device.AppFolder, "Resources", kind, name + ".xml");
             if (!File.Exists(path)) throw new Android.Content.Res.Resources.NotFoundException("File res/" + kind + "/" + name + ".xml from xml type " + kind + " resource ID #0x" + id.ToString("x"));
             return XDocument.Load(path, LoadOptions.SetLineInfo);
-        }
-
-        internal static int ColorValue(int id) { return ParseColor(Value(id, "color") as string ?? throw new Android.Content.Res.Resources.NotFoundException("Resource ID #0x" + id.ToString("x"))); }
-        internal static float DimenValue(int id) { return ParseDimen(Value(id, "dimen") as string ?? throw new Android.Content.Res.Resources.NotFoundException("Resource ID #0x" + id.ToString("x"))); }
-
-        internal static int ParseColor(string s)
-        {
-            s = s.Trim().TrimStart('#');
-            if (s.Length <= 4) s = string.Concat(s.Select(c => new string(c, 2)));
-            uint v = Convert.ToUInt32(s, 16);
-            return unchecked((int)(s.Length == 6 ? v | 0xff000000 : v));
         }
 
         internal static float ParseDimen(string s)

@@ -32,8 +32,8 @@ namespace MWBarcodeScanner
         public string code;
     }
 
-    public interface IScanSuccessCallback { void barcodeDetected(MWResult result); }
-    public interface DecodeCallback { void decode(byte[] data, int width, int height); }
+    public interface IScanSuccessCallback { }
+    public interface DecodeCallback { }
 
     public class ScannerBase
     {

@@ -27,7 +27,6 @@ namespace Stickylistheaders
 {
     public class StickyListHeadersListView : ListView
     {
-        public StickyListHeadersListView(Context context) : base(context) { }
         public StickyListHeadersListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public IOnHeaderListClickListener OnHeaderListClickListener { get; set; }
@@ -50,7 +49,7 @@ namespace Stickylistheaders
                 int position = i;
                 var header = adapter.GetHeaderView(i, null, this);
                 header.Click += (s, e) => OnHeaderListClickListener?.OnHeaderClick(this, (View)s, position, id, false);
-                var wrapper = new LinearLayout(Context) { Orientation = Orientation.Vertical };
+                var wrapper = new LinearLayout(Context);
                 wrapper.AddView(header);
                 wrapper.AddView(rows[i]);
                 AddView(wrapper);

@@ -310,7 +310,6 @@ namespace Android.Support.V4.View
         Java.Lang.Object mPage;
         bool mPosted, mCheckPositions;
 
-        public ViewPager(Context context) : base(context) { }
         public ViewPager(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public PagerAdapter Adapter
@@ -395,12 +394,11 @@ namespace Android.Support.V7.App
         internal ActionBar(Activity activity, Android.Support.V7.Widget.Toolbar toolbar) { mActivity = activity; mToolbar = toolbar; }
         public string Title
         {
-            get { return mToolbar != null ? mToolbar.Title : mTitle ?? mActivity.Title; }
+            get { return mToolbar != null ? mToolbar.Title : mTitle; }
             set { if (mToolbar != null) mToolbar.Title = value; else mTitle = value; }
         }
         public void SetTitle(int resId) { Title = mActivity.GetString(resId); }
-        internal bool HomeAsUp { get; private set; }
-        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) { HomeAsUp = showHomeAsUp; }
+        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) { }
     }
 
     public class AlertDialog : Dialog
@@ -439,19 +437,16 @@ namespace Android.Support.V7.Widget
 
     public class AppCompatTextView : TextView
     {
-        public AppCompatTextView(Context context) : base(context) { }
         public AppCompatTextView(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class AppCompatButton : Button
     {
-        public AppCompatButton(Context context) : base(context) { }
         public AppCompatButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class AppCompatEditText : EditText
     {
-        public AppCompatEditText(Context context) : base(context) { }
         public AppCompatEditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 }
@@ -463,7 +458,6 @@ namespace Android.Support.Design.Widget
     {
         string mHint;
 
-        public TextInputLayout(Context context) : base(context) { }
         public TextInputLayout(Context context, IAttributeSet attrs) : base(context, attrs) { mHint = ResourceTable.Resolve((attrs as XmlAttributeSet)?.Get("hint")); }
 
         public EditText EditText { get; private set; }

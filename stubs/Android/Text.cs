@@ -1,7 +1,6 @@
 // Stands in for Android.Text, Android.Text.Style, .Method, .Format and .Util of Xamarin.Android:
 // styled text keeps its characters and spans (nothing is drawn).
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
@@ -36,12 +35,8 @@ namespace Android.Text
         /// <summary>The spans in the order set: what, start, end (the device reads them to tap a link).</summary>
         public readonly List<(Java.Lang.Object What, int Start, int End)> Spans = new List<(Java.Lang.Object, int, int)>();
         protected SpannedText(string text) { mText = new StringBuilder(text ?? string.Empty); }
-        public char CharAt(int index) { return mText[index]; }
         public int Length() { return mText.Length; }
-        public ICharSequence SubSequenceFormatted(int start, int end) { return new Java.Lang.String(mText.ToString(start, end - start)); }
         public override string ToString() { return mText.ToString(); }
-        public IEnumerator<char> GetEnumerator() { return ToString().GetEnumerator(); }
-        IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
         public void SetSpan(Java.Lang.Object what, int start, int end, SpanTypes flags)
         {
             if (start < 0 || end < start || end > mText.Length) throw new IndexOutOfRangeException($"setSpan ({start} ... {end}) ends beyond length {mText.Length}");
@@ -102,8 +97,7 @@ namespace Android.Text.Style
 
     public class ForegroundColorSpan : CharacterStyle
     {
-        public ForegroundColorSpan(int color) { ForegroundColor = color; }
-        public int ForegroundColor { get; }
+        public ForegroundColorSpan(int color) { }
     }
 
     public abstract class ClickableSpan : CharacterStyle

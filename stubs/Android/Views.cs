@@ -14,7 +14,6 @@ namespace Android.Util
 
     public class AndroidException : Java.Lang.Exception
     {
-        public AndroidException() { }
         public AndroidException(string message) : base(message) { }
     }
 
@@ -263,18 +262,16 @@ namespace Android.Views
 
     internal sealed class MenuItem : Java.Lang.Object, IMenuItem
     {
-        internal int mId, mIcon;
+        internal int mId;
         internal string mTitle, mIdName;
-        internal bool mVisible = true, mEnabled = true;
         public int ItemId { get { return mId; } }
-        public IMenuItem SetIcon(int iconRes) { mIcon = iconRes; return this; }
+        public IMenuItem SetIcon(int iconRes) { return this; }
     }
 
     /// <summary>Reads Resources/menu/NAME.xml into a menu.</summary>
     public class MenuInflater : Java.Lang.Object
     {
-        readonly Context mContext;
-        public MenuInflater(Context context) { mContext = context; }
+        public MenuInflater(Context context) { }
 
         public void Inflate(int menuRes, IMenu menu)
         {
@@ -285,10 +282,6 @@ namespace Android.Views
                 var id = attr("id");
                 var item = new MenuItem { mId = id == null ? 0 : ResourceTable.IdFor(id), mTitle = ResourceTable.Resolve(attr("title")), mIdName = id == null ? null : ResourceTable.EntryName(id) };
                 ((Menu)menu).mItems.Add(item);
-                var icon = attr("icon");
-                if (icon != null) item.mIcon = ResourceTable.Reference(icon) ?? 0;
-                if (attr("visible") == "false") item.mVisible = false;
-                if (attr("enabled") == "false") item.mEnabled = false;
             }
         }
     }

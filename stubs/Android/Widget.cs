@@ -26,21 +26,17 @@ namespace Android.Widget
         }
     }
 
-    public enum Orientation { Horizontal = 0, Vertical = 1 }
-
     public class LinearLayout : ViewGroup
     {
         public LinearLayout(Context context) : base(context) { }
-        public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { Orientation = (attrs as XmlAttributeSet)?.Get("orientation") == "vertical" ? Orientation.Vertical : Orientation.Horizontal; }
-        public Orientation Orientation { get; set; }
+        public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public override ViewGroup.LayoutParams GenerateLayoutParams(IAttributeSet attrs) { return new LayoutParams(Context, attrs); }
         protected override ViewGroup.LayoutParams GenerateDefaultLayoutParams() { return new LayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent); }
 
         public new class LayoutParams : MarginLayoutParams
         {
-            public float Weight;
             public LayoutParams(int width, int height) : base(width, height) { }
-            public LayoutParams(int width, int height, float weight) : base(width, height) { Weight = weight; }
+            public LayoutParams(int width, int height, float weight) : base(width, height) { }
             public LayoutParams(Context c, IAttributeSet attrs) : base(c, attrs) { }
         }
     }
@@ -109,13 +105,11 @@ namespace Android.Widget
 
     public class EditText : TextView
     {
-        public EditText(Context context) : base(context) { }
         public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class Button : TextView
     {
-        public Button(Context context) : base(context) { }
         public Button(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
@@ -124,8 +118,7 @@ namespace Android.Widget
         bool mChecked;
         IOnCheckedChangeListener mListener;
 
-        protected CompoundButton(Context context) : base(context) { }
-        protected CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) { mChecked = (attrs as XmlAttributeSet)?.Get("checked") == "true"; }
+        protected CompoundButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public virtual bool Checked
         {
@@ -154,13 +147,11 @@ namespace Android.Widget
 
     public class CheckBox : CompoundButton
     {
-        public CheckBox(Context context) : base(context) { }
         public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class RadioButton : CompoundButton
     {
-        public RadioButton(Context context) : base(context) { }
         public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public override void Toggle() { if (!Checked) base.Toggle(); }
     }
@@ -187,7 +178,6 @@ namespace Android.Widget
 
     public class ImageButton : ImageView
     {
-        public ImageButton(Context context) : base(context) { }
         public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
@@ -218,28 +208,24 @@ namespace Android.Widget
 
     public abstract class AbsSeekBar : ProgressBar
     {
-        protected AbsSeekBar(Context context) : base(context) { }
         protected AbsSeekBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     public class SeekBar : AbsSeekBar
     {
-        public SeekBar(Context context) : base(context) { }
         public SeekBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public event EventHandler<ProgressChangedEventArgs> ProgressChanged;
         internal override void OnProgressRefresh(int progress) { ProgressChanged?.Invoke(this, new ProgressChangedEventArgs(this, progress, false)); }
 
         public class ProgressChangedEventArgs : EventArgs
         {
-            public ProgressChangedEventArgs(SeekBar seekBar, int progress, bool fromUser) { Progress = progress; FromUser = fromUser; }
-            public int Progress { get; }
+            public ProgressChangedEventArgs(SeekBar seekBar, int progress, bool fromUser) { FromUser = fromUser; }
             public bool FromUser { get; }
         }
     }
 
     public class RatingBar : AbsSeekBar
     {
-        public RatingBar(Context context) : base(context) { }
         public RatingBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public float Rating { get; set; }
         public bool IsIndicator { get; set; }
@@ -248,7 +234,6 @@ namespace Android.Widget
     public interface IAdapter : IJavaObject
     {
         int Count { get; }
-        Java.Lang.Object GetItem(int position);
         long GetItemId(int position);
         View GetView(int position, View convertView, ViewGroup parent);
     }
@@ -283,11 +268,9 @@ namespace Android.Widget
         readonly List<T> mObjects;
 
         public ArrayAdapter(Context context, int resource, IList<T> objects) { mContext = context; mResource = resource; mObjects = new List<T>(objects); }
-        public ArrayAdapter(Context context, int resource, T[] objects) : this(context, resource, (IList<T>)objects) { }
         public override int Count { get { return mObjects.Count; } }
         public override T this[int position] { get { return mObjects[position]; } }
         public override long GetItemId(int position) { return position; }
-        public override Java.Lang.Object GetItem(int position) { var item = mObjects[position]; return item as Java.Lang.Object ?? new Java.Lang.String(item?.ToString()); }
 
         public override View GetView(int position, View convertView, ViewGroup parent)
         {
@@ -304,7 +287,6 @@ namespace Android.Widget
         internal IAdapter mAdapter;
         bool mRebuildPosted;
 
-        protected AdapterView(Context context) : base(context) { }
         protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public event EventHandler<ItemClickEventArgs> ItemClick;
@@ -350,7 +332,7 @@ namespace Android.Widget
         public bool PerformItemClick(View view, int position, long id)
         {
             if (OnItemClickListener != null) { OnItemClickListener.OnItemClick(this, view, position, id); return true; }
-            if (ItemClick != null) { ItemClick(this, new ItemClickEventArgs(view, position, id)); return true; }
+            if (ItemClick != null) { ItemClick(this, new ItemClickEventArgs(position)); return true; }
             return false;
         }
 
@@ -367,17 +349,14 @@ namespace Android.Widget
 
         public class ItemClickEventArgs : EventArgs
         {
-            public ItemClickEventArgs(View view, int position, long id) { View = view; Position = position; Id = id; }
-            public View View { get; }
+            public ItemClickEventArgs(int position) { Position = position; }
             public int Position { get; }
-            public long Id { get; }
         }
 
     }
 
     public abstract class AdapterView<T> : AdapterView where T : class, IAdapter
     {
-        protected AdapterView(Context context) : base(context) { }
         protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public virtual T Adapter { get { return (T)mAdapter; } set { SetAdapterInternal(value); } }
     }
@@ -389,7 +368,6 @@ namespace Android.Widget
     {
         IOnScrollListener mScrollListener;
 
-        protected AbsListView(Context context) : base(context) { }
         protected AbsListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public TranscriptMode TranscriptMode { get; set; }
@@ -414,7 +392,6 @@ namespace Android.Widget
 
     public class ListView : AbsListView
     {
-        public ListView(Context context) : base(context) { }
         public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
@@ -424,8 +401,7 @@ namespace Android.Widget
     public class Toast : Java.Lang.Object
     {
         string mText;
-        public Toast(Context context) { Context = context; }
-        public Context Context { get; }
+        public Toast(Context context) { }
         public View View { get; set; }
         public ToastLength Duration { get; set; }
         public static Toast MakeText(Context context, string text, ToastLength duration) { return new Toast(context) { mText = text, Duration = duration }; }
@@ -436,18 +412,15 @@ namespace Android.Widget
 
     public class VideoView : View
     {
-        public VideoView(Context context) : base(context) { }
         public VideoView(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        internal Android.Net.Uri VideoUri;
 
-        /// <summary>The device plays no video: the source is kept and never prepares.</summary>
-        public void SetVideoURI(Android.Net.Uri uri) { VideoUri = uri; }
+        /// <summary>The device plays no video: a source never prepares.</summary>
+        public void SetVideoURI(Android.Net.Uri uri) { }
         public void SetMediaController(MediaController controller) { }
-        public virtual void Start() { IsPlaying = true; }
-        public virtual void Pause() { IsPlaying = false; }
-        public void StopPlayback() { IsPlaying = false; CurrentPosition = 0; }
+        public virtual void Start() { }
+        public virtual void Pause() { }
+        public void StopPlayback() { CurrentPosition = 0; }
         public virtual void SeekTo(int msec) { CurrentPosition = msec; }
-        public bool IsPlaying { get; private set; }
         public virtual int CurrentPosition { get; private set; }
         public virtual int Duration { get { return -1; } }
         public event EventHandler Prepared;
@@ -458,7 +431,6 @@ namespace Android.Widget
     public class MediaController : FrameLayout
     {
         public MediaController(Context context) : base(context) { }
-        public MediaController(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public virtual void SetMediaPlayer(VideoView player) { }
         public virtual void SetAnchorView(View view) { }
         public virtual void Show(int timeout) { }
