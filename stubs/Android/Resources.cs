@@ -17,7 +17,6 @@ namespace Android.Views
 {
     public class InflateException : Java.Lang.RuntimeException
     {
-        public InflateException(string message) : base(message) { }
         public InflateException(string message, System.Exception inner) : base(message) { InnerCause = inner; }
         public System.Exception InnerCause { get; }
         public override string ToString() { return base.ToString() + (InnerCause == null ? "" : "\n---> " + InnerCause); }
@@ -39,12 +38,6 @@ namespace Android.Util
             return (mAttrs.FirstOrDefault(a => a.Name.LocalName == name && a.Name.NamespaceName == AndroidNs)
                 ?? mAttrs.FirstOrDefault(a => a.Name.LocalName == name))?.Value;
         }
-
-        /// <summary>An app-defined attribute: any namespace but android:.</summary>
-        internal string GetCustom(string name)
-        {
-            return mAttrs.FirstOrDefault(a => a.Name.LocalName == name && a.Name.NamespaceName != AndroidNs)?.Value ?? Get(name);
-        }
     }
 }
 
@@ -62,9 +55,7 @@ namespace AndroidHost
         static readonly Dictionary<string, string> sKinds = new Dictionary<string, string>
         {
             ["Id"] = "id", ["Layout"] = "layout", ["String"] = "string", ["Array"] = "array", ["Color"] = "color",
-            ["Dimension"] = "dimen", ["Drawable"] = "drawable", ["Menu"] = "menu", ["Attribute"] = "attr",
-            ["Integer"] = "integer", ["Boolean"] = "bool", ["Style"] = "style", ["Mipmap"] = "mipmap",
-            ["Animation"] = "anim", ["Xml"] = "xml", ["Raw"] = "raw", ["Plurals"] = "plurals"
+            ["Dimension"] = "dimen", ["Drawable"] = "drawable", ["Menu"] = "menu", ["Attribute"] = "attr"
         };
 
         static void Load()
@@ -93,7 +84,7 @@ namespace AndroidHost
                         if (name == null) continue;
                         string kind = e.Name.LocalName;
                         if (kind == "item") kind = (string)e.Attribute("type") ?? kind;
-                        if (kind == "string-array" || kind == "integer-array") kind = "array";
+                        if (kind == "string-array") kind = "array";
                         values[(kind, name)] = kind == "array" ? e.Elements("item").Select(i => Text(i)).ToArray() : Text(e);
                     }
             sByName = byName; sValues = values; sById = byId;
@@ -148,28 +139,24 @@ namespace AndroidHost
 
         static string Named(string kind, string name) { lock (sLock) { Load(); return sValues.TryGetValue((kind, name), out var v) ? v as string : null; } }
 
-        /// <summary>"@string/x" and the like to their value; a literal stays as it is.</summary>
+        /// <summary>"@string/x" to its value; a literal stays as it is.</summary>
         internal static string Resolve(string s)
         {
             if (s == null || s.Length < 2 || s[0] != '@') return s;
-            var m = Regex.Match(s, @"^@(?:\+)?(?:android:)?(\w+)/(\w+)$");
+            var m = Regex.Match(s, @"^@(\w+)/(\w+)$");
             if (!m.Success) return s;
             var kind = m.Groups[1].Value;
-            if (kind == "string" || kind == "color" || kind == "dimen" || kind == "integer" || kind == "bool")
+            if (kind == "string")
                 return Resolve(Named(kind, m.Groups[2].Value)) ?? throw new Android.Content.Res.Resources.NotFoundException("No resource " + s);
             return s;
         }
 
-        /// <summary>The id a reference names ("@drawable/x", "@+id/y"), or null for a literal.</summary>
-        internal static int? Reference(string s)
+        /// <summary>The id a reference names ("@+id/y"), or NoId for a literal.</summary>
+        internal static int IdFor(string reference)
         {
-            var m = s == null ? null : Regex.Match(s, @"^@(\+)?(android:)?(\w+)/(\w+)$");
-            if (m == null || !m.Success) return null;
-            if (m.Groups[2].Success) return typeof(Android.Resource.Id).GetField(char.ToUpper(m.Groups[4].Value[0]) + m.Groups[4].Value.Substring(1))?.GetValue(null) as int? ?? IdOf("android:" + m.Groups[3].Value, m.Groups[4].Value);
-            return IdOf(m.Groups[3].Value, m.Groups[4].Value);
+            var m = reference == null ? null : Regex.Match(reference, @"^@\+?(\w+)/(\w+)$");
+            return m != null && m.Success ? IdOf(m.Groups[1].Value, m.Groups[2].Value) : View.NoId;
         }
-
-        internal static int IdFor(string reference) { return Reference(reference) ?? View.NoId; }
         internal static string EntryName(string reference) { return reference?.Substring(reference.IndexOf('/') + 1); }
 
         internal static XDocument LoadXml(string kind, int id)
@@ -191,19 +178,13 @@ namespace AndroidHost
     internal static class LayoutBuilder
     {
         static readonly Dictionary<string, Type> sTypes = new Dictionary<string, Type>();
-        static readonly string[] sShortNamespaces = { "Android.Widget", "Android.Views", "Android.Webkit" };
+        static readonly string[] sShortNamespaces = { "Android.Widget", "Android.Views" };
 
         internal static View Inflate(Context context, int resource, ViewGroup root, bool attachToRoot)
         {
             var doc = ResourceTable.LoadXml("layout", resource);
             var name = ResourceTable.NameOf(resource);
             var element = doc.Root;
-            if (element.Name.LocalName == "merge")
-            {
-                if (root == null || !attachToRoot) throw new InflateException("<merge /> can be used only with a valid ViewGroup root and attachToRoot=true");
-                InflateChildren(context, element, root, name);
-                return root;
-            }
             var view = Create(context, element, name);
             var attrs = new XmlAttributeSet(element);
             ViewGroup.LayoutParams lp = null;
@@ -221,29 +202,11 @@ namespace AndroidHost
         {
             foreach (var child in element.Elements())
             {
-                var tag = child.Name.LocalName;
-                if (tag == "requestFocus") continue;
-                if (parent == null) throw Error(layout, child, "<" + tag + "> inside a view that is no ViewGroup", null);
-                if (tag == "include")
-                {
-                    var target = ResourceTable.Reference((string)child.Attribute("layout")) ?? throw Error(layout, child, "<include> without a layout", null);
-                    int before = parent.ChildCount;
-                    Inflate(context, target, parent, true);
-                    var a = new XmlAttributeSet(child);
-                    if (parent.ChildCount > before)
-                    {
-                        var included = parent.GetChildAt(parent.ChildCount - 1);
-                        var id = a.Get("id");
-                        if (id != null) { included.Id = ResourceTable.IdFor(id); included.mIdName = ResourceTable.EntryName(id); }
-                        var vis = a.Get("visibility");
-                        if (vis != null) included.Visibility = vis == "gone" ? ViewStates.Gone : vis == "invisible" ? ViewStates.Invisible : ViewStates.Visible;
-                    }
-                    continue;
-                }
+                if (parent == null) throw Error(layout, child, "<" + child.Name.LocalName + "> inside a view that is no ViewGroup", null);
                 var view = Create(context, child, layout);
                 var lp = parent.GenerateLayoutParams(new XmlAttributeSet(child));
                 InflateChildren(context, child, view as ViewGroup, layout);
-                    parent.AddView(view, lp);
+                parent.AddView(view, lp);
             }
         }
 
@@ -256,19 +219,13 @@ namespace AndroidHost
         static View Create(Context context, XElement element, string layout)
         {
             var tag = element.Name.LocalName;
-            if (tag == "view") tag = (string)element.Attribute("class");
             var type = ViewType(tag) ?? throw Error(layout, element, "Error inflating class " + tag, null);
             var attrs = new XmlAttributeSet(element);
             try
             {
-                var ctor = type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(Context), typeof(IAttributeSet) }, null);
-                if (ctor != null) return (View)ctor.Invoke(new object[] { context, attrs });
-                var plain = type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(Context) }, null)
+                var ctor = type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(Context), typeof(IAttributeSet) }, null)
                     ?? throw new MissingMethodException(type.FullName + " has no (Context, IAttributeSet) constructor");
-                var view = (View)plain.Invoke(new object[] { context });
-                var id = attrs.Get("id");
-                if (id != null) { view.Id = ResourceTable.IdFor(id); view.mIdName = ResourceTable.EntryName(id); }
-                return view;
+                return (View)ctor.Invoke(new object[] { context, attrs });
             }
             catch (TargetInvocationException e) { throw Error(layout, element, "Error inflating class " + tag, e.InnerException); }
             catch (MissingMethodException e) { throw Error(layout, element, "Error inflating class " + tag, e); }
@@ -288,12 +245,7 @@ namespace AndroidHost
                 else
                 {
                     var dotted = string.Join(".", tag.Split('.').Select(p => char.ToUpperInvariant(p[0]) + p.Substring(1)));
-                    t = app.GetType(tag) ?? mine.GetType(tag) ?? mine.GetType(dotted) ?? app.GetType(dotted);
-                    if (t == null)
-                    {
-                        var shortName = tag.Substring(tag.LastIndexOf('.') + 1);
-                        t = app.GetTypes().Concat(mine.GetTypes()).FirstOrDefault(x => typeof(View).IsAssignableFrom(x) && string.Equals(x.Name, shortName, StringComparison.OrdinalIgnoreCase));
-                    }
+                    t = app.GetType(tag) ?? mine.GetType(tag) ?? mine.GetType(dotted);
                 }
                 if (t != null && !typeof(View).IsAssignableFrom(t)) t = null;
                 return sTypes[tag] = t;

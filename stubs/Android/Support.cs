@@ -428,8 +428,7 @@ namespace Android.Support.V7.Widget
 {
     public class Toolbar : ViewGroup
     {
-        public Toolbar(Context context) : base(context) { }
-        public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { Title = ResourceTable.Resolve((attrs as XmlAttributeSet)?.GetCustom("title")); }
+        public Toolbar(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         public string Title { get; set; }
         public void SetTitle(int resId) { Title = Context.GetString(resId); }

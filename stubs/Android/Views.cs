@@ -58,7 +58,7 @@ namespace Android.Views
         internal string mIdName;
         internal ViewGroup mParent;
         ViewStates mVisibility;
-        bool mEnabled = true, mFocused;
+        bool mFocused;
         IOnClickListener mClickListener;
         EventHandler mClick;
 
@@ -70,9 +70,6 @@ namespace Android.Views
             var id = a.Get("id");
             if (id != null) { mIdName = ResourceTable.EntryName(id); Id = ResourceTable.IdFor(id); }
             switch (a.Get("visibility")) { case "gone": mVisibility = ViewStates.Gone; break; case "invisible": mVisibility = ViewStates.Invisible; break; }
-            if (a.Get("enabled") == "false") mEnabled = false;
-            var tag = a.Get("tag");
-            if (tag != null) Tag = ResourceTable.Resolve(tag);
         }
 
         public Context Context { get; }
@@ -80,7 +77,7 @@ namespace Android.Views
         public virtual int Id { get; set; }
         public Java.Lang.Object Tag { get; set; }
         public virtual ViewStates Visibility { get { return mVisibility; } set { mVisibility = value; } }
-        public virtual bool Enabled { get { return mEnabled; } set { mEnabled = value; } }
+        public virtual bool Enabled { get; set; } = true;
         public bool Clickable { get; set; }
         public bool Selected { get; set; }
         public bool FilterTouchesWhenObscured { get; set; }
@@ -198,30 +195,14 @@ namespace Android.Views
             public const int MatchParent = -1, WrapContent = -2;
             public int Width, Height;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
-            public LayoutParams(LayoutParams source) : this(source.Width, source.Height) { }
-            public LayoutParams(Context c, IAttributeSet attrs)
-            {
-                var a = attrs as XmlAttributeSet;
-                Width = Size(a?.Get("layout_width")); Height = Size(a?.Get("layout_height"));
-            }
-            static int Size(string s)
-            {
-                return s == null || s == "wrap_content" ? WrapContent : s == "match_parent" || s == "fill_parent" ? MatchParent : (int)ResourceTable.ParseDimen(ResourceTable.Resolve(s));
-            }
+            public LayoutParams(Context c, IAttributeSet attrs) : this(WrapContent, WrapContent) { }
         }
 
         public class MarginLayoutParams : LayoutParams
         {
             public int LeftMargin, TopMargin, RightMargin, BottomMargin;
             public MarginLayoutParams(int width, int height) : base(width, height) { }
-            public MarginLayoutParams(LayoutParams source) : base(source) { }
-            public MarginLayoutParams(Context c, IAttributeSet attrs) : base(c, attrs)
-            {
-                var a = attrs as XmlAttributeSet;
-                var all = a?.Get("layout_margin");
-                int m(string name) { var s = a?.Get(name) ?? all; return s == null ? 0 : (int)ResourceTable.ParseDimen(ResourceTable.Resolve(s)); }
-                LeftMargin = m("layout_marginLeft"); TopMargin = m("layout_marginTop"); RightMargin = m("layout_marginRight"); BottomMargin = m("layout_marginBottom");
-            }
+            public MarginLayoutParams(Context c, IAttributeSet attrs) : base(c, attrs) { }
             public void SetMargins(int left, int top, int right, int bottom) { LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom; }
         }
     }

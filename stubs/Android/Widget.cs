@@ -159,7 +159,7 @@ namespace Android.Widget
     public class ImageView : View
     {
         public ImageView(Context context) : base(context) { }
-        public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { ImageResource = ResourceTable.Reference((attrs as XmlAttributeSet)?.Get("src")) ?? 0; }
+        public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
         /// <summary>What the view shows: a drawable id or an image uri.</summary>
         internal int ImageResource;
@@ -184,13 +184,7 @@ namespace Android.Widget
     public class ProgressBar : View
     {
         int mProgress;
-        public ProgressBar(Context context) : base(context) { }
-        public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs)
-        {
-            var a = attrs as XmlAttributeSet;
-            if (int.TryParse(a?.Get("max"), out var max)) Max = max;
-            if (int.TryParse(a?.Get("progress"), out var p)) mProgress = p;
-        }
+        public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public virtual int Max { get; set; } = 100;
         public virtual int Progress
         {
