@@ -38,7 +38,6 @@ namespace Android.App
 
     public class Application : ContextWrapper
     {
-        public Application() { }
         public Application(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
         public static Context Context { get { return Device.App; } }
         public virtual void OnCreate() { }

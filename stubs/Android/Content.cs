@@ -273,7 +273,7 @@ namespace Android.Content.PM
     [Flags] public enum PackageInfoFlags { Activities = 1, MatchDefaultOnly = 65536 }
     [Flags] public enum ConfigChanges { Orientation = 128, ScreenSize = 1024 }
     public enum ScreenOrientation { Landscape = 0, Portrait = 1 }
-    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
+    public enum LaunchMode { Multiple = 0, SingleTask = 2 }
 
     public class PackageManager : Java.Lang.Object
     {

@@ -13,6 +13,7 @@ using System.Threading;
 using Android.App;
 using Android.Content;
 using Android.OS;
+using Android.Provider;
 using Android.Runtime;
 using Android.Support.V7.App;
 using Android.Views;
@@ -36,7 +37,6 @@ namespace AndroidHost
 
     public static class Device
     {
-        const string ImageCapture = "android.media.action.IMAGE_CAPTURE";
         static readonly List<Activity> sStack = new List<Activity>();
         static readonly List<Dialog> sDialogs = new List<Dialog>();
         static readonly List<(Context Context, BroadcastReceiver Receiver, IntentFilter Filter)> sReceivers = new List<(Context, BroadcastReceiver, IntentFilter)>();
@@ -91,9 +91,7 @@ namespace AndroidHost
             sHostBusy = BusyPoolThreads() - (Thread.CurrentThread.IsThreadPoolThread ? 1 : 0);
             Ui(() =>
             {
-                var ctor = appType.GetConstructor(System.Type.EmptyTypes);
-                App = (Application)(ctor != null ? ctor.Invoke(null)
-                    : Activator.CreateInstance(appType, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { IntPtr.Zero, JniHandleOwnership.DoNotTransfer }, null));
+                App = (Application)Activator.CreateInstance(appType, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { IntPtr.Zero, JniHandleOwnership.DoNotTransfer }, null);
                 App.OnCreate();
             });
         }
@@ -120,20 +118,12 @@ namespace AndroidHost
         {
             var main = AppAssembly.GetTypes().FirstOrDefault(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true)
                 ?? throw new DeviceException("no activity is marked MainLauncher = true");
-            Open(main, i => i.AddFlags(ActivityFlags.ClearTask));
-        }
-
-        /// <summary>Starts an activity of the app, as a link from outside would.</summary>
-        public static void Open(System.Type activity, Action<Intent> setup = null)
-        {
-            var intent = new Intent(App, activity).AddFlags(ActivityFlags.NewTask);
-            setup?.Invoke(intent);
-            StartActivity(intent, App, -1);
+            StartActivity(new Intent(App, main).AddFlags(ActivityFlags.NewTask | ActivityFlags.ClearTask), App, -1);
         }
 
         internal static Java.IO.File Folder(string relative)
         {
-            var path = Path.Combine(DataFolder ?? Path.Combine(Path.GetTempPath(), "ralvidor-device"), relative);
+            var path = Path.Combine(DataFolder, relative);
             Directory.CreateDirectory(path);
             return new Java.IO.File(path);
         }
@@ -427,13 +417,8 @@ namespace AndroidHost
             var top = Top;
             bool clearTask = intent.Flags.HasFlag(ActivityFlags.ClearTask) && intent.Flags.HasFlag(ActivityFlags.NewTask);
             Activity existing = null;
-            if (!clearTask)
-            {
-                if (mode == Android.Content.PM.LaunchMode.SingleTask || mode == Android.Content.PM.LaunchMode.SingleInstance || intent.Flags.HasFlag(ActivityFlags.ClearTop))
-                    existing = sStack.LastOrDefault(x => x.GetType() == type && !x.mFinishing);
-                else if ((mode == Android.Content.PM.LaunchMode.SingleTop || intent.Flags.HasFlag(ActivityFlags.SingleTop)) && top?.GetType() == type)
-                    existing = top;
-            }
+            if (!clearTask && (mode == Android.Content.PM.LaunchMode.SingleTask || intent.Flags.HasFlag(ActivityFlags.ClearTop)))
+                existing = sStack.LastOrDefault(x => x.GetType() == type && !x.mFinishing);
             if (existing != null)
             {
                 bool sameTop = existing == top;
@@ -549,24 +534,23 @@ namespace AndroidHost
         {
             var a = i.Action;
             return a == Intent.ActionView || a == Intent.ActionSend || a == Intent.ActionSendto || a == Intent.ActionSendMultiple || a == Intent.ActionDial
-                || a == Intent.ActionCall || a == Intent.ActionPick || a == Intent.ActionGetContent || a == ImageCapture;
+                || a == Intent.ActionCall || a == Intent.ActionPick || a == Intent.ActionGetContent || a == MediaStore.ActionImageCapture;
         }
 
         /// <summary>An implicit intent: another app (camera, gallery, browser, dialer, mail, share) answers it; the app is left and comes back.</summary>
         static void OtherApp(Intent intent, Activity caller, int requestCode)
         {
-            var target = intent;
-            if (!AnswersIntent(target)) throw new ActivityNotFoundException("No Activity found to handle " + intent);
-            lock (OtherApps) OtherApps.Add(target);
-            Print("other app: " + target);
+            if (!AnswersIntent(intent)) throw new ActivityNotFoundException("No Activity found to handle " + intent);
+            lock (OtherApps) OtherApps.Add(intent);
+            Print("other app: " + intent);
             var result = Result.Canceled;
             Intent data = null;
-            if (target.Action == ImageCapture && target.ExtrasBundle.Value("output") is Android.Net.Uri output)
+            if (intent.Action == MediaStore.ActionImageCapture && intent.ExtrasBundle.Value(MediaStore.ExtraOutput) is Android.Net.Uri output)
             {
                 File.WriteAllBytes(PathOf(output), sPicture);
                 result = Result.Ok;
             }
-            else if ((target.Action == Intent.ActionPick || target.Action == Intent.ActionGetContent) && (target.Type ?? target.DataString ?? "image").Contains("image"))
+            else if ((intent.Action == Intent.ActionPick || intent.Action == Intent.ActionGetContent) && (intent.Type ?? intent.DataString ?? "image").Contains("image"))
             {
                 var file = Path.Combine(Folder("sdcard/DCIM/Camera").Path, "IMG_" + (sContent.Count + 1) + ".png");
                 File.WriteAllBytes(file, sPicture);
@@ -597,7 +581,7 @@ namespace AndroidHost
         internal static Android.Database.ICursor Query(Android.Net.Uri uri, string[] projection)
         {
             var cursor = new Android.Database.MatrixCursor(projection);
-            cursor.AddRow(projection.Select(c => c == "_data" ? (object)PathOf(uri) : c == "_display_name" ? Path.GetFileName(PathOf(uri)) : null).ToArray());
+            cursor.AddRow(projection.Select(c => c == MediaStore.Images.Media.InterfaceConsts.Data ? PathOf(uri) : null).ToArray());
             return cursor;
         }
 
@@ -712,9 +696,8 @@ namespace AndroidHost
 
         sealed class WindowManager : Java.Lang.Object, IWindowManager
         {
-            readonly List<View> mViews = new List<View>();
-            public void AddView(View view, ViewGroup.LayoutParams @params) { view.LayoutParameters = @params; mViews.Add(view); }
-            public void RemoveView(View view) { mViews.Remove(view); }
+            public void AddView(View view, ViewGroup.LayoutParams @params) { view.LayoutParameters = @params; }
+            public void RemoveView(View view) { }
         }
 
         /// <summary>Counts HTTP requests in flight (the runtime's own request events).</summary>
