@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Android.App;
 using Android.Content.PM;
 using Android.Content.Res;
 using Android.OS;

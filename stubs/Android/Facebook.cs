@@ -1,12 +1,10 @@
 // Stands in for the Xamarin.Facebook SDK (Xamarin.Facebook, .Login, .AppEvents): the sign-in signs in the user the
 // device names (FacebookDevice.SignedInUserToken, a token the server replacement knows), else it reports a cancel.
-using System;
 using System.Collections.Generic;
 using Android.App;
 using Android.Content;
 using Android.OS;
 using Android.Runtime;
-using Xamarin.Facebook.Login;
 
 namespace Xamarin.Facebook
 {

@@ -11,7 +11,6 @@ using System.Xml.Linq;
 using Android.Content;
 using Android.Util;
 using Android.Views;
-using AndroidHost;
 
 namespace Android.Views
 {

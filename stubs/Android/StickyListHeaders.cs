@@ -1,6 +1,5 @@
 // Stands in for the StickyListHeaders list view (Stickylistheaders, Stickylistheaders.Interfaces, StickyList.Headers):
 // a list whose rows are built through the adapter, with a header row above each row that starts a new header id.
-using System;
 using System.Linq;
 using Android.Content;
 using Android.Runtime;

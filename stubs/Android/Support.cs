@@ -283,8 +283,6 @@ namespace Android.Support.V4.App
 
 namespace Android.Support.V4.View
 {
-    using View = Android.Views.View;
-
     public abstract class PagerAdapter : Java.Lang.Object
     {
         public const int PositionUnchanged = -1, PositionNone = -2;

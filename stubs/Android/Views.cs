@@ -2,7 +2,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Xml.Linq;
 using Android.Content;
 using Android.Runtime;
 using Android.Util;
