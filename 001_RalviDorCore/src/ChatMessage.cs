@@ -11,6 +11,7 @@ namespace RalviDor.Core
 	/// Chat message cached locally; Id is the server message id and is the primary key, so adding
 	/// the same id again fails the insert.
 	/// </summary>
+	[Table("SupportMessage")]
 	public class ChatMessage
 	{
 		[PrimaryKey]
@@ -92,9 +93,6 @@ namespace RalviDor.Core
                 (m => m.ChannelId == channelId).ToListAsync();
         }
 
-        /// <summary>
-        /// Queries the table SupportMessage by name rather than the ChatMessage mapping.
-        /// </summary>
         public static async Task<ChatMessage> GetLastAsync()
 		{
 			return (await DataContext.Instance.DB.QueryAsync<ChatMessage>(

@@ -220,7 +220,8 @@ namespace RalviDor.Core
         }
 
         /// <summary>
-        /// Stamps the time and initial status, then inserts without awaiting the result.
+        /// Stamps the time and initial status, then inserts without awaiting the result; an
+        /// ambassador activation is sent once its insert has finished.
         /// </summary>
         public static void Log(UserAction userAction)
         {
@@ -230,9 +231,9 @@ namespace RalviDor.Core
             // below picks it up at once; other actions wait for the next PostAsync.
             userAction.SyncStatusType = userAction.ActionType == UserActionType.AmbassadorActivation ?
                 SyncStatusType.Wait : SyncStatusType.Added;
-            DataContext.Instance.DB.InsertAsync(userAction);
+            var insert = DataContext.Instance.DB.InsertAsync(userAction);
             if (userAction.ActionType == UserActionType.AmbassadorActivation)
-                SendAsync();
+                insert.ContinueWith(t => SendAsync());
         }
             
         /// <summary>

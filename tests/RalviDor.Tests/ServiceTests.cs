@@ -43,7 +43,6 @@ namespace RalviDor.Tests
 
             UserAction.Log(UserActionType.AmbassadorActivation);
             await Until(() => Task.FromResult(UserAction.GetLastAction("AMBASSADORAUTHENTICATION")), a => true);
-            await UserAction.SendAsync();
             await Until(() => Task.FromResult(UserAction.GetLastAction("AMBASSADORAUTHENTICATION")), a => a.SyncStatusType == SyncStatusType.Sent);
             await UserAction.PostAndNotWait();
 
@@ -74,6 +73,8 @@ namespace RalviDor.Tests
                 await ChatMessage.Add(message);
             // The app's tests share this local database, so other rows may stand beside these.
             Assert.Contains(sent.Id, (await ChatMessage.GetAllAsync(care.Id)).Select(m => m.Id));
+            Assert.Equal((await ChatMessage.GetAllAsync(care.Id)).Max(m => m.Id), (await ChatMessage.GetLastAsync(care.Id)).Id);
+            Assert.Equal((await ChatMessage.GetAllAsync()).Max(m => m.Id), (await ChatMessage.GetLastAsync()).Id);
         }
 
         [Fact]
