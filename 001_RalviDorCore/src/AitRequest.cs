@@ -212,7 +212,7 @@ namespace RalviDor.Core
                     }
                     else
                     {
-                        var errorResult = response.Data as BaseResponse;
+                        var errorResult = response.Data as BaseResponse ?? BaseResponse.NetworkUnavailableResponse;
                         // The device is re-registered and the request retried at most three times
                         // (AttemptCount 0, 1, 2) before the error is passed on.
                         if (errorResult.AitError == AitResponseError.DeviceIsNotRegistered && AttemptCount < 3)
@@ -305,7 +305,7 @@ namespace RalviDor.Core
 
                 return deserializer.Deserialize<T>(response);
             }
-            catch (WebException e)
+            catch (Exception e)
             {
                 Console.WriteLine("Server status: " + e.Message);
             }

@@ -78,14 +78,14 @@ namespace RalviDor.Core
 			}
 		}
 
-        /// <summary>
-        /// Unlike ProductName, this does not check ProductInfoEmpty first.
-        /// </summary>
         [JsonIgnore]
         public String BrandName
         {
             get
             {
+                if (ProductInfoEmpty)
+                    return String.Empty;
+
                 var info = ProductInfoCollection.FirstOrDefault(p => p.NameCode == ProductInfoName.Brand);
 
                 if (info != null)

@@ -29,9 +29,9 @@ namespace RalviDor.Core
 			};
 		}
 
-		public static void Add(int id, string name)
+		public static Task Add(int id, string name)
 		{
-			DataContext.Instance.DB.InsertAsync(new ChatChannel() { Id = id, Name = name, NotReadedMessageCount = 0});
+			return DataContext.Instance.DB.InsertAsync(new ChatChannel() { Id = id, Name = name, NotReadedMessageCount = 0});
 		}
 
 		public static void Add(Channel channel)
@@ -58,8 +58,7 @@ namespace RalviDor.Core
 			var result = await DatabaseConnection.UpdateAsync(channel);
 
 			if (result <= 0) {
-				// The insert is not awaited, so this task can finish before the row exists.
-				ChatChannel.Add(channel.Id, channel.Name);
+				await ChatChannel.Add(channel.Id, channel.Name);
 			}
 		}
 

@@ -39,12 +39,14 @@ namespace RalviDor.Core
                     {
                         if (instance == null)
                         {
-                            instance = new DataContext();
+                            var context = new DataContext();
                             // Wait blocks the calling thread until the tables exist, so the first
                             // access to Instance is slow and does database work on the caller's
-                            // thread. Creating tables that already exist keeps their data.
-                            instance.DB.CreateTablesAsync<UserAction, ChatMessage, ChatChannel, UserScan, UserPurchase>().Wait();
-                            instance.DB.CreateTablesAsync<IngredientDescription, StuffDescription, AssignProductList, SystemRewardEvent>().Wait();
+                            // thread. Creating tables that already exist keeps their data. The
+                            // instance is published only once its tables exist.
+                            context.DB.CreateTablesAsync<UserAction, ChatMessage, ChatChannel, UserScan, UserPurchase>().Wait();
+                            context.DB.CreateTablesAsync<IngredientDescription, StuffDescription, AssignProductList, SystemRewardEvent>().Wait();
+                            instance = context;
                         }
                     }
                 }

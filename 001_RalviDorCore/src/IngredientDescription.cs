@@ -40,7 +40,7 @@ namespace RalviDor.Core
 
 		public static void Add(IngredientModel source)
 		{
-			DataContext.Instance.DB.InsertAsync(IngredientDescription.Create (source));
+			DataContext.Instance.DB.InsertOrReplaceAsync(IngredientDescription.Create (source));
 		}
 
 		public static async Task<IngredientDescription> GetByLanguage(long id, string language)

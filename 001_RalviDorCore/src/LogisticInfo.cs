@@ -75,7 +75,7 @@ namespace RalviDor.Core
 			{
 				if (this.MultipackId == null && Assignments != null) {
 					return LogisticItemType.Databar;
-				} else if (MultipackInfo != null && MultipackInfo.Barcodes [0].Name == null) {
+				} else if (MultipackInfo != null && MultipackInfo.Barcodes != null && MultipackInfo.Barcodes.Count > 0 && MultipackInfo.Barcodes [0].Name == null) {
 					return LogisticItemType.Multilevel;
 				} else {
 					return LogisticItemType.Multipack;

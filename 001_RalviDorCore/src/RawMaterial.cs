@@ -97,7 +97,7 @@ namespace RalviDor.Core
 				}
 
 				if (r.sEmail != null && r.sEmail != "undefined") {
-					sb.Append (r.sEmail );
+					sb.Append (r.sEmail + "\n");
 				}
 			}
 

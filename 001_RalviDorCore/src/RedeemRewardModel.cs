@@ -17,13 +17,13 @@ namespace RalviDor.Core
 		public string PhoneOs { get; set; }
 
 		/// <summary>
-		/// Asks the server for the reward types this item's points could buy, sending this item as
-		/// the request body.
+		/// Asks the server for the reward types this item's points could buy, sending this item's
+		/// os in the query.
 		/// </summary>
 		public void GetRedeemRewardTypes(Action<RedeemRewardResponse> successCallback, Action<BaseResponse> errorCallback)
 		{
 			var request = new AitRequest("/reward/redeem", RestSharp.Method.GET);
-			request.AddBody(this);
+			request.AddParameter("os", PhoneOs);
 			request.AutologInIfNeedAndExecuteAsync<RedeemRewardResponse>(successCallback, errorCallback);
 		}
 	}

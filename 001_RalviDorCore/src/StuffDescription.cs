@@ -40,7 +40,7 @@ namespace RalviDor.Core
 
 		public static void Add(StuffModel source)
 		{
-			DataContext.Instance.DB.InsertAsync(StuffDescription.Create (source));
+			DataContext.Instance.DB.InsertOrReplaceAsync(StuffDescription.Create (source));
 		}
 
 		public static async Task<StuffDescription> GetByLanguage(long id, string language)

@@ -15,7 +15,7 @@ namespace RalviDor.Core
 		/// </summary>
 		public static void Upload(string path, string name, Action<UploadPictureResponse> successCallback, Action<BaseResponse> errorCallback)
 		{
-			var fs = new FileStream(path, FileMode.Open);
+			var fs = new FileStream(path, FileMode.Open, FileAccess.Read);
 			var data = new byte[fs.Length];
 			fs.Read(data, 0, data.Length);
 			fs.Close();
@@ -49,7 +49,7 @@ namespace RalviDor.Core
 			{
 				// Stops recursing as soon as the server returns a URL; that response goes to the
 				// success callback.
-				if (string.IsNullOrEmpty(successResponse.FileUrl) && currentChunk < chunkCount)
+				if (string.IsNullOrEmpty(successResponse.FileUrl) && currentChunk < chunkCount - 1)
 				{
 					// Drops the bytes just sent so the next call starts at the following chunk.
 					var restLength = data.Length - chunkSize;

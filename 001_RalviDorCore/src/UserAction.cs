@@ -270,7 +270,7 @@ namespace RalviDor.Core
             await Task.Factory.StartNew(async () => 
             {
                 return await sendAsync();
-            });
+            }).Unwrap();
         }
 
         /// <summary>
@@ -285,10 +285,14 @@ namespace RalviDor.Core
             if (actionsForLog.Count > 0)
             {
                 RewardPointsModel response = await SyncLogRequest.Create(actionsForLog).LogAsync();
-                // This marks every row in "wait" at this moment as sent, including ones that
-                // reached "wait" after the query above.
-                if (response != null && await UpdateStatusAsync(SyncStatusType.Wait, SyncStatusType.Sent))
+                // Only the rows sent here are marked sent; rows that reached "wait" after the query
+                // above go with the next send.
+                if (response != null)
+                {
+                    actionsForLog.ForEach(a => a.SyncStatusType = SyncStatusType.Sent);
+                    await DataContext.Instance.DB.UpdateAllAsync(actionsForLog).ConfigureAwait(false);
                     return response;
+                }
             }
             return null;
         }

@@ -173,7 +173,7 @@ namespace RalviDor.Core
 		{
 			entity.SerializeImages();
 
-			DataContext.Instance.DB.InsertAsync(entity);
+			DataContext.Instance.DB.InsertOrReplaceAsync(entity);
 		}
 
 		public static async Task<UserPurchase> GetById(int id)

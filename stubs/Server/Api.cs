@@ -559,7 +559,7 @@ namespace RalviDor.Server
 
             app.On(s, Get, "/reward/redeem", Need.Device, c => new JObject
             {
-                ["redeem_types"] = new JArray(s.List("redeem_types")),
+                ["redeem_types"] = new JArray(s.List("redeem_types").Where(t => (c.Q("os") ?? "").StartsWith((string)t["os"], StringComparison.OrdinalIgnoreCase))),
                 ["accepted_points"] = s.Wallet(c.Owner).Accepted
             });
 

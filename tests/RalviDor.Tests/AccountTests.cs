@@ -31,6 +31,17 @@ namespace RalviDor.Tests
         }
 
         [Fact]
+        public async Task FailureWithoutABodyReachesTheErrorCallback()
+        {
+            new Session { Registered = true };
+            var get = HttpClientFactory.Get;
+            HttpClientFactory.Get = () => { var client = get(); client.BaseUrl = new Uri(client.BaseUrl + "/gone"); return client; };
+            Assert.Equal("network_unavailable", (await Answer<SettingsModel>(SettingsModel.GetPrivacySettings)).Reason);
+            var crash = new NullReferenceException().Message;
+            Assert.Empty(await DataContext.Instance.DB.Table<UserAction>().Where(a => a.ErrorMessage == crash).ToListAsync());
+        }
+
+        [Fact]
         public async Task FacebookLogIn()
         {
             // The callback form with a token; the app's Facebook screen uses LogInAsync.

@@ -20,6 +20,10 @@ namespace RalviDor.Tests
             Assert.Equal("Nordic Pure", scan.BrandName);
             Assert.True(scan.ChatModuleEnabled && scan.FacebookModuleEnabled);
             Assert.NotNull(scan.RewardEventForAction(UserActionType.AuthenticationResult));
+            var suppliers = scan.ProductInfoCollection.Single(i => i.SupplierInfo != null);
+            suppliers.SupplierInfo[0].sEmail = "glass@nordicglass.test";
+            suppliers.SupplierInfo.Add(new RawMaterial { sName = "Fjord Caps", sPostCode = "5004" });
+            Assert.EndsWith("glass@nordicglass.test\nFjord Caps\n5004", RawMaterial.ParseRawMeterialFields(suppliers));
             await Ok<BaseResponse>(new AuthenticateModel { ScanId = scan.ScanId, InformationMatchProduct = true }.Approve);
             Assert.True((bool)Store.Scans.Single(s => (long)s["id"] == scan.ScanId)["is_answered"]);
         }
@@ -53,7 +57,9 @@ namespace RalviDor.Tests
 
             // A scan without a date is kept with the time it was stored.
             UserScan.Add("5901234123457", new AuthenticateResponse { ScanId = 4242 });
-            Assert.True((await Until(() => UserScan.GetByScanIdAsync(4242), s => true)).ScanDateUtc > DateTime.UtcNow.AddHours(-1));
+            var kept = await Until(() => UserScan.GetByScanIdAsync(4242), s => true);
+            Assert.True(kept.ScanDateUtc > DateTime.UtcNow.AddHours(-1));
+            Assert.Equal("", kept.Content.BrandName);
             Assert.Contains(await UserScan.GetAllAsync(), s => s.ScanId == 4242 && s.Barcode == "5901234123457");
         }
 

@@ -39,7 +39,17 @@ namespace RalviDor.Tests
             UserAction.Log(UserActionType.UserRegistration);
             UserAction.Log(new UserAction { ActionType = UserActionType.ScanProduct, Latitude = 59913900, Longitude = 10752200 });
             await Until(() => DataContext.Instance.DB.Table<UserAction>().Where(a => a.SyncStatus == "added").CountAsync(), n => n >= 3);
+            // An action that reaches "wait" while the log request is being made goes with the next one.
+            var late = new UserAction { ActionType = UserActionType.ScanProduct, DateUtc = DateTime.UtcNow, SyncStatusType = SyncStatusType.Wait };
+            HttpClientFactory.Get = () =>
+            {
+                if (late.Id == 0)
+                    DataContext.Instance.DB.InsertAsync(late).Wait();
+                session.Use();
+                return HttpClientFactory.Get();
+            };
             await UserAction.PostAsync();
+            Assert.Equal(SyncStatusType.Wait, (await DataContext.Instance.DB.GetAsync<UserAction>(late.Id)).SyncStatusType);
 
             UserAction.Log(UserActionType.AmbassadorActivation);
             await Until(() => Task.FromResult(UserAction.GetLastAction("AMBASSADORAUTHENTICATION")), a => true);
@@ -60,7 +70,17 @@ namespace RalviDor.Tests
             Assert.Contains(events.Events, e => e.Name == "Norway scan bonus");
             await SystemRewardsModel.StoreToLocalDb(events);
             Assert.Equal(events.Events.Count, (await SystemRewardEvent.GetAllAsync()).Count);
+            UserAction.Log(new UserAction { ActionType = UserActionType.AuthenticationResult, Latitude = 59913200, Longitude = 10752200 });
+            await Until(() => Task.FromResult(UserAction.GetLastAction("AUTHENTICATIONRESULT")), a => a.Latitude == 59913200);
+            Assert.Equal(0, await SystemRewardEvent.PointsForEventAsync(UserActionType.AuthenticationResult, 59913200, 10752200));
             Assert.Equal(EventPeriodType.Once, (await Ok<SystemRewardsModel>(SystemRewardsModel.Get)).Events.Single(e => e.ActionType == UserActionType.UserRegistration).PeriodType);
+        }
+
+        [Fact]
+        public async Task RedeemTypesAreListedForThePhonesSystem()
+        {
+            new Session();
+            Assert.True((await Ok<RedeemRewardResponse>(new RedeemRewardModel { PhoneOs = "Android 9" }.GetRedeemRewardTypes)).HasRedeemRewards);
         }
 
         [Fact]
@@ -88,6 +108,8 @@ namespace RalviDor.Tests
             Assert.True(root.AddNewProduct("010400000000001121A009", item));
             AssignProductList.InsertOrUpdate(location.Id, root);
             Assert.Equal(1, (await Until(() => AssignProductList.GetModelByLocationId(location.Id), m => true)).ChildrenCount);
+            var empty = await Ok<LogisticInfoResponse>(new LogisticInfo { Databar = "00340000000000000055" }.Get);
+            Assert.Equal(LogisticItemType.Multipack, empty.ItemType);
         }
     }
 }
