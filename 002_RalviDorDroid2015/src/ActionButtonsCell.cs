@@ -71,11 +71,10 @@ namespace RalviDor.Droid2015
 
                 if (NeedPhotos)
                 {
-                    // LastLocation is read without a null check, so this path needs a location fix
-                    // to exist.
+                    // Without a location fix yet the lookup goes with no coordinates (0, 0).
                     Android.Locations.Location lastLocation = AitLocationManager.Instance.LastLocation;
-                    var latitude = AitLocationManager.ScaleCoordinate(lastLocation.Latitude);
-                    var longitude = AitLocationManager.ScaleCoordinate(lastLocation.Longitude);
+                    var latitude = lastLocation != null ? AitLocationManager.ScaleCoordinate(lastLocation.Latitude) : 0;
+                    var longitude = lastLocation != null ? AitLocationManager.ScaleCoordinate(lastLocation.Longitude) : 0;
 
                     SystemRewardEvent.PointsForEventAsync(UserActionType.PurchasePhoto, latitude, longitude)
                         .ContinueWith(t =>

@@ -26,11 +26,18 @@ namespace RalviDor.Droid2015
             // with no such row or column fails here.
             string[] columns = { MediaStore.Images.Media.InterfaceConsts.Data };
             ICursor cursor = context.ContentResolver.Query(imageUri, columns, null, null, null);
-            cursor.MoveToFirst();
+            string imageFilePath;
+            try
+            {
+                cursor.MoveToFirst();
 
-            int columnIndex = cursor.GetColumnIndex(columns[0]);
-            string imageFilePath = cursor.GetString(columnIndex);
-            cursor.Close();
+                int columnIndex = cursor.GetColumnIndex(columns[0]);
+                imageFilePath = cursor.GetString(columnIndex);
+            }
+            finally
+            {
+                cursor.Close();
+            }
 
             return DecodeFile(context, imageFilePath);
         }
@@ -177,6 +184,9 @@ namespace RalviDor.Droid2015
 
         public static Bitmap Scale(Bitmap sourceBitmap)
         {
+            // A file the decoder could not read gives no bitmap.
+            if (sourceBitmap == null)
+                return null;
             float max = Math.Max(sourceBitmap.Width, sourceBitmap.Height);
             if (max <= MaxSideSize)
                 return sourceBitmap;

@@ -190,15 +190,15 @@ namespace RalviDor.Droid2015
         private void CheckForBackup()
         {
             // Restores a list saved earlier for this location. The continuation runs off the UI
-            // thread, so only the adapter update is marshalled back. Faults and a null result keep
-            // the empty root set up in InitLayout.
+            // thread, so the root and the adapter update are marshalled back. Faults and a null
+            // result keep the empty root set up in InitLayout.
             AssignProductList.GetModelByLocationId(mLocationData.Id).ContinueWith(t =>
             {
                 if (t.Exception == null && t.Result != null)
                 {
-                    mRoot = t.Result;
                     RunOnUiThread(() =>
                     {
+                        mRoot = t.Result;
                         ProductListAdapter.UpdateListItems(mRoot.Children);
                     });
                 }
@@ -744,6 +744,9 @@ namespace RalviDor.Droid2015
     public class ExpertCell : ProductInfoCell
     {
         public ProductInfo ExpertInfo { get; set; }
+        // The cell whose handler an expert row's arrow carries, so that the cell a recycled row
+        // view is bound to next can take it off.
+        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<View, ExpertCell> sActionCells = new System.Runtime.CompilerServices.ConditionalWeakTable<View, ExpertCell>();
 
         public ExpertCell(ProductInfo expertInfo)
         {
@@ -767,10 +770,16 @@ namespace RalviDor.Droid2015
             TextView contentView = ViewHolder.Get<TextView>(convertView, Resource.Id.description);
             View actionView = ViewHolder.Get<View>(convertView, Resource.Id.arrow);
             contentView.Text = ExpertInfo.Content;
-            // Removing before adding keeps exactly one handler on a recycled view, so one tap
-            // raises Click once.
-            actionView.Click -= ExpertInfoClick;
+            // Removing the handler of the cell that used this view before keeps exactly one
+            // handler on a recycled view, so one tap raises Click once.
+            ExpertCell boundCell;
+            if (sActionCells.TryGetValue(actionView, out boundCell))
+            {
+                actionView.Click -= boundCell.ExpertInfoClick;
+                sActionCells.Remove(actionView);
+            }
             actionView.Click += ExpertInfoClick;
+            sActionCells.Add(actionView, this);
             return convertView;
         }
 

@@ -5,6 +5,7 @@ using Android.Views;
 using Android.Widget;
 using System;
 using System.Threading;
+using Android.OS;
 
 namespace RalviDor.Droid2015
 {
@@ -141,9 +142,8 @@ namespace RalviDor.Droid2015
 
         public void SaveOriginItems()
         {
-	        // The snapshot is taken on a pool thread, so an edit made right away can race with the
-	        // copy.
-	        ThreadPool.QueueUserWorkItem(o => 
+	        // The snapshot is taken on the UI thread, ahead of any edit made right away.
+	        new Handler(Looper.MainLooper).Post(() => 
 	        {
 	            mOriginItems = new List<AssignProductViewModel>(mItems);
             });

@@ -176,8 +176,10 @@ namespace RalviDor.Droid2015
 
         private void InitLayout ()
         {
-            mProductInfoListView.FilterTouchesWhenObscured = false;
-            mProductInfoListView.EmptyView = FindViewById (Resource.Id.emptyProductInfo);
+            RunOnUiThread (() => {
+                mProductInfoListView.FilterTouchesWhenObscured = false;
+                mProductInfoListView.EmptyView = FindViewById (Resource.Id.emptyProductInfo);
+            });
 
             long? expertId = ExtraExpertId;
             long? certificateId = ExtraCertificateId;
@@ -267,6 +269,7 @@ namespace RalviDor.Droid2015
                     if (pi.ClassCode == ProductInfoClass.RecallInfo) {
                         if (authenticationStatusCell != null) {
                             authenticationStatusCell.AddRecallExpert (pi); // Show recall expert button if it set
+                            authenticationStatusCell.RecallExpertClick -= OnExpertCellClick;
                             authenticationStatusCell.RecallExpertClick += OnExpertCellClick;
                         }
                     } else {
@@ -336,7 +339,7 @@ namespace RalviDor.Droid2015
                 productInfoCells.ForEach (pi => pi.Logged = true);
             }
 
-            mProductInfoListView.OnHeaderListClickListener = this;
+            RunOnUiThread (() => mProductInfoListView.OnHeaderListClickListener = this);
             UpdateListView (mProductInfoAdapter, productInfoCells, expertDetailsMode, productInfoCollection);
         }
 
@@ -390,7 +393,7 @@ namespace RalviDor.Droid2015
                     : AuthResult.RewardEventForAction (UserActionType.FollowFacebook);
 
                 var fbUrl = ((ModulesResponse)AuthResult).FacebookUrl.Replace(',', '.');
-                if (!fbUrl.Contains("https"))
+                if (!fbUrl.StartsWith ("http://") && !fbUrl.StartsWith ("https://"))
                     fbUrl = "https://"+fbUrl;
 
                 productInfoContainer.AddCell (new FacebookCell(fbUrl, facebookEvent));

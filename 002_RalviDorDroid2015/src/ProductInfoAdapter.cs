@@ -118,7 +118,7 @@ namespace RalviDor.Droid2015
 
         /// <summary>
         /// A new header view is inflated on every call and convertView is ignored. Headers of
-        /// Unknown type are drawn as an empty view.
+        /// None type are drawn as an empty view.
         /// </summary>
         public View GetHeaderView(int position, View convertView, ViewGroup parent) {
             
@@ -167,7 +167,7 @@ namespace RalviDor.Droid2015
         }
 
         /// <summary>
-        /// Every cell maps to Unknown while headers are hidden, which collapses the list into one
+        /// Every cell maps to None while headers are hidden, which collapses the list into one
         /// headerless section.
         /// </summary>
         public long GetHeaderId(int position){

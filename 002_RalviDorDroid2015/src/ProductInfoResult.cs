@@ -22,11 +22,15 @@ using Android.Locations;
 using AndroidApplication = Android.App.Application;
 using Java.Lang;
 using Koush;
+using System.Runtime.CompilerServices;
 namespace RalviDor.Droid2015
 {
 	public class ImageCell : ProductInfoCell
 	{
 		private ProductInfo mImageInfo;
+		// The cell whose handler a full-image button carries, so that the cell a recycled row
+		// view is bound to next can take it off.
+		private static readonly ConditionalWeakTable<View, ImageCell> sOriginalImageCells = new ConditionalWeakTable<View, ImageCell>();
 
 		public override CellType Type
 		{
@@ -107,13 +111,19 @@ namespace RalviDor.Droid2015
             
 			titleView.Text = ImageTitle;
 
+			// Taking off the handler of the cell that used this view before keeps a recycled view
+			// from collecting handlers, which would open several full images per tap.
+			ImageCell boundCell;
+			if (sOriginalImageCells.TryGetValue(viewOriginalImage, out boundCell))
+			{
+				viewOriginalImage.Click -= boundCell.ViewOriginalImage;
+				sOriginalImageCells.Remove(viewOriginalImage);
+			}
 			if (mImageInfo.HasOrigImage)
 			{
 				viewOriginalImage.Visibility = ViewStates.Visible;
-				// Unsubscribing before subscribing keeps a recycled view from collecting duplicate
-				// handlers, which would open the full image more than once per tap.
-				viewOriginalImage.Click -= ViewOriginalImage;
 				viewOriginalImage.Click += ViewOriginalImage;
+				sOriginalImageCells.Add(viewOriginalImage, this);
 			}
 			else
 			{
@@ -457,8 +467,9 @@ namespace RalviDor.Droid2015
 		public override void UpdateView(float servingK)
 		{
 			Context context = mNameView.Context;
-			// This uses .Value, so both energy values must be non-null whenever the slider moves.
-			// A null value throws here.
+			// Without energy values the row keeps no amount.
+			if (DjServingEnergy == null || CaloriesServingEnergy == null)
+				return;
 			float dj = DjServingEnergy.Value * servingK;
 			float calories = CaloriesServingEnergy.Value * servingK;
 			string value = string.Format("{0:0.##} {1} ({2:0.##} {3})", dj, context.GetString(Resource.String.stuffs_unit_kj),
@@ -750,6 +761,9 @@ namespace RalviDor.Droid2015
 	public class TextCell : ProductInfoCell
 	{
 		private ProductInfo mProductInfo;
+		// The cell whose link handler a content view carries, so that the cell a recycled row
+		// view is bound to next can take it off.
+		private static readonly ConditionalWeakTable<View, TextCell> sLinkCells = new ConditionalWeakTable<View, TextCell>();
 		public bool IsTimeText { get; set; }
         public static long? ScanId { get; set; }
 		public TextCell(ProductInfo productInfo) : base(productInfo.RewardEvents)
@@ -801,6 +815,12 @@ namespace RalviDor.Droid2015
 			TextView titleView = ViewHolder.Get<TextView>(convertView, Resource.Id.titleView);
 			TextView contentView = ViewHolder.Get<TextView>(convertView, Resource.Id.contentView);
 			titleView.Text = mProductInfo.Name;
+			if (mProductInfo.TypeCode != ProductInfoType.Link)
+			{
+				// A recycled view that showed a link would linkify this text too.
+				contentView.AutoLinkMask = 0;
+				contentView.MovementMethod = null;
+			}
 			contentView.Text = mProductInfo.Content;
 			if (IsTimeText){
 				// Time text is shown large, bold, centered and in a fixed amber colour. A recycled
@@ -808,14 +828,20 @@ namespace RalviDor.Droid2015
 				contentView = setUpCell(contentView);
 			}
 
-			// The handler is removed before the type check, so a recycled view that used to show a
-			// link no longer logs link taps.
-			contentView.Touch -= LinkClick;
+			// The handler of the cell that used this view before is removed before the type check,
+			// so a recycled view that used to show a link no longer logs its link taps.
+			TextCell linkCell;
+			if (sLinkCells.TryGetValue(contentView, out linkCell))
+			{
+				contentView.Touch -= linkCell.LinkClick;
+				sLinkCells.Remove(contentView);
+			}
 			if (mProductInfo.TypeCode == ProductInfoType.Link)
 			{
                 contentView.AutoLinkMask = MatchOptions.WebUrls | MatchOptions.EmailAddresses;
 				contentView.MovementMethod = LinkMovementMethod.Instance;
 				contentView.Touch += LinkClick;
+				sLinkCells.Add(contentView, this);
             }
 
 			UpdateDividerVisibility(convertView);

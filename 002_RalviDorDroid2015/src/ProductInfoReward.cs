@@ -75,8 +75,8 @@ namespace RalviDor.Droid2015
 
         public virtual void AssignAndUpdateBadge(View rootView, int badgeId)
         {
-            // The badge lookup and update run on a pool thread, not the UI thread.
-            ThreadPool.QueueUserWorkItem(o =>
+            // The badge lookup and update are posted to the UI thread, which alone may touch views.
+            new Handler(Looper.MainLooper).Post(() =>
             {
                 AssignBadge(rootView, badgeId);
                 UpdateBadge(false);

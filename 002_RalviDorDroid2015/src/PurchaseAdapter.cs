@@ -41,25 +41,30 @@ namespace RalviDor.Droid2015
             purchaseDate.Text = purchase.PurchaseDate.ToLocalTime().ToShortDate();
             SetWarrantyStatus(warrantyStatus, purchase);
 
-            // With no image URL the ImageView is left as it is, so a recycled row can still show
-            // the previous purchase's image.
+            // With no image URL the ImageView is cleared, so a recycled row does not show the
+            // previous purchase's image.
             if (!string.IsNullOrEmpty(purchase.ProductImage))
             { 
                 productImage.SetUrlDrawable(purchase.ProductImage);
             }           
+            else
+            {
+                productImage.SetUrlDrawable(null);
+            }
 
             return convertView;
         }
 
         public override void NotifyDataSetChanged()
         {
-            // Always posts to the main looper because the list is changed from pool threads.
+            // Always posts to the main looper, so it may be called from any thread.
             new Handler(Looper.MainLooper).Post(base.NotifyDataSetChanged);
         }
 
         public void AddListItems(IEnumerable<UserPurchase> items)
         {
-            ThreadPool.QueueUserWorkItem(o =>
+            // The list is changed on the UI thread, where GetView and clicks read it.
+            new Handler(Looper.MainLooper).Post(() =>
             {
                 foreach (UserPurchase purchase in items)
                 {
@@ -73,7 +78,7 @@ namespace RalviDor.Droid2015
 
         public void AddListItems(IEnumerable<PurchaseModel> items)
         {
-            ThreadPool.QueueUserWorkItem(o =>
+            new Handler(Looper.MainLooper).Post(() =>
             {
                 foreach (PurchaseModel purchase in items)
                 {

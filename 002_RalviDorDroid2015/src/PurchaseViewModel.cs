@@ -100,8 +100,8 @@ namespace RalviDor.Droid2015
         {
             var list = photoType == PurchasePhotoType.Receipt ? Purchase.ReceiptPhotos : Purchase.ProductPhotos;
             // Photos are matched by file name without extension, so local and remote names for the
-            // same photo compare equal. Returns null if none match.
-            return list.Find(i => Path.GetFileNameWithoutExtension(i) == imageName);
+            // same photo compare equal. Returns null if none match or there is no list.
+            return list != null ? list.Find(i => Path.GetFileNameWithoutExtension(i) == imageName) : null;
         }
 
         public void RemoveImage(string imageUri, PurchasePhotoType photoType)
@@ -109,7 +109,8 @@ namespace RalviDor.Droid2015
             var list = photoType == PurchasePhotoType.Receipt ? Purchase.ReceiptPhotos : Purchase.ProductPhotos;
             var remote = RemoteImageUrl(imageUri, photoType);
             // If no remote name matches, remote is null and the list is unchanged.
-            list.Remove(remote);
+            if (list != null)
+                list.Remove(remote);
         }
 
         public void Save()

@@ -12,8 +12,8 @@ namespace RalviDor.Droid2015
         ListView mList;
         RedeemRewardViewModel mRedeemModel;
         /// <summary>
-        /// The model is set here and not through arguments, so a fragment rebuilt by the system has
-        /// no model and InitView fails.
+        /// The model is set here and not through arguments; a fragment rebuilt by the system takes
+        /// the activity's model instead.
         /// </summary>
         public static RedeemMethodFragment Instanse(RedeemRewardViewModel model)
         {
@@ -31,6 +31,8 @@ namespace RalviDor.Droid2015
         {
             base.OnActivityCreated(savedInstanceState);
 
+            if (mRedeemModel == null)
+                mRedeemModel = ((RedeemRewardActivity)Activity).RedeemModel;
             InitView();
         }
 

@@ -118,7 +118,7 @@ namespace RalviDor.Droid2015
             // list.
             HideSoftKeyboard();
 
-            FragmentTransaction tr = SupportFragmentManager.BeginTransaction();
+            Android.Support.V4.App.FragmentTransaction tr = SupportFragmentManager.BeginTransaction();
 
             // Only step 1 shows the method picker; any other step, including an unexpected one,
             // shows the target entry page.

@@ -23,8 +23,8 @@ namespace RalviDor.Droid2015
         #region INSTANSE
 
         /// <summary>
-        /// The model is set on a field, not passed as arguments, so a fragment recreated by the
-        /// system will have a null mRedeemModel.
+        /// The model is set on a field, not passed as arguments; a fragment recreated by the
+        /// system takes the activity's model instead.
         /// </summary>
         public static RedeemTargetFragment Instanse(RedeemRewardViewModel model)
         {
@@ -47,6 +47,8 @@ namespace RalviDor.Droid2015
         public override void OnActivityCreated(Bundle savedInstanceState)
         {
             base.OnActivityCreated(savedInstanceState);
+            if (mRedeemModel == null)
+                mRedeemModel = ((RedeemRewardActivity)Activity).RedeemModel;
             InitView();
         }
 
@@ -129,7 +131,7 @@ namespace RalviDor.Droid2015
         {
             mRedeemTarget.Hint = Resources.GetString(Resource.String.profile_email_hint);
             mRedeemTarget.EditText.InputType =
-                InputTypes.TextVariationEmailAddress;
+                InputTypes.ClassText | InputTypes.TextVariationEmailAddress;
         }
         #endregion
     }

@@ -28,11 +28,15 @@ namespace RalviDor.Droid2015
 		private AitVideoView mVideo;
 	    private VideoController mVideoController;
 	    private bool mVideoPrepared;
+	    private Timer mPrepareTimer;
 	    private View mPlayButton;
         private ImageView mPlaceholder;
 	    private View mExpandButton;
 	    private View mProgress;
 	    private Android.Net.Uri mVideoUri;
+	    // The cell whose handlers a row view's buttons carry, so that the cell a recycled row view
+	    // is bound to next can take them off.
+	    private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<View, VideoCell> sRowCells = new System.Runtime.CompilerServices.ConditionalWeakTable<View, VideoCell>();
 
         public VideoCell(ProductInfo videoInfo) : base(videoInfo.RewardEvents)
 	    {
@@ -76,10 +80,19 @@ namespace RalviDor.Droid2015
 
             SetPlaceholderImage();
 
-		    // Detach before attaching so a recycled convertView never fires PrepareVideo more than
-		    // once per click.
+		    // Detach before attaching, and detach the handlers of another cell that used this view
+		    // before, so a recycled convertView never fires PrepareVideo more than once per click.
+		    VideoCell boundCell;
+		    if (sRowCells.TryGetValue(convertView, out boundCell) && boundCell != this)
+		    {
+		        mPlayButton.Click -= boundCell.PrepareVideo;
+		        mExpandButton.Click -= boundCell.OpenFullScreenVideo;
+		        sRowCells.Remove(convertView);
+		    }
 		    mPlayButton.Click -= PrepareVideo;
             mPlayButton.Click += PrepareVideo;
+		    if (boundCell != this)
+		        sRowCells.Add(convertView, this);
 
 		    return convertView;
 		}
@@ -132,6 +145,11 @@ namespace RalviDor.Droid2015
 		{
             Log.Info("AIT", "Start preparing video");
 
+	        // A new attempt: an earlier one's outcome and its timer no longer count.
+	        mVideoPrepared = false;
+	        if (mPrepareTimer != null)
+	            mPrepareTimer.Stop();
+
 	        mVideoUri = Android.Net.Uri.Parse(mVideoInfo.Content);
             mVideo.SetVideoURI(mVideoUri);
 			mVideo.ActionSendingDisabled = Logged;
@@ -156,6 +174,7 @@ namespace RalviDor.Droid2015
             // Sixty seconds to prepare; if Prepared hasn't fired by then, fall back to the
             // external player.
             Timer timer = new Timer(60000);
+	        mPrepareTimer = timer;
 		    timer.Elapsed += delegate
 		    {
 		        // Timer elapses on a pool thread; views must be touched on the UI thread.

@@ -12,7 +12,7 @@ using Java.Lang;
 
 namespace Android.Text
 {
-    [Flags] public enum InputTypes { ClassPhone = 3, TextVariationEmailAddress = 32 }
+    [Flags] public enum InputTypes { ClassText = 1, ClassPhone = 3, TextVariationEmailAddress = 32 }
     [Flags] public enum SpanTypes { ExclusiveExclusive = 33 }
 
     public interface ISpanned : ICharSequence { }

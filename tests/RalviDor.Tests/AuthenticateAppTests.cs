@@ -184,9 +184,33 @@ namespace RalviDor.Tests
         public void ProductScreenImagesLinksVideoColourAndFacebookPage()
         {
             Start();
-            Scan(Water);
+            // Two more images with an original to open.
+            var info = (Newtonsoft.Json.Linq.JArray)TestHost.Store.Product(Water)["info"];
+            info.Add(Newtonsoft.Json.Linq.JObject.Parse("{ name: 'Label', type: 'Image', content: '~/label.jpg', has_orig: true }"));
+            info.Add(Newtonsoft.Json.Linq.JObject.Parse("{ name: 'Crate', type: 'Image', content: '~/crate.jpg', has_orig: true }"));
+            try { Scan(Water); }
+            finally { info.Last.Remove(); info.Last.Remove(); }
             Assert.True(Shown("Still spring water bottled at the source."));
             Assert.True(Shown("https://nordicpure.test/water"));
+            // A row view that the link or an image used is bound again to another cell of its kind,
+            // as a scrolled list does: the text shows no link, one tap opens one full image.
+            var movement = Device.Ui(() =>
+            {
+                var list = Device.Find<Stickylistheaders.StickyListHeadersListView>("productInfoList");
+                var adapter = (ProductInfoAdapter)list.Adapter;
+                var rows = Enumerable.Range(0, adapter.Count).Where(i => adapter.Get(i) is TextCell || adapter.Get(i) is ImageCell).ToDictionary(i => i, i => adapter.GetView(i, null, list));
+                var link = rows.First(r => r.Value.FindViewById<TextView>(Resource.Id.contentView)?.Text == "https://nordicpure.test/water");
+                adapter.GetView(rows.First(r => r.Key != link.Key && adapter.GetItemViewType(r.Key) == adapter.GetItemViewType(link.Key)).Key, link.Value, list);
+                var images = rows.Where(r => r.Value.FindViewById(Resource.Id.viewOriginalImage)?.Visibility == Android.Views.ViewStates.Visible).ToList();
+                adapter.GetView(images[1].Key, images[0].Value, list);
+                images[0].Value.FindViewById(Resource.Id.viewOriginalImage).PerformClick();
+                return link.Value.FindViewById<TextView>(Resource.Id.contentView).MovementMethod;
+            });
+            Assert.Null(movement);
+            Device.Wait();
+            Assert.Contains("title: \"Crate\"", Device.Show());
+            Back();
+            Assert.Equal("ProductInfoActivity", Screen);
             Assert.True(Shown("#1E88E5"));
             var carousel = Device.Find<ViewPager>("viewpager");
             Device.Ui(() => carousel.GetChildAt(0).PerformClick());
@@ -212,7 +236,11 @@ namespace RalviDor.Tests
         public void ProductScreenNutritionRatingExpertsAndRawMaterials()
         {
             SignedIn();
-            Scan(Water);
+            // The product's nutrition information has no energy values.
+            var nutrition = TestHost.Store.Product(Water)["info"].First(i => (string)i["type"] == "Nutrition Information")["nutrition_info"];
+            nutrition["serving_energy"].Parent.Remove();
+            try { Scan(Water); }
+            finally { nutrition["serving_energy"] = 0; }
             Assert.Equal("50% (250ml)", Text("seekTitleView"));
             Tap("increaseQuantity");
             Assert.Equal("51% (255ml)", Text("seekTitleView"));

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using AndroidHost;
 using Newtonsoft.Json.Linq;
+using RalviDor.Droid2015;
 using Xunit;
 using static RalviDor.Tests.Phone;
 
@@ -171,7 +172,15 @@ namespace RalviDor.Tests
         public void EnterAndSubmitCustomProductInformation()
         {
             SignedIn();
-            OpenProduct(1, "AC-12");
+            // The phone has no location fix yet.
+            var fix = Android.Locations.LocationManager.DeviceLastKnownLocation;
+            var lastLocation = typeof(AitLocationManager).GetProperty("LastLocation");
+            var known = lastLocation.GetValue(AitLocationManager.Instance);
+            Android.Locations.LocationManager.DeviceLastKnownLocation = null;
+            lastLocation.SetValue(AitLocationManager.Instance, null);
+            try { OpenProduct(1, "AC-12"); }
+            finally { Android.Locations.LocationManager.DeviceLastKnownLocation = fix; lastLocation.SetValue(AitLocationManager.Instance, known); }
+            Assert.Empty(Device.Crashes);
             Tap("TakePhoto");
             Assert.Equal("CustomProductInfoPreviewActivity", Screen);
             Assert.Equal("Product Image (+10 points)", Text("title"));

@@ -1,4 +1,7 @@
+using Android.Support.Design.Widget;
+using Android.Text;
 using AndroidHost;
+using RalviDor.Droid2015;
 using Xunit;
 using static RalviDor.Tests.Phone;
 
@@ -66,8 +69,13 @@ namespace RalviDor.Tests
             Tap("item_title");
             Assert.Equal("RedeemRewardActivity", Screen);
             Assert.Equal("How would you like to receive Coffee voucher?", Text("txt_title"));
+            // The system rebuilds the page, as after a rotation.
+            Device.Ui(() => ((RedeemRewardActivity)Device.Current).SupportFragmentManager.BeginTransaction().Replace(Resource.Id.fragment_content, new RedeemMethodFragment()).Commit());
+            Device.Wait();
+            Assert.Equal("How would you like to receive Coffee voucher?", Text("txt_title"));
             Device.Item("list", 1);
             Tap("btn_Continue");
+            Assert.Equal(InputTypes.ClassText | InputTypes.TextVariationEmailAddress, Device.Find<TextInputLayout>("redeem_target").EditText.InputType);
             Type("redeem_target", "not-an-email");
             Tap("redeem_done");
             Assert.Contains("Please enter a valid e-mail address.", Dialog);
