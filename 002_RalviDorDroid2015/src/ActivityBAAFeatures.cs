@@ -42,7 +42,7 @@ namespace RalviDor.Droid2015
 			
             InitToolbar ();
 			
-            AssignCells (this.mResponse.ProductInfoCollection, false);
+            AssignCells (this.mResponse?.ProductInfoCollection, false);
         }
 
         public override void InitToolbar ()

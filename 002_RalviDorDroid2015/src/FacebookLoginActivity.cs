@@ -94,8 +94,8 @@ namespace RalviDor.Droid2015
             ShowProgressDialog();
 
             // The continuation runs off the UI thread, so HandleFacebookToken switches back with
-            // RunOnUiThread. task.Result rethrows if the call faulted.
-            var model = new LogInModel { AccessToken = token }.LogInAsync().ContinueWith(task => HandleFacebookToken(task.Result));
+            // RunOnUiThread. A faulted call is handled as no response.
+            var model = new LogInModel { AccessToken = token }.LogInAsync().ContinueWith(task => HandleFacebookToken(task.IsFaulted ? null : task.Result));
         }
 
         private void HandleFacebookToken(LogInResponse response)
@@ -145,7 +145,7 @@ namespace RalviDor.Droid2015
         {
             ShowProgressDialog();
 
-            var model = new AccountsMergeModel { FacebookToken = token }.MergeAsync().ContinueWith(task => LinkFacebookAccountSucccess(task.Result));
+            var model = new AccountsMergeModel { FacebookToken = token }.MergeAsync().ContinueWith(task => LinkFacebookAccountSucccess(task.IsFaulted ? null : task.Result));
         }
 
         private void LinkFacebookAccountSucccess(BaseResponse response)
@@ -158,7 +158,7 @@ namespace RalviDor.Droid2015
             {
                 HideProgressDialog();
 
-                if (!response.IsSuccess)
+                if (response == null || !response.IsSuccess)
                 {
                     FacebookTokenError(response);
                     return;

@@ -129,6 +129,7 @@ namespace RalviDor.Droid2015
 
         private void GetLastScansError(BaseResponse response)
         {
+            mLoadingInProgress = false;
             RunOnUiThread(HideProgress);
         }
 
@@ -146,7 +147,7 @@ namespace RalviDor.Droid2015
                     int removeCount = missingIds.Count >= 10 ? 10 : missingIds.Count;
                     missingIds.RemoveRange(0, removeCount);
                     LoadMissingScans(missingIds);
-                }, null);
+                }, GetLastScansError);
             }
             else
             {

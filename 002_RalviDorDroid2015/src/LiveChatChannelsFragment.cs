@@ -177,17 +177,18 @@ namespace RalviDor.Droid2015
         {
             // A model whose service binding is not yet set falls back to the cached one; if
             // neither has a Binder, the counts are left as they are.
-            if (Model.Binder == null)
+            ChatModel model = Model;
+            if (model.Binder == null)
             {
-                Model = CashedModel;
+                model = CashedModel;
             }
 
-            if (Model.Binder == null)
+            if (model.Binder == null)
             {
                 return;
             }
 
-            List<ChatChannel> channels = Model.Binder.GetChatService().GetChannels();
+            List<ChatChannel> channels = model.Binder.GetChatService().GetChannels();
             ChatChannelAdapter adapter = ChannelsAdapter;
             
             if (adapter != null && 

@@ -343,12 +343,14 @@ namespace RalviDor.Droid2015
         public override void OnResume()
         {
             base.OnResume();
-            // On resume, reattaches to the running service's static binder and assumes it is
-            // bound.
+            if (Model == null)
+                return;
+            // On resume, reattaches to the running service's static binder, if the service has
+            // made one.
             if(Model.Binder == null)
             {
                 Model.Binder = ChatService.mBinder as ChatServiceBinder;
-                Model.ServiceBound = true;
+                Model.ServiceBound = Model.Binder != null;
             }
             ShowMessages();
         }

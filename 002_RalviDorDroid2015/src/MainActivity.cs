@@ -272,7 +272,9 @@ namespace RalviDor.Droid2015
             if (AitApplication.IsLogged)
             {
                 RewardPointsModel response = await RewardPointsModel.GetPointsAsync();
-                await OnReceivePoints(response);
+                // No answer ends the update here; OnReceivePoints asks again only after a post.
+                if (response != null)
+                    await OnReceivePoints(response);
             }
         }
 

@@ -36,6 +36,11 @@ namespace RalviDor.Droid2015
         /// </summary>
         private const int maxRequestCount = 3;
         int requestCount { get; set; }
+        /// <summary>
+        /// The request of the current scan or manual entry; the retry in AuthenticateSuccess sends
+        /// it again.
+        /// </summary>
+        AuthenticateModel mRalvidorModel;
 		/// <summary>
 		/// One-shot flag read in OnResume: when it is set the scanner opens at once and the flag is
 		/// cleared, so it fires only once.
@@ -64,8 +69,7 @@ namespace RalviDor.Droid2015
             public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
             {
                 View rootView = inflater.Inflate(Resource.Layout.authenticate, container, false);
-                // The retry counter starts again each time the view is created, not each time a
-                // scan is made.
+                // The retry counter starts at zero with the view and again with each scan.
                 requestCount = 0;
                 return rootView;
             }
@@ -254,6 +258,7 @@ namespace RalviDor.Droid2015
             {
                 RunOnUiThread(() =>
                 {
+                    AitActivity.HideProgressDialog();
                     AitActivity.Alert(Resource.String.information_title, Resource.String.geolocation_not_available_msg2);
                 });
                 return;
@@ -279,6 +284,7 @@ namespace RalviDor.Droid2015
 			// otherwise the running task is returned.
 			if (this.AuthenticateTask?.IsCompleted ?? true)
 			{
+				requestCount = 0;
 				this.AuthenticateTask = AuthenticateAsync(code);
 			}
 			return this.AuthenticateTask;
@@ -286,14 +292,14 @@ namespace RalviDor.Droid2015
 
         async Task AuthenticateAsync(string code)
         {
-            var ralvidorModel = AitActivity.GetRalvidorModel(code);
+            var ralvidorModel = mRalvidorModel = AitActivity.GetRalvidorModel(code);
             
             ValidationError error;
             // On an invalid code only the dialog is hidden and the error is logged; the user sees
             // no message.
             if (ralvidorModel.IsValid(out error))
             {
-                var response = await ralvidorModel.AuthenticateRequestAsync();
+                var response = await ralvidorModel.AuthenticateRequestAsync().ContinueWith(task => task.IsFaulted ? null : task.Result);
                 AuthenticateSuccess(response);
             }
             else
@@ -308,11 +314,12 @@ namespace RalviDor.Droid2015
             AitActivity.ShowProgressDialog();
             AitActivity.AitApplication.LastBarcode = serialNumber;
             mScannedCode = serialNumber;
-            var ralvidorModel = AitActivity.GetRalvidorModel(brandId, serialNumber);
+            requestCount = 0;
+            var ralvidorModel = mRalvidorModel = AitActivity.GetRalvidorModel(brandId, serialNumber);
             // The continuation runs on a worker thread, so AuthenticateSuccess posts UI work
-            // through RunOnUiThread.
+            // through RunOnUiThread; a faulted request counts as no response.
             ralvidorModel.AuthenticateRequestAsync().ContinueWith(task => {
-               AuthenticateSuccess(task.Result);
+               AuthenticateSuccess(task.IsFaulted ? null : task.Result);
             });
         }
 
@@ -334,7 +341,7 @@ namespace RalviDor.Droid2015
                 return;
             }
 
-            // ScanId -1 means the answer is not final: wait 1 s and ask again with the same code,
+            // ScanId -1 means the answer is not final: wait 1 s and send the same request again,
             // up to maxRequestCount times. AuthenticationFailed is never retried.
             if (response.ScanId == -1 && requestCount < maxRequestCount && response.AitStatus != AitResponseStatus.AuthenticationFailed)
             {
@@ -343,7 +350,7 @@ namespace RalviDor.Droid2015
 				AuthenticateTask = null;
                 // Blocks the calling thread for the one second delay.
                 System.Threading.Thread.Sleep(1000);
-				Task.Factory.StartNew(() => AuthenticateAsync(mScannedCode));
+				Task.Factory.StartNew(() => mRalvidorModel.AuthenticateRequestAsync().ContinueWith(task => AuthenticateSuccess(task.IsFaulted ? null : task.Result)));
                 Android.Util.Log.Info("SnanId Status repeating request ", (++requestCount).ToString());
                 return;
             }

@@ -84,8 +84,7 @@ namespace RalviDor.Droid2015
             if (registrationModel.IsValid(out error))
             {
                 ShowProgressDialog();
-                // The progress dialog stays up until RegisterSuccess hides it, which happens only
-                // on the non-null path.
+                // The progress dialog stays up until RegisterSuccess hides it.
                 var response = await registrationModel.RegisterAsync();
                 RegisterSuccess(response);
             }
@@ -134,6 +133,7 @@ namespace RalviDor.Droid2015
             else
             {
                 // A null response is reported as a connection problem.
+                HideProgressDialog();
                 Alert(Resource.String.error_register, Resource.String.error_connection_problem);
             }
         }

@@ -297,6 +297,14 @@ namespace RalviDor.Server
                 }
                 var product = s.Product(code) ?? throw new Fail("unknown_databar", "The code is not known");
                 var answer = ProductAnswer(s, product);
+                // A product with "pending": N answers N requests with scan id -1 (not final yet)
+                // before each final answer.
+                var asked = s.Asked[c.Q("code") ?? c.Q("sn")] = s.Asked.GetValueOrDefault(c.Q("code") ?? c.Q("sn")) + 1;
+                if (asked % (((int?)product["pending"] ?? 0) + 1) != 0)
+                {
+                    answer["scanid"] = -1;
+                    return answer;
+                }
                 var scan = new JObject
                 {
                     ["id"] = s.NextId(), ["barcode"] = c.Q("code") ?? c.Q("sn"), ["code"] = code, ["ts"] = Now, ["channel"] = product["channel_id"],

@@ -51,6 +51,8 @@ namespace RalviDor.Server
         public readonly Dictionary<string, List<JObject>> Assignments = new Dictionary<string, List<JObject>>();
         public readonly Dictionary<string, List<byte>> Uploads = new Dictionary<string, List<byte>>();
         public readonly HashSet<string> UsedAmbassadorCodes = new HashSet<string>();
+        /// <summary>How many times each code or serial number was sent to /authenticate.</summary>
+        public readonly Dictionary<string, int> Asked = new Dictionary<string, int>();
         int mNextId = 1000;
 
         static readonly JsonSerializer Snake = JsonSerializer.Create(new JsonSerializerSettings

@@ -1,5 +1,7 @@
 using System;
+using System.Threading;
 using AndroidHost;
+using RalviDor.Core;
 using Xamarin.Facebook;
 using Xunit;
 using static RalviDor.Tests.Phone;
@@ -10,6 +12,28 @@ namespace RalviDor.Tests
     public class AppShellTests : IDisposable
     {
         public void Dispose() => Assert.Empty(Device.Crashes);
+
+        /// <summary>
+        /// Requests fail with an exception until the next InitializeRestClient.
+        /// </summary>
+        static void RequestsFail() => HttpClientFactory.Get = () => throw new System.Net.Http.HttpRequestException("Network is unreachable");
+
+        /// <summary>
+        /// Requests find no server until the next InitializeRestClient; returns how many were made.
+        /// </summary>
+        static Func<int> Offline()
+        {
+            var get = HttpClientFactory.Get;
+            int requests = 0;
+            HttpClientFactory.Get = () =>
+            {
+                Interlocked.Increment(ref requests);
+                var client = get();
+                client.BaseUrl = new Uri("http://127.0.0.1:9/mapi/v425");
+                return client;
+            };
+            return () => requests;
+        }
 
         static void FacebookSignIn(string token, string button)
         {
@@ -64,6 +88,11 @@ namespace RalviDor.Tests
             Press();
             Assert.Equal("RegisterActivity", Screen);
             Assert.False(App.IsLogged);
+            Offline();
+            try { Tap("Register"); }
+            finally { App.InitializeRestClient(); }
+            Assert.Contains("Cannot connect to the server.", Dialog);
+            Assert.DoesNotContain("dialog: progress", Device.Show());
         }
 
         [Fact]
@@ -150,6 +179,13 @@ namespace RalviDor.Tests
             Assert.False(App.IsLogged);
             Assert.Equal("MainActivity", Screen);
             Assert.True(Shown("login_btn"));
+            RequestsFail();
+            try { FacebookSignIn("fb-token-anna", "facebook_login_btn"); }
+            finally { App.InitializeRestClient(); }
+            Assert.Contains("Cannot connect to the server.", Dialog);
+            Press();
+            Assert.False(App.IsLogged);
+            Assert.Equal("MainActivity", Screen);
         }
 
         [Fact]
@@ -186,10 +222,27 @@ namespace RalviDor.Tests
             Tap("tab_settings");
             Tap("link_facebook_btn");
             Assert.True(Shown("link_facebook_btn"));
+            RequestsFail();
+            try { FacebookSignIn("fb-token-dag", "link_facebook_btn"); }
+            finally { App.InitializeRestClient(); }
+            Assert.Contains("Cannot connect to the server.", Dialog);
+            Press();
+            Assert.True(Shown("link_facebook_btn"));
             FacebookSignIn("fb-token-dag", "link_facebook_btn");
             Assert.Equal("MainActivity", Screen);
             Assert.False(Shown("link_facebook_btn"));
             Assert.Null(Dialog);
+        }
+
+        [Fact]
+        public void PointsAreNotAskedForAgainAndAgainWithoutAnAnswer()
+        {
+            Start();
+            SignUpAndLogIn();
+            var requests = Offline();
+            try { Tap("tab_rewards"); }
+            finally { App.InitializeRestClient(); }
+            Assert.InRange(requests(), 1, 10);
         }
 
         [Fact]

@@ -14,6 +14,11 @@ namespace RalviDor.Tests
     {
         const string Water = "4000000000001", Sparkling = "4000000000002";
 
+        /// <summary>
+        /// Requests fail with an exception until the next InitializeRestClient.
+        /// </summary>
+        static void RequestsFail() => RalviDor.Core.HttpClientFactory.Get = () => throw new System.Net.Http.HttpRequestException("Network is unreachable");
+
         [Fact]
         public void SerialNumberFromTheHomeTabShowsTheProduct()
         {
@@ -21,6 +26,19 @@ namespace RalviDor.Tests
             OpenProduct(0, "NP-1001");
             Assert.True(Shown("Pure Spring Water 0.5 l"));
             Assert.True(Shown("NP-1001"));
+            // An answer that is not final yet is asked for again by brand and serial number.
+            Back();
+            OpenProduct(0, "NP-1039");
+            Assert.True(Shown("Slow Water"));
+            Back();
+            Tap("enterBtn");
+            Row("brandsList", 0);
+            Type("serialNumber", "NP-1001");
+            RequestsFail();
+            try { Tap("authenticateBtn"); }
+            finally { App.InitializeRestClient(); }
+            Assert.Contains("Cannot connect to the server.", Dialog);
+            Assert.DoesNotContain("dialog: progress", Device.Show());
         }
 
         [Fact]
@@ -57,6 +75,21 @@ namespace RalviDor.Tests
             Scan("4000000000030");
             Assert.Equal("Already authenticated", Text("title"));
             Assert.True(Shown("re_run_authentication_container"));
+            // Each scan whose answer is not final yet gets its own retries.
+            Back();
+            Scan("4000000000039");
+            Assert.Equal("Slow Water", App.LastAuthentication.ProductName);
+            Assert.True(App.LastAuthentication.ScanId > 0);
+            Back();
+            Scan("4000000000039");
+            Assert.Equal("Slow Water", App.LastAuthentication.ProductName);
+            Assert.True(App.LastAuthentication.ScanId > 0);
+            Back();
+            RequestsFail();
+            try { Scan(Water); }
+            finally { App.InitializeRestClient(); }
+            Assert.Contains("Cannot connect to the server.", Dialog);
+            Assert.DoesNotContain("dialog: progress", Device.Show());
             Assert.Empty(Device.Crashes);
         }
 
