@@ -348,9 +348,8 @@ namespace RalviDor.Droid2015
 				// Cleared so that Authenticate calls made during the retry are not tied to the
 				// finished task.
 				AuthenticateTask = null;
-                // Blocks the calling thread for the one second delay.
-                System.Threading.Thread.Sleep(1000);
-				Task.Factory.StartNew(() => mRalvidorModel.AuthenticateRequestAsync().ContinueWith(task => AuthenticateSuccess(task.IsFaulted ? null : task.Result)));
+                // The request is posted one second later; the calling thread is not blocked.
+				new Handler(Looper.MainLooper).PostDelayed(() => mRalvidorModel.AuthenticateRequestAsync().ContinueWith(task => AuthenticateSuccess(task.IsFaulted ? null : task.Result)), 1000);
                 Android.Util.Log.Info("SnanId Status repeating request ", (++requestCount).ToString());
                 return;
             }

@@ -14,11 +14,6 @@ namespace RalviDor.Tests
         public void Dispose() => Assert.Empty(Device.Crashes);
 
         /// <summary>
-        /// Requests fail with an exception until the next InitializeRestClient.
-        /// </summary>
-        static void RequestsFail() => HttpClientFactory.Get = () => throw new System.Net.Http.HttpRequestException("Network is unreachable");
-
-        /// <summary>
         /// Requests find no server until the next InitializeRestClient; returns how many were made.
         /// </summary>
         static Func<int> Offline()

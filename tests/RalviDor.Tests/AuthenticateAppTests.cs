@@ -14,11 +14,6 @@ namespace RalviDor.Tests
     {
         const string Water = "4000000000001", Sparkling = "4000000000002";
 
-        /// <summary>
-        /// Requests fail with an exception until the next InitializeRestClient.
-        /// </summary>
-        static void RequestsFail() => RalviDor.Core.HttpClientFactory.Get = () => throw new System.Net.Http.HttpRequestException("Network is unreachable");
-
         [Fact]
         public void SerialNumberFromTheHomeTabShowsTheProduct()
         {

@@ -56,6 +56,11 @@ namespace RalviDor.Tests
             Device.Wait();
         }
 
+        /// <summary>
+        /// Requests fail with an exception until the next InitializeRestClient.
+        /// </summary>
+        public static void RequestsFail() => RalviDor.Core.HttpClientFactory.Get = () => throw new System.Net.Http.HttpRequestException("Network is unreachable");
+
         public static void Tap(string id) { Device.Tap(id); Device.Wait(); }
 
         public static void Type(string id, string text) => Device.Type(id, text);
