@@ -744,9 +744,6 @@ namespace RalviDor.Droid2015
     public class ExpertCell : ProductInfoCell
     {
         public ProductInfo ExpertInfo { get; set; }
-        // The cell whose handler an expert row's arrow carries, so that the cell a recycled row
-        // view is bound to next can take it off.
-        private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<View, ExpertCell> sActionCells = new System.Runtime.CompilerServices.ConditionalWeakTable<View, ExpertCell>();
 
         public ExpertCell(ProductInfo expertInfo)
         {
@@ -772,14 +769,10 @@ namespace RalviDor.Droid2015
             contentView.Text = ExpertInfo.Content;
             // Removing the handler of the cell that used this view before keeps exactly one
             // handler on a recycled view, so one tap raises Click once.
-            ExpertCell boundCell;
-            if (sActionCells.TryGetValue(actionView, out boundCell))
-            {
+            var boundCell = Bind(actionView) as ExpertCell;
+            if (boundCell != null)
                 actionView.Click -= boundCell.ExpertInfoClick;
-                sActionCells.Remove(actionView);
-            }
             actionView.Click += ExpertInfoClick;
-            sActionCells.Add(actionView, this);
             return convertView;
         }
 

@@ -28,9 +28,6 @@ namespace RalviDor.Droid2015
 	public class ImageCell : ProductInfoCell
 	{
 		private ProductInfo mImageInfo;
-		// The cell whose handler a full-image button carries, so that the cell a recycled row
-		// view is bound to next can take it off.
-		private static readonly ConditionalWeakTable<View, ImageCell> sOriginalImageCells = new ConditionalWeakTable<View, ImageCell>();
 
 		public override CellType Type
 		{
@@ -113,17 +110,13 @@ namespace RalviDor.Droid2015
 
 			// Taking off the handler of the cell that used this view before keeps a recycled view
 			// from collecting handlers, which would open several full images per tap.
-			ImageCell boundCell;
-			if (sOriginalImageCells.TryGetValue(viewOriginalImage, out boundCell))
-			{
+			var boundCell = Bind(viewOriginalImage) as ImageCell;
+			if (boundCell != null)
 				viewOriginalImage.Click -= boundCell.ViewOriginalImage;
-				sOriginalImageCells.Remove(viewOriginalImage);
-			}
 			if (mImageInfo.HasOrigImage)
 			{
 				viewOriginalImage.Visibility = ViewStates.Visible;
 				viewOriginalImage.Click += ViewOriginalImage;
-				sOriginalImageCells.Add(viewOriginalImage, this);
 			}
 			else
 			{
@@ -532,6 +525,22 @@ namespace RalviDor.Droid2015
 
 		public abstract View GetView(int position, View convertView, ViewGroup parent);
 
+		// The cell whose handlers a row's view carries, so that the cell a recycled view is bound
+		// to next can take them off.
+		private static readonly ConditionalWeakTable<View, ProductInfoCell> sBoundCells = new ConditionalWeakTable<View, ProductInfoCell>();
+
+		/// <summary>
+		/// Records this cell as the one whose handlers the view carries, and returns the cell that
+		/// carried them before, if any.
+		/// </summary>
+		protected ProductInfoCell Bind(View view)
+		{
+			ProductInfoCell boundCell;
+			sBoundCells.TryGetValue(view, out boundCell);
+			sBoundCells.AddOrUpdate(view, this);
+			return boundCell;
+		}
+
 		protected ProductInfoCell()
 		{
 			Reward = new ProductInfoReward();
@@ -761,9 +770,6 @@ namespace RalviDor.Droid2015
 	public class TextCell : ProductInfoCell
 	{
 		private ProductInfo mProductInfo;
-		// The cell whose link handler a content view carries, so that the cell a recycled row
-		// view is bound to next can take it off.
-		private static readonly ConditionalWeakTable<View, TextCell> sLinkCells = new ConditionalWeakTable<View, TextCell>();
 		public bool IsTimeText { get; set; }
         public static long? ScanId { get; set; }
 		public TextCell(ProductInfo productInfo) : base(productInfo.RewardEvents)
@@ -830,18 +836,14 @@ namespace RalviDor.Droid2015
 
 			// The handler of the cell that used this view before is removed before the type check,
 			// so a recycled view that used to show a link no longer logs its link taps.
-			TextCell linkCell;
-			if (sLinkCells.TryGetValue(contentView, out linkCell))
-			{
+			var linkCell = Bind(contentView) as TextCell;
+			if (linkCell != null)
 				contentView.Touch -= linkCell.LinkClick;
-				sLinkCells.Remove(contentView);
-			}
 			if (mProductInfo.TypeCode == ProductInfoType.Link)
 			{
                 contentView.AutoLinkMask = MatchOptions.WebUrls | MatchOptions.EmailAddresses;
 				contentView.MovementMethod = LinkMovementMethod.Instance;
 				contentView.Touch += LinkClick;
-				sLinkCells.Add(contentView, this);
             }
 
 			UpdateDividerVisibility(convertView);

@@ -34,9 +34,6 @@ namespace RalviDor.Droid2015
 	    private View mExpandButton;
 	    private View mProgress;
 	    private Android.Net.Uri mVideoUri;
-	    // The cell whose handlers a row view's buttons carry, so that the cell a recycled row view
-	    // is bound to next can take them off.
-	    private static readonly System.Runtime.CompilerServices.ConditionalWeakTable<View, VideoCell> sRowCells = new System.Runtime.CompilerServices.ConditionalWeakTable<View, VideoCell>();
 
         public VideoCell(ProductInfo videoInfo) : base(videoInfo.RewardEvents)
 	    {
@@ -82,17 +79,14 @@ namespace RalviDor.Droid2015
 
 		    // Detach before attaching, and detach the handlers of another cell that used this view
 		    // before, so a recycled convertView never fires PrepareVideo more than once per click.
-		    VideoCell boundCell;
-		    if (sRowCells.TryGetValue(convertView, out boundCell) && boundCell != this)
+		    var boundCell = Bind(convertView) as VideoCell;
+		    if (boundCell != null && boundCell != this)
 		    {
 		        mPlayButton.Click -= boundCell.PrepareVideo;
 		        mExpandButton.Click -= boundCell.OpenFullScreenVideo;
-		        sRowCells.Remove(convertView);
 		    }
 		    mPlayButton.Click -= PrepareVideo;
             mPlayButton.Click += PrepareVideo;
-		    if (boundCell != this)
-		        sRowCells.Add(convertView, this);
 
 		    return convertView;
 		}
