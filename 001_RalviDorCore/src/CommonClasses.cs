@@ -24,10 +24,10 @@ namespace RalviDor.Core
         /// Null and empty lists mean different things here; see CountryDisplay.
         /// </summary>
         [JsonProperty("authenticity_check")]
-        public List<int> AuthenticityCheckCountyCodes { get; set; }
+        public List<int> AuthenticityCheckCountryCodes { get; set; }
 
         [JsonProperty("product_insight")]
-        public List<int> ProductInsightCountyCodes { get; set; }
+        public List<int> ProductInsightCountryCodes { get; set; }
 
         /// <summary>
         /// Derived and not mapped to JSON.
@@ -36,7 +36,7 @@ namespace RalviDor.Core
         {
             get
             {
-                return CountryDisplay(AuthenticityCheckCountyCodes);
+                return CountryDisplay(AuthenticityCheckCountryCodes);
             }
         }
 
@@ -44,7 +44,7 @@ namespace RalviDor.Core
         {
             get
             {
-                return CountryDisplay(ProductInsightCountyCodes);
+                return CountryDisplay(ProductInsightCountryCodes);
             }
         }
 
@@ -56,13 +56,13 @@ namespace RalviDor.Core
         {
             get
             {
-                if (AuthenticityCheckCountyCodes == null)
+                if (AuthenticityCheckCountryCodes == null)
                 {
                     return new List<string>();
                 }
 
                 // Each numeric code is resolved through CountryIsoHelper.NameByCode.
-                var countries = AuthenticityCheckCountyCodes.ConvertAll(c => CountryIsoHelper.NameByCode(c));
+                var countries = AuthenticityCheckCountryCodes.ConvertAll(c => CountryIsoHelper.NameByCode(c));
                 countries.Sort();
 
                 return countries;
@@ -76,12 +76,12 @@ namespace RalviDor.Core
         {
             get
             {
-                if (ProductInsightCountyCodes == null)
+                if (ProductInsightCountryCodes == null)
                 {
                     return new List<string>();
                 }
 
-                var countries = ProductInsightCountyCodes.ConvertAll(c => CountryIsoHelper.NameByCode(c));
+                var countries = ProductInsightCountryCodes.ConvertAll(c => CountryIsoHelper.NameByCode(c));
                 countries.Sort();
 
                 return countries;
