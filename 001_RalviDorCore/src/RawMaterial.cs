@@ -118,7 +118,7 @@ namespace RalviDor.Core
 
 			if (!string.IsNullOrWhiteSpace(productInfo.SupplierInfo [0].sCountry)) {
 				model.role = productInfo.SupplierInfo [0].Role;
-				model.countyIso = CountryIsoHelper.Alpha2ByName (productInfo.SupplierInfo [0].sCountry);
+				model.countryIso = CountryIsoHelper.Alpha2ByName (productInfo.SupplierInfo [0].sCountry);
 			}
 
 			return model;
@@ -129,22 +129,22 @@ namespace RalviDor.Core
 		/// list runs out. For fabricant {A,B} and general {C}, the result is "A,C". It returns
 		/// empty unless both roles appear.
 		/// </summary>
-		public static string SortCounties(List<RawCountryModel> countries) 
+		public static string SortCountries(List<RawCountryModel> countries) 
 		{
 			StringBuilder sb = new StringBuilder ();
 
 			List<string> allGeneralCountries = 
-				countries.Where (c => c.role == SupplierRole.General).Select (c => (string)c.countyIso).Distinct().ToList();
+				countries.Where (c => c.role == SupplierRole.General).Select (c => c.countryIso).Distinct().ToList();
 
-			List<string> allFricantCountries =
-				countries.Where (c => c.role == SupplierRole.Fabricant).Select (c => (string)c.countyIso).Distinct().ToList();
+			List<string> allFabricantCountries =
+				countries.Where (c => c.role == SupplierRole.Fabricant).Select (c => c.countryIso).Distinct().ToList();
 
-			if (allGeneralCountries.Count != 0 && allFricantCountries.Count != 0) 
+			if (allGeneralCountries.Count != 0 && allFabricantCountries.Count != 0) 
 			{
-				for (int idx = 0; idx < allFricantCountries.Count; idx++) 
+				for (int idx = 0; idx < allFabricantCountries.Count; idx++) 
 				{
 					if (idx < allGeneralCountries.Count) {
-						sb.Append (allFricantCountries [idx] + ",");
+						sb.Append (allFabricantCountries [idx] + ",");
 						sb.Append (allGeneralCountries [idx] + ",");
 					} 
 				}
@@ -157,6 +157,6 @@ namespace RalviDor.Core
 
 	public class RawCountryModel {
 		public SupplierRole role;
-		public string countyIso;
+		public string countryIso;
 	}
 }
