@@ -33,8 +33,7 @@ namespace RalviDor.Core
                 var contry = ss[ss.Length - 1].Trim();
                 // The location country and the manufacturer country form the first pair, added
                 // only when a location is given.
-                var iso = CountryIsoHelper.Alpha2ByName(contry) + ",";
-                sb.Append(iso);
+                sb.Append(CountryIsoHelper.Alpha2ByName(contry) + ",");
                 sb.Append(CountryIsoHelper.Alpha2ByName(map.manufacturer) + ",");
             }
 
@@ -42,7 +41,7 @@ namespace RalviDor.Core
             // fabricator must be non-null when s_general is blank.
             if (!string.IsNullOrWhiteSpace(map.s_general))
             {
-                GetGeneralCounties(sb, map.s_general, map.manufacturer);
+                GetGeneralCountries(sb, map.s_general, map.manufacturer);
             }
             else if (map.fabricator.Count > 0)
             {
@@ -57,7 +56,7 @@ namespace RalviDor.Core
 
                         // general is split without a null check, so a fabricator with a country
                         // needs a non-null general.
-                        GetGeneralCounties(sb, d.general, d.country);
+                        GetGeneralCountries(sb, d.general, d.country);
                     }
                 }
             }
@@ -74,9 +73,9 @@ namespace RalviDor.Core
         /// Appends one pair per comma-separated entry: the upper country, then the entry; "A,B"
         /// under X gives "X,A,X,B,".
         /// </summary>
-        private static void GetGeneralCounties(StringBuilder sb, string fabricator, string upper)
+        private static void GetGeneralCountries(StringBuilder sb, string general, string upper)
         {
-            var ss = fabricator.Split(',');
+            var ss = general.Split(',');
             foreach (var s in ss)
             {
                 sb.Append(CountryIsoHelper.Alpha2ByName(upper) + ",");
