@@ -83,8 +83,7 @@ namespace RalviDor.Core
 
 			if (productInfo.ItemType == LogisticItemType.Multipack || productInfo.ItemType == LogisticItemType.Multilevel) {
 				// Only one entry per multipack id is allowed.
-				var current = Children.Any(p => p.ProductInfo != null && p.ProductInfo.MultipackId == productInfo.MultipackId);
-				if (current != false)
+				if (Children.Any(p => p.ProductInfo != null && p.ProductInfo.MultipackId == productInfo.MultipackId))
 					return false;
 				
 				// multipack or multipack with multipack information

@@ -17,8 +17,7 @@ namespace RalviDor.Core
         {
             var rRequest = new AitRequest("/brand_ambassador/activate_agent", Method.POST);
             rRequest.AddBody(this);
-            var res = await rRequest.newAutologInIfNeedAndExecuteAsync<BaseResponse>();
-            return res;
+            return await rRequest.newAutologInIfNeedAndExecuteAsync<BaseResponse>();
         }
     }
 }

@@ -40,8 +40,7 @@ namespace RalviDor.Core
 			double cosdLat2 = Math.Cos(Radians(lat2));
 			double cosdLon = Math.Cos(Radians(lon1) - Radians(lon2));
 			double ld = Math.Acos(Math.Min(1, sindLat1 * sindLat2 + cosdLat1 * cosdLat2 * cosdLon));
-			double dKm = EarthRadius * ld;
-			return dKm;
+			return EarthRadius * ld;
 		}
 
 		public static double Radians(double x)

@@ -50,9 +50,7 @@ namespace RalviDor.Core
 
                     _serializer.Serialize(jsonTextWriter, obj);
 
-                    var result = stringWriter.ToString();
-
-                    return result;
+                    return stringWriter.ToString();
                 }
             }
         }

@@ -77,8 +77,7 @@ namespace RalviDor.Core
 
 		public void OnSuccessUpload(UploadPictureResponse response)
 		{
-			var url = response.FileUrl;
-			var img = new ScannerCapturedImageModel { ScanId = this.ScanId, ImageUrl = url, FilePath = ImagePath };
+			var img = new ScannerCapturedImageModel { ScanId = this.ScanId, ImageUrl = response.FileUrl, FilePath = ImagePath };
 			img.Send ();
 		}
 

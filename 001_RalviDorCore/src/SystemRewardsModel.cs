@@ -180,9 +180,7 @@ namespace RalviDor.Core
 
 		public static async Task<SystemRewardEvent> GetAppropriateEventAsync(UserActionType userActionType, int lat, int lng)
 		{
-			var appropriateEvent = await GetAppropriateEventAsync (new UserAction{ ActionType = userActionType, Latitude = lat, Longitude = lng });
-
-			return appropriateEvent;
+			return await GetAppropriateEventAsync (new UserAction{ ActionType = userActionType, Latitude = lat, Longitude = lng });
 		}
 
 		/// <summary>
