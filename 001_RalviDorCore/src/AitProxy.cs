@@ -17,7 +17,7 @@ namespace RalviDor.Core
 
 		public IEnumerable<string> Countries { get; set; }
 
-		public AitProxy(string url, IEnumerable<string> countries) : this(url, countries, 24 * 60)
+		public AitProxy(string url, IEnumerable<string> countries) : this(url, countries, AppConfig.ProxyErrorTimeout)
 		{
 		}
 

@@ -215,7 +215,7 @@ namespace RalviDor.Core
                         var errorResult = response.Data as BaseResponse ?? BaseResponse.NetworkUnavailableResponse;
                         // The device is re-registered and the request retried at most three times
                         // (AttemptCount 0, 1, 2) before the error is passed on.
-                        if (errorResult.AitError == AitResponseError.DeviceIsNotRegistered && AttemptCount < 3)
+                        if (errorResult.AitError == AitResponseError.DeviceIsNotRegistered && AttemptCount < AppConfig.RequestAttemptCount)
                         {
                             client.DeviceIsRegistered = false;
 

@@ -49,7 +49,7 @@ namespace RalviDor.Core
             RegisterDeviceSuccesCallback = registerDeviceSuccesCallback;
             LogInSuccesCallback = logInSuccesCallback;
             // Timeout in milliseconds, which is 120 seconds.
-            Timeout = 120000;
+            Timeout = AppConfig.RequestTimeout;
             this.AddHandler("application/json", new RestSharpJsonNetDeserializer());
             ProxyDelegates = proxyDelegates;
 
