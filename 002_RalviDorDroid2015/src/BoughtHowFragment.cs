@@ -26,7 +26,7 @@ namespace RalviDor.Droid2015
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            return inflater.Inflate(2131427430, container, false);
+            return inflater.Inflate(Resource.Layout.bought_page, container, false);
         }
 
         public override void OnActivityCreated(Bundle savedInstanceState)
@@ -37,13 +37,13 @@ namespace RalviDor.Droid2015
 
         public void InitView()
         {
-            FindViewById<TextView>(2131296661).SetText(2131558463);
+            FindViewById<TextView>(Resource.Id.title).SetText(Resource.String.bought_how_title);
 
-            var btn = FindViewById<Button>(2131296348);
-            btn.SetText(2131558598);
+            var btn = FindViewById<Button>(Resource.Id.button);
+            btn.SetText(Resource.String.bought_how_next);
             btn.Click += NextStep;
 
-            mList = FindViewById<ListView>(2131296488);
+            mList = FindViewById<ListView>(Resource.Id.list);
 
             FillList();
         }
@@ -57,7 +57,7 @@ namespace RalviDor.Droid2015
         /// </summary>
         private void FillList()
         {
-            var list = Resources.GetStringArray(2130903045);
+            var list = Resources.GetStringArray(Resource.Array.bought_how_choices);
 
             var locations = new List<AuthenticateLocationModel>();
             foreach (var item in list)

@@ -34,7 +34,7 @@ namespace RalviDor.Droid2015
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            return inflater.Inflate(2131427430, container, false);
+            return inflater.Inflate(Resource.Layout.bought_page, container, false);
         }
 
         public override void OnActivityCreated(Bundle savedInstanceState)
@@ -45,10 +45,10 @@ namespace RalviDor.Droid2015
 
         public void InitView()
         {
-            FindViewById<TextView>(2131296661).SetText(2131558464);
+            FindViewById<TextView>(Resource.Id.title).SetText(Resource.String.bought_where_title);
 
-            var btn = FindViewById<Button>(2131296348);
-            btn.SetText(2131558535);
+            var btn = FindViewById<Button>(Resource.Id.button);
+            btn.SetText(Resource.String.bought_where_done);
             btn.Click += Done;
 
             InitList();
@@ -59,7 +59,7 @@ namespace RalviDor.Droid2015
         #region helper methods
         private void InitList()
         {
-            mList = FindViewById<ListView>(2131296488);
+            mList = FindViewById<ListView>(Resource.Id.list);
 
             var endlessScrollListener = new EndlessScrollListener();
             endlessScrollListener.LoadNewPage += OnLoadNewPage;
@@ -70,7 +70,7 @@ namespace RalviDor.Droid2015
             // Contract must be set through Instance before the view is created, or this throws.
             var items = new List<AuthenticateLocationModel>(Contract.FirstPageItems);
             // The inserted row counts toward the adapter's Count.
-            items.Insert(0, new AuthenticateLocationModel() {  Id = OtherShopId, Name = Resources.GetString(2131558718)});
+            items.Insert(0, new AuthenticateLocationModel() {  Id = OtherShopId, Name = Resources.GetString(Resource.String.bought_where_other_shop)});
             adapter.UpdateListItems(items);
             mList.Adapter = adapter;
         }

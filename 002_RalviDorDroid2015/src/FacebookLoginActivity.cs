@@ -31,10 +31,10 @@ namespace RalviDor.Droid2015
             {
                 if (mRequestCode == RequestLogin)
                 {
-                    return 2131558584;
+                    return Resource.String.facebook_login_title;
                 }
 
-                return 2131558573;
+                return Resource.String.facebook_link_title;
             } 
         }
 
