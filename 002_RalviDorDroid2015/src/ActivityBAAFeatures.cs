@@ -100,9 +100,7 @@ namespace RalviDor.Droid2015
             string points = string.Empty;
                 if (model.RewardEvents.Count != 0) {
                 foreach (var item in model.RewardEvents) {
-                // Compares as integers because the action type and the contest value come from
-                // different enum types.
-                if ((int)item.ActionType == (int)UserActionType.CCFRContest) {
+                if (item.ActionType == UserActionType.CCFRContest) {
                         points = item.Points.ToString();
                         return points;
                     }

@@ -57,7 +57,7 @@ namespace RalviDor.Droid2015
                 }
                 if (OnBarcodeDetected != null)
                 {
-                    string code = ((string)(Java.Lang.Object)result.text).RemoveSpecChars();
+                    string code = result.text.RemoveSpecChars();
                     OnBarcodeDetected(null, code);
                     OnBarcodeDetected = null;
                 }
