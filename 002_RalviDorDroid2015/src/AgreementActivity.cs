@@ -47,9 +47,7 @@ namespace RalviDor.Droid2015
 		{
 			var model = new BrandAmbModel () {ActivationCode = ActivationCode};
 			ShowProgressDialog ();
-			var response = await model.ActivateAgentAsync ();	
-
-			ActivationResultHandler(response);
+			ActivationResultHandler(await model.ActivateAgentAsync ());
 		}
 
 		private void ActivationResultHandler(BaseResponse response)

@@ -57,8 +57,7 @@ namespace RalviDor.Droid2015
                 }
                 if (OnBarcodeDetected != null)
                 {
-                    string code = result.text.RemoveSpecChars();
-                    OnBarcodeDetected(null, code);
+                    OnBarcodeDetected(null, result.text.RemoveSpecChars());
                     OnBarcodeDetected = null;
                 }
             }

@@ -17,9 +17,7 @@ namespace RalviDor.Droid2015
 
         public static BoughtHowFragment Instance()
         {
-            var fragment = new BoughtHowFragment();
-
-            return fragment;
+            return new BoughtHowFragment();
         }
 
         #region events
@@ -80,8 +78,7 @@ namespace RalviDor.Droid2015
         private void NextStep(object sender, EventArgs e)
         {
             var adapter = (AuthenticationLocationAdapter)mList.Adapter;
-            var selectedItem = adapter.CheckedPosition;
-            ((IOnItemSelected)Activity).OnItemSelected(selectedItem, 1);
+            ((IOnItemSelected)Activity).OnItemSelected(adapter.CheckedPosition, 1);
         }
         #endregion
     }

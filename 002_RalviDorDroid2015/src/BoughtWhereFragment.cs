@@ -23,9 +23,7 @@ namespace RalviDor.Droid2015
 
         public static BoughtWhereFragment Instance(BoughtFragmentContract contract)
         {
-            var fragment = new BoughtWhereFragment() { Contract = contract };
-
-            return fragment;
+            return new BoughtWhereFragment() { Contract = contract };
         }
 
         public BoughtFragmentContract Contract { get; set; }

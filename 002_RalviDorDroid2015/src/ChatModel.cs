@@ -125,11 +125,9 @@ namespace RalviDor.Droid2015
 
         public void SetMyStatus(bool online)
         {
-            var status = new ClientStatusModel(
+            new ClientStatusModel(
                 channelId: ChannelId, 
-                status: (online) ? ClientStatus.ChatOpened : ClientStatus.ChatClosed);
-
-            status.Send();
+                status: (online) ? ClientStatus.ChatOpened : ClientStatus.ChatClosed).Send();
         }
 
         public void NotifyNewMessagesReceived(NewMessagesModel newMessages)

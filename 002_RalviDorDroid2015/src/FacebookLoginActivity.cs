@@ -95,7 +95,7 @@ namespace RalviDor.Droid2015
 
             // The continuation runs off the UI thread, so HandleFacebookToken switches back with
             // RunOnUiThread. A faulted call is handled as no response.
-            var model = new LogInModel { AccessToken = token }.LogInAsync().ContinueWith(task => HandleFacebookToken(task.IsFaulted ? null : task.Result));
+            new LogInModel { AccessToken = token }.LogInAsync().ContinueWith(task => HandleFacebookToken(task.IsFaulted ? null : task.Result));
         }
 
         private void HandleFacebookToken(LogInResponse response)
@@ -145,7 +145,7 @@ namespace RalviDor.Droid2015
         {
             ShowProgressDialog();
 
-            var model = new AccountsMergeModel { FacebookToken = token }.MergeAsync().ContinueWith(task => LinkFacebookAccountSucccess(task.IsFaulted ? null : task.Result));
+            new AccountsMergeModel { FacebookToken = token }.MergeAsync().ContinueWith(task => LinkFacebookAccountSucccess(task.IsFaulted ? null : task.Result));
         }
 
         private void LinkFacebookAccountSucccess(BaseResponse response)

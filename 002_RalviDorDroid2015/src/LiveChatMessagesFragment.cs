@@ -113,8 +113,7 @@ namespace RalviDor.Droid2015
             mMessagesList.TranscriptMode = TranscriptMode.AlwaysScroll;
             mMessagesList.StackFromBottom = true;
 
-            var adapter = new ChatMessageAdapter();
-            mMessagesList.Adapter = adapter;
+            mMessagesList.Adapter = new ChatMessageAdapter();
         }
 
         #endregion

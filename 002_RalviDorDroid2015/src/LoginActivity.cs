@@ -70,8 +70,7 @@ namespace RalviDor.Droid2015
                 // if service still not allow to connect - no phone code received - don't try to set it
                 if (!string.IsNullOrEmpty(phoneCode))
                 {
-                    string phoneHint = string.Format("{0} {1}", Resources.GetString(Resource.String.phone), phoneCode);
-                    mPhone.Hint = phoneHint;
+                    mPhone.Hint = string.Format("{0} {1}", Resources.GetString(Resource.String.phone), phoneCode);
                     mPhone.EditText.Text = AitApplication.PhoneCode;
                 }
             }

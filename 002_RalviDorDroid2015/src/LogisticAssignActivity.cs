@@ -368,8 +368,7 @@ namespace RalviDor.Droid2015
 
             RunOnUiThread(ShowProgressDialog);
 
-            var item = new LogisticInfo { Databar = code };
-            item.Get(response => RunOnUiThread(() =>
+            new LogisticInfo { Databar = code }.Get(response => RunOnUiThread(() =>
             {
                 HideProgressDialog();
                 // Any response that is not a single pack is rebuilt from its MultipackInfo. The
