@@ -115,7 +115,7 @@ namespace RalviDor.Droid2015
 
             var intent = new Android.Content.Intent(context, typeof(MainActivity));
             // MainActivity reads these extras to open the chat screen for this channel.
-            intent.PutExtra("open_certain_screen", 1);
+            intent.PutExtra("open_certain_screen", (int)PageType.LiveChat);
             intent.PutExtra("ChannelId", ChatChannelId.Value);
 
             context.StartActivity(intent);
@@ -138,7 +138,7 @@ namespace RalviDor.Droid2015
 
                 // Request code 2 lets the hosting activity recognise the result of the warranty
                 // flow.
-                baseActivity.StartActivityForResult(intent, 2);
+                baseActivity.StartActivityForResult(intent, ProductInfoActivity.WarrantyRequest);
             }
             else
             {

@@ -80,7 +80,7 @@ namespace RalviDor.Droid2015
         public static ChatModel Create()
         {
             // Starts with no channel and no scan id, with the offline auto-reply turned on.
-            return Create(0, null);
+            return Create(EmptyChannelId, null);
         }
 
         public static ChatModel Create(int channelId, long? scanId)

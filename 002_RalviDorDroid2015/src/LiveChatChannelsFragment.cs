@@ -85,7 +85,7 @@ namespace RalviDor.Droid2015
                 CashedModel = Model;
             }
             // Resetting this to 0 marks that no single channel is open while the list is shown.
-            NotificationHelper.mCurrentChannel = 0;
+            NotificationHelper.mCurrentChannel = ChatModel.EmptyChannelId;
             FindViewById(Resource.Id.live_chat_channels_button).Click += OnChannelSelected;
             mChannelsListView = FindViewById<ListView>(Resource.Id.live_chat_channels);
 
@@ -133,7 +133,7 @@ namespace RalviDor.Droid2015
 			{
 	            // The error alert is shown only when the pager is on page 1, so background loads
 	            // on other pages stay silent.
-	            if (MainActivity.mViewPager.CurrentItem == 1)
+	            if (MainActivity.mViewPager.CurrentItem == (int)PageType.LiveChat)
 			    {
 			        AitActivity.Alert(Resource.String.channels_title, response.GetLocalizableErrorMessage());
 			    }

@@ -90,7 +90,7 @@ namespace RalviDor.Droid2015
             Activity.UnregisterReceiver(Model.MessageReciever);
             if (!Model.NoChannel)
             {
-                NotificationHelper.mCurrentChannel = 0;
+                NotificationHelper.mCurrentChannel = ChatModel.EmptyChannelId;
                 Model.SetMyStatus(false);
             }
 

@@ -167,7 +167,7 @@ namespace RalviDor.Droid2015
 		{
 			CheckOnlineStatus();
 			// Channel 0 is the empty channel, so there is nothing to mark as read.
-			if (Model.ChannelId != 0) 
+			if (Model.ChannelId != ChatModel.EmptyChannelId) 
 			{
 				ChatChannel.MarkAsRead(Model.ChannelId);
             }
