@@ -29,7 +29,7 @@ namespace RalviDor.Droid2015
         /// Static and shared by all instances; it holds the first model seen and stands in when a
         /// later Model has no Binder.
         /// </summary>
-        public static ChatModel CashedModel { get; set; }
+        public static ChatModel CachedModel { get; set; }
 
         #endregion
 
@@ -80,9 +80,9 @@ namespace RalviDor.Droid2015
 
         void InitView()
         {
-            if (CashedModel == null)
+            if (CachedModel == null)
             {
-                CashedModel = Model;
+                CachedModel = Model;
             }
             // Resetting this to 0 marks that no single channel is open while the list is shown.
             NotificationHelper.mCurrentChannel = ChatModel.EmptyChannelId;
@@ -180,7 +180,7 @@ namespace RalviDor.Droid2015
             ChatModel model = Model;
             if (model.Binder == null)
             {
-                model = CashedModel;
+                model = CachedModel;
             }
 
             if (model.Binder == null)
