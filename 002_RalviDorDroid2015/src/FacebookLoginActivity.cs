@@ -145,10 +145,10 @@ namespace RalviDor.Droid2015
         {
             ShowProgressDialog();
 
-            new AccountsMergeModel { FacebookToken = token }.MergeAsync().ContinueWith(task => LinkFacebookAccountSucccess(task.IsFaulted ? null : task.Result));
+            new AccountsMergeModel { FacebookToken = token }.MergeAsync().ContinueWith(task => HandleFacebookLink(task.IsFaulted ? null : task.Result));
         }
 
-        private void LinkFacebookAccountSucccess(BaseResponse response)
+        private void HandleFacebookLink(BaseResponse response)
         {
             // Cached data is dropped whatever the merge outcome, before switching to the UI
             // thread.
