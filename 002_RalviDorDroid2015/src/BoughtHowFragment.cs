@@ -17,16 +17,14 @@ namespace RalviDor.Droid2015
 
         public static BoughtHowFragment Instance()
         {
-            var fragment = new BoughtHowFragment();
-
-            return fragment;
+            return new BoughtHowFragment();
         }
 
         #region events
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            return inflater.Inflate(2131427430, container, false);
+            return inflater.Inflate(Resource.Layout.bought_page, container, false);
         }
 
         public override void OnActivityCreated(Bundle savedInstanceState)
@@ -37,13 +35,13 @@ namespace RalviDor.Droid2015
 
         public void InitView()
         {
-            FindViewById<TextView>(2131296661).SetText(2131558463);
+            FindViewById<TextView>(Resource.Id.title).SetText(Resource.String.bought_how_title);
 
-            var btn = FindViewById<Button>(2131296348);
-            btn.SetText(2131558598);
+            var btn = FindViewById<Button>(Resource.Id.button);
+            btn.SetText(Resource.String.bought_how_next);
             btn.Click += NextStep;
 
-            mList = FindViewById<ListView>(2131296488);
+            mList = FindViewById<ListView>(Resource.Id.list);
 
             FillList();
         }
@@ -57,7 +55,7 @@ namespace RalviDor.Droid2015
         /// </summary>
         private void FillList()
         {
-            var list = Resources.GetStringArray(2130903045);
+            var list = Resources.GetStringArray(Resource.Array.bought_how_choices);
 
             var locations = new List<AuthenticateLocationModel>();
             foreach (var item in list)
@@ -80,8 +78,7 @@ namespace RalviDor.Droid2015
         private void NextStep(object sender, EventArgs e)
         {
             var adapter = (AuthenticationLocationAdapter)mList.Adapter;
-            var selectedItem = adapter.CheckedPosition;
-            ((IOnItemSelected)Activity).OnItemSelected(selectedItem, 1);
+            ((IOnItemSelected)Activity).OnItemSelected(adapter.CheckedPosition, 1);
         }
         #endregion
     }

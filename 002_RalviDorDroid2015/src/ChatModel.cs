@@ -80,7 +80,7 @@ namespace RalviDor.Droid2015
         public static ChatModel Create()
         {
             // Starts with no channel and no scan id, with the offline auto-reply turned on.
-            return Create(0, null);
+            return Create(EmptyChannelId, null);
         }
 
         public static ChatModel Create(int channelId, long? scanId)
@@ -125,11 +125,9 @@ namespace RalviDor.Droid2015
 
         public void SetMyStatus(bool online)
         {
-            var status = new ClientStatusModel(
+            new ClientStatusModel(
                 channelId: ChannelId, 
-                status: (online) ? ClientStatus.ChatOpened : ClientStatus.ChatClosed);
-
-            status.Send();
+                status: (online) ? ClientStatus.ChatOpened : ClientStatus.ChatClosed).Send();
         }
 
         public void NotifyNewMessagesReceived(NewMessagesModel newMessages)

@@ -29,7 +29,7 @@ namespace RalviDor.Droid2015
         /// Static and shared by all instances; it holds the first model seen and stands in when a
         /// later Model has no Binder.
         /// </summary>
-        public static ChatModel CashedModel { get; set; }
+        public static ChatModel CachedModel { get; set; }
 
         #endregion
 
@@ -80,12 +80,12 @@ namespace RalviDor.Droid2015
 
         void InitView()
         {
-            if (CashedModel == null)
+            if (CachedModel == null)
             {
-                CashedModel = Model;
+                CachedModel = Model;
             }
             // Resetting this to 0 marks that no single channel is open while the list is shown.
-            NotificationHelper.mCurrentChannel = 0;
+            NotificationHelper.mCurrentChannel = ChatModel.EmptyChannelId;
             FindViewById(Resource.Id.live_chat_channels_button).Click += OnChannelSelected;
             mChannelsListView = FindViewById<ListView>(Resource.Id.live_chat_channels);
 
@@ -133,7 +133,7 @@ namespace RalviDor.Droid2015
 			{
 	            // The error alert is shown only when the pager is on page 1, so background loads
 	            // on other pages stay silent.
-	            if (MainActivity.mViewPager.CurrentItem == 1)
+	            if (MainActivity.mViewPager.CurrentItem == (int)PageType.LiveChat)
 			    {
 			        AitActivity.Alert(Resource.String.channels_title, response.GetLocalizableErrorMessage());
 			    }
@@ -180,7 +180,7 @@ namespace RalviDor.Droid2015
             ChatModel model = Model;
             if (model.Binder == null)
             {
-                model = CashedModel;
+                model = CachedModel;
             }
 
             if (model.Binder == null)

@@ -113,8 +113,7 @@ namespace RalviDor.Droid2015
             mMessagesList.TranscriptMode = TranscriptMode.AlwaysScroll;
             mMessagesList.StackFromBottom = true;
 
-            var adapter = new ChatMessageAdapter();
-            mMessagesList.Adapter = adapter;
+            mMessagesList.Adapter = new ChatMessageAdapter();
         }
 
         #endregion
@@ -168,7 +167,7 @@ namespace RalviDor.Droid2015
 		{
 			CheckOnlineStatus();
 			// Channel 0 is the empty channel, so there is nothing to mark as read.
-			if (Model.ChannelId != 0) 
+			if (Model.ChannelId != ChatModel.EmptyChannelId) 
 			{
 				ChatChannel.MarkAsRead(Model.ChannelId);
             }
