@@ -105,7 +105,7 @@ namespace RalviDor.Droid2015
 
         protected override void OnActivityResult(int requestCode, [GeneratedEnum] Result resultCode, Intent data)
         {
-            if (requestCode == 9 && resultCode == Result.Ok)
+            if (requestCode == (int)ActivityRequestCode.RedeemRewards && resultCode == Result.Ok)
             {
                 Task.Factory.StartNew(async () => await GetActualPointsIfNeeded());
                 return;
@@ -138,7 +138,7 @@ namespace RalviDor.Droid2015
             if (screenIndex != -1)
             {
                 intent.RemoveExtra(OpenCertainScreen);
-                if (screenIndex == 1)
+                if (screenIndex == (int)PageType.LiveChat)
                 {
                     UpdateCurrentPagePointer();
                     int channelID = intent.GetIntExtra("ChannelId", 1);
@@ -245,9 +245,9 @@ namespace RalviDor.Droid2015
         private void UpdateToolbar(int page)
         {
             SupportActionBar.SetTitle(TabBarAdapter.TitleForPage(page));
-            bool isLastPurchasePage = page == 3;
+            bool isRewardsPage = page == (int)PageType.Rewards;
             FindViewById<Toolbar>(Resource.Id.main_toolbar).Visibility =
-                isLastPurchasePage && AitApplication.IsLogged ? ViewStates.Gone : ViewStates.Visible;
+                isRewardsPage && AitApplication.IsLogged ? ViewStates.Gone : ViewStates.Visible;
         }
 
         private void OnUpdatePoints(object sender, RewardsBroadcastReceiver.ChangePointsArgs args)
