@@ -276,8 +276,7 @@ namespace RalviDor.Droid2015
                         expertContainer.AddExpertOrCertificate (pi, OnExpertCellClick);
                     }
                 } else if (pi.TypeCode == ProductInfoType.Video) {
-                    var videoCell = new VideoCell(pi);
-                    containerMaterial.AddCell (videoCell); 
+                    containerMaterial.AddCell (new VideoCell(pi)); 
                 } else if(pi.TypeCode == ProductInfoType.Image) {
                     containerMaterial.AddCell(new ImageCell(pi));
                 } else 
@@ -343,25 +342,25 @@ namespace RalviDor.Droid2015
             UpdateListView (mProductInfoAdapter, productInfoCells, expertDetailsMode, productInfoCollection);
         }
 
-        public void UpdateListView(ProductInfoAdapter mProductInfoAdapter, List<ProductInfoCell> productInfoCells, bool expertDetailsMode, IEnumerable<ProductInfo> productInfoCollection){
+        public void UpdateListView(ProductInfoAdapter productInfoAdapter, List<ProductInfoCell> productInfoCells, bool expertDetailsMode, IEnumerable<ProductInfo> productInfoCollection){
             if (mProductInfoListView == null) {
                 mProductInfoListView = FindViewById<StickyListHeadersListView> (Resource.Id.productInfoList);
             }
             // Every CellType value gets its own view type, which lets convert views be recycled
             // per cell type.
-            mProductInfoAdapter.CellTypeCount = Enum.GetNames(typeof(CellType)).Length;
-            mProductInfoAdapter.HeaderVisibile = ModulesEnabled(expertDetailsMode) && productInfoCollection.Any(pi => pi.ClassCode == ProductInfoClass.ProductInsight || pi.ClassCode == ProductInfoClass.RawMaterialInfo || pi.ClassCode == ProductInfoClass.Expert);
+            productInfoAdapter.CellTypeCount = Enum.GetNames(typeof(CellType)).Length;
+            productInfoAdapter.HeaderVisibile = ModulesEnabled(expertDetailsMode) && productInfoCollection.Any(pi => pi.ClassCode == ProductInfoClass.ProductInsight || pi.ClassCode == ProductInfoClass.RawMaterialInfo || pi.ClassCode == ProductInfoClass.Expert);
 
 
             if(AuthResult.ProductInsightColors != null){
-                mProductInfoAdapter.HeaderColor = AuthResult.ProductInsightColors;
+                productInfoAdapter.HeaderColor = AuthResult.ProductInsightColors;
             }
 
             // The adapter swap and the data update both have to run on the UI thread, because this
             // method is reached from the pool thread.
             RunOnUiThread ( () => {
-                mProductInfoListView.Adapter = mProductInfoAdapter;
-                mProductInfoAdapter.UpdateListItems(productInfoCells);
+                mProductInfoListView.Adapter = productInfoAdapter;
+                productInfoAdapter.UpdateListItems(productInfoCells);
             });
         }
 
@@ -411,7 +410,7 @@ namespace RalviDor.Droid2015
                 }
 
                 int? channelId = ((ModulesResponse)AuthResult).ChatModuleEnabled ? 
-                    (int?) AuthResult.ChannelId : null;
+                    AuthResult.ChannelId : null;
                 // The action buttons row appears only when chat or some warranty process is
                 // available.
                 if(((ModulesResponse)AuthResult).ChatModuleEnabled || warrantyType != WarrantyProcess.None)
@@ -554,11 +553,11 @@ namespace RalviDor.Droid2015
             // Another instance of this activity is opened only when the expert or certificate has
             // content to show.
             if (GetTargetCollection (expertId, certificateId).Any()) {
-                var expertActivity = new Intent (this, typeof(ProductInfoActivity));
-                expertActivity.PutExtra (ExpertIdKey, expertId ?? EmptyId);
-                expertActivity.PutExtra (CertificateIdKey, certificateId ?? EmptyId);
-                expertActivity.PutExtra (ExpertNameKey, pi.Content);
-                StartActivity (expertActivity);
+                var expertIntent = new Intent (this, typeof(ProductInfoActivity));
+                expertIntent.PutExtra (ExpertIdKey, expertId ?? EmptyId);
+                expertIntent.PutExtra (CertificateIdKey, certificateId ?? EmptyId);
+                expertIntent.PutExtra (ExpertNameKey, pi.Content);
+                StartActivity (expertIntent);
             }
         }
 
