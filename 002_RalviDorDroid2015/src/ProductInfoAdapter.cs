@@ -17,7 +17,7 @@ namespace RalviDor.Droid2015
         private string mHeaderTitle;
         private string                              expBgColor;
         private string                              expFtColor;
-        private string                              othHeader;
+        private string                              expTitle;
         private string                              rawBgColor;
         private string                              rawFtColor;
         public int CellTypeCount
@@ -70,10 +70,10 @@ namespace RalviDor.Droid2015
         {
             if (mCells [position] is ExpertCell)
             {
-                ExpertCell pi = (mCells [position] as ExpertCell);
-                expBgColor                  = pi.ExpertInfo.BgColor;
-                expFtColor                  = pi.ExpertInfo.FontColor;
-                othHeader               = pi.ExpertInfo.Content;
+                ExpertCell expertCell = (mCells [position] as ExpertCell);
+                expBgColor                  = expertCell.ExpertInfo.BgColor;
+                expFtColor                  = expertCell.ExpertInfo.FontColor;
+                expTitle               = expertCell.ExpertInfo.Content;
 
                 mCells.RemoveAt (position);
                 NotifyDataSetChanged ();
@@ -97,8 +97,7 @@ namespace RalviDor.Droid2015
 
         public override int GetItemViewType (int position)
         {
-            var test = (int)(Get (position).Type);
-            return test;
+            return (int)(Get (position).Type);
         }
 
         public override int ViewTypeCount {
@@ -161,9 +160,7 @@ namespace RalviDor.Droid2015
             }
             
             ViewHolder.Get<TextView> (mHeaderView, Resource.Id.headerText).Text = mHeaderTitle;
-            convertView = mHeaderView;
-
-            return convertView;
+            return mHeaderView;
         }
 
         /// <summary>
@@ -182,7 +179,7 @@ namespace RalviDor.Droid2015
             }
 
             if (cell.Container == ContainerType.Expert) {
-                mHeaderTitle = othHeader;
+                mHeaderTitle = expTitle;
                 return (long)ProductInfoHeaderType.Expert;
             }
 
