@@ -75,8 +75,8 @@ namespace RalviDor.Droid2015
 				// Inserts "_orig" before the last dot, so the extension is kept and the origin
 				// file sits beside the sized one. A URL with no dot would make LastIndexOf return
 				// -1, and Insert would then throw.
-				int size = url.LastIndexOf(".", StringComparison.Ordinal);
-				return url.Insert(size, "_orig");
+				int dotIndex = url.LastIndexOf(".", StringComparison.Ordinal);
+				return url.Insert(dotIndex, "_orig");
 			}
 		}
 
@@ -242,8 +242,7 @@ namespace RalviDor.Droid2015
 
 		private void UpdateTitle(float servingCount)
 		{
-			string title = string.Format("{0}% ({1:0.##}{2})", mSeekBar.Progress, servingCount, mNutritionInfo.PackageUnit);
-			mSeekTitle.Text = title;
+			mSeekTitle.Text = string.Format("{0}% ({1:0.##}{2})", mSeekBar.Progress, servingCount, mNutritionInfo.PackageUnit);
 		}
 
 		private void AddNutritionStuffCells(ViewGroup container)
@@ -271,8 +270,7 @@ namespace RalviDor.Droid2015
 
 		private void AddNutritionStuffCell(StuffModel stuff, ViewGroup container, bool child)
 		{
-			StuffCell stuffCell = StuffCell.Create(stuff, container, GetStuffDesc, child);
-			mNutritionStuffCells.Add(stuffCell);
+			mNutritionStuffCells.Add(StuffCell.Create(stuff, container, GetStuffDesc, child));
 		}
 
 		private bool AddNutritionIngerientsCell(TextView container)
@@ -341,7 +339,7 @@ namespace RalviDor.Droid2015
 
 		private void GetIngredientDescSuccess(IngredientResponse response)
 		{
-			(mContext as Activity).RunOnUiThread(() =>
+			mContext.RunOnUiThread(() =>
 			{
 				IngredientDescription.UpdateOrInsert(response.Ingredient);
 				mContext.HideProgressDialog();
@@ -351,7 +349,7 @@ namespace RalviDor.Droid2015
 
 		private void GetStuffDescSuccess(StuffResponse response)
 		{
-			(mContext as Activity).RunOnUiThread(() =>
+			mContext.RunOnUiThread(() =>
 			{
 				StuffDescription.UpdateOrInsert(response.Stuff);
 				mContext.HideProgressDialog();
@@ -360,10 +358,10 @@ namespace RalviDor.Droid2015
 		}
 		private void GetDescError(BaseResponse response)
 		{
-			(mContext as Activity).RunOnUiThread(() =>
+			mContext.RunOnUiThread(() =>
 			{
 				mContext.HideProgressDialog();
-				mContext.Alert(Resource.String.alert_title_error, (response as BaseResponse).GetLocalizableErrorMessage());
+				mContext.Alert(Resource.String.alert_title_error, response.GetLocalizableErrorMessage());
 			});
 		}
 	}
@@ -465,9 +463,8 @@ namespace RalviDor.Droid2015
 				return;
 			float dj = DjServingEnergy.Value * servingK;
 			float calories = CaloriesServingEnergy.Value * servingK;
-			string value = string.Format("{0:0.##} {1} ({2:0.##} {3})", dj, context.GetString(Resource.String.stuffs_unit_kj),
+			mValueView.Text = string.Format("{0:0.##} {1} ({2:0.##} {3})", dj, context.GetString(Resource.String.stuffs_unit_kj),
 				calories, context.GetString(Resource.String.stuffs_unit_kcal));
-			mValueView.Text = value;
 		}
 	}
 
@@ -706,7 +703,7 @@ namespace RalviDor.Droid2015
 			// The rating is logged with no product info. A log is sent if nothing has been logged
 			// yet or if the reward has a Rate event.
 			LogActionIfNeeded(mContext, UserActionType.RateProduct, null);
-			(mContext as Activity).RunOnUiThread(() => 
+			mContext.RunOnUiThread(() => 
 			{
 				mContext.HideProgressDialog();
 				ShowAverageRating(response.CommonRating);
@@ -715,10 +712,10 @@ namespace RalviDor.Droid2015
 
 		private void PostRatingError(BaseResponse response)
 		{
-			(mContext as Activity).RunOnUiThread(() =>
+			mContext.RunOnUiThread(() =>
 			{
 				mContext.HideProgressDialog();
-                mContext.Alert(Resource.String.product_info_rating_title, (response as BaseResponse).GetLocalizableErrorMessage());
+                mContext.Alert(Resource.String.product_info_rating_title, response.GetLocalizableErrorMessage());
 				// The average rating is shown even on failure. This assumes the error response
 				// still carries CommonRating.
 				ShowAverageRating(response.CommonRating);
@@ -732,8 +729,7 @@ namespace RalviDor.Droid2015
 			mRatingButton.GetBadgeContainer().Visibility = ViewStates.Gone;
 			// With the "#.#" format, a rating of 4.25 shows as "4.2" or "4.3" depending on
 			// rounding. A rating of 0 shows as an empty string.
-			string ratingText = string.Format("{0} {1:#.#}", mContext.Resources.GetString(Resource.String.product_info_average_rating), rating);
-			mRatingText.Text = ratingText;
+			mRatingText.Text = string.Format("{0} {1:#.#}", mContext.Resources.GetString(Resource.String.product_info_average_rating), rating);
 			mRatingText.Visibility = ViewStates.Visible;
 			mRatingBar.IsIndicator = true;
 		}
