@@ -64,8 +64,7 @@ namespace RalviDor.Droid2015
 
         public virtual void AssignBadge(View rootView, int badgeId)
         {
-            var badge = ViewHolder.Get<BadgeContainer>(rootView, badgeId);
-            PointsBadge = badge;
+            PointsBadge = ViewHolder.Get<BadgeContainer>(rootView, badgeId);
         }
 
         public virtual void AssignAndUpdateBadge(View rootView)
@@ -111,12 +110,10 @@ namespace RalviDor.Droid2015
                         action.VideoPercent = videoPercent;
                     }
 
-                    var rewardEvent = EventForAction(actionType);
-
                     ActionHelper.LogWithRewardEvent(
                         context,
                         action,
-                        rewardEvent
+                        EventForAction(actionType)
                     );
 
                 }
