@@ -126,10 +126,10 @@ namespace RalviDor.Droid2015
             }
             else
             {
-                var Intent = new Intent(context, typeof(PurchaseActivity));
-                Intent.PutExtra("purchase_id", purchase.Id);
+                var intent = new Intent(context, typeof(PurchaseActivity));
+                intent.PutExtra("purchase_id", purchase.Id);
 
-                context.StartActivity(Intent);
+                context.StartActivity(intent);
             }
         }
 
@@ -240,9 +240,7 @@ namespace RalviDor.Droid2015
 
         private void OpenCertificateError(Context context)
         {
-            var handler = new Handler(Looper.MainLooper);
-
-            handler.Post(() =>
+            new Handler(Looper.MainLooper).Post(() =>
             {
                 Toast.MakeText(context, Resource.String.purchase_certificate_open_error, ToastLength.Short).Show();
             });
@@ -250,9 +248,7 @@ namespace RalviDor.Droid2015
 
         private void OpenCertificateDefaultWay(Context context, string url)
         {
-            Intent intent = new Intent(Intent.ActionView, Android.Net.Uri.Parse(url));
-
-            context.StartActivity(intent);
+            context.StartActivity(new Intent(Intent.ActionView, Android.Net.Uri.Parse(url)));
 
         }
     }
