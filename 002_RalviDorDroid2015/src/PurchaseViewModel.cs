@@ -92,8 +92,7 @@ namespace RalviDor.Droid2015
 
         public string RemoteImageUrl(string imageUri, PurchasePhotoType photoType)
         {
-            string fileName = Path.GetFileNameWithoutExtension(imageUri);
-            return RemoteImageUrlByName(fileName, photoType);
+            return RemoteImageUrlByName(Path.GetFileNameWithoutExtension(imageUri), photoType);
         }
 
         public string RemoteImageUrlByName(string imageName, PurchasePhotoType photoType)
