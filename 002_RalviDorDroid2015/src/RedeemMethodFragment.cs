@@ -57,10 +57,10 @@ namespace RalviDor.Droid2015
             // model's SMS details.
             OptionList[0] =mRedeemModel.FormatSMSOption(Activity,OptionList[0]);
             
-            var a = new SimpleRadioButtonAdapter();
+            var adapter = new SimpleRadioButtonAdapter();
 
-            a.UpdateListItems(OptionList);
-            mList.Adapter=a;
+            adapter.UpdateListItems(OptionList);
+            mList.Adapter=adapter;
         }
 
          void NextStep(object sender, EventArgs e)
