@@ -123,8 +123,8 @@ namespace RalviDor.Droid2015
             // Only step 1 shows the method picker; any other step, including an unexpected one,
             // shows the target entry page.
             BaseFragment fragment = (RedeemModel.CurrentStep != 1)
-                ? RedeemTargetFragment.Instanse(RedeemModel) as BaseFragment
-                : RedeemMethodFragment.Instanse(RedeemModel) as BaseFragment;
+                ? RedeemTargetFragment.Instanse(RedeemModel)
+                : RedeemMethodFragment.Instanse(RedeemModel);
 
             tr.Replace(Resource.Id.fragment_content, fragment);
             tr.Commit();
