@@ -55,8 +55,7 @@ namespace RalviDor.Droid2015
             // dialling code.
             if (!string.IsNullOrEmpty(phoneFormat))
             {
-                var hint = string.Format("{0} {1}", Resources.GetString(Resource.String.number), phoneFormat);
-                mPhone.Hint = hint;
+                mPhone.Hint = string.Format("{0} {1}", Resources.GetString(Resource.String.number), phoneFormat);
                 mPhone.EditText.Text = AitApplication.PhoneCode;
             }
         }
