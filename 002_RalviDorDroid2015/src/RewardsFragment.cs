@@ -130,10 +130,9 @@ namespace RalviDor.Droid2015
         #region API Calls
         private void GetRedeemRewardTypes()
         {
-            var angularVersion = "Android " + Android.OS.Build.VERSION.Release;
             var redeemRewardModel = new RedeemRewardModel()
             {
-                PhoneOs = angularVersion
+                PhoneOs = "Android " + Android.OS.Build.VERSION.Release
             };
             redeemRewardModel.GetRedeemRewardTypes(GetRedeemRewardTypesSuccess, GetRedeemRewardTypesError);
         }
