@@ -23,7 +23,7 @@ namespace RalviDor.Droid2015
 		/// Static so other code can reach the label; it is reassigned on each view creation and
 		/// hidden in InitView.
 		/// </summary>
-		public static AitTextView IsAmbassadorLabel {get;set;}
+		public static AitTextView AmbassadorLabel {get;set;}
 		#endregion
 
         #region Instance
@@ -53,7 +53,7 @@ namespace RalviDor.Droid2015
             public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
             {
                 View rootView = inflater.Inflate(Resource.Layout.settings, container, false);
-				IsAmbassadorLabel = rootView.FindViewById<AitTextView>(Resource.Id.ambassadorLabel);
+				AmbassadorLabel = rootView.FindViewById<AitTextView>(Resource.Id.ambassadorLabel);
                 return rootView;
             }
 
@@ -79,7 +79,7 @@ namespace RalviDor.Droid2015
         #region Init View
         void InitView()
             {
-				IsAmbassadorLabel.Visibility = ViewStates.Gone;
+				AmbassadorLabel.Visibility = ViewStates.Gone;
                 bool isLogged = AitActivity.AitApplication.IsLogged;
 
                 var tvPushSettings = FindViewById(Resource.Id.pushSettings);
@@ -105,7 +105,7 @@ namespace RalviDor.Droid2015
 
                 // Guests get the guest settings content and logged users the registered one, and
                 // it is replaced each time the view is built.
-                var settingsFragment = !isLogged ? (BaseFragment)SettingsGuestFragment.Instance() : (BaseFragment)SettingsRegisteredFragment.Instance();
+                var settingsFragment = !isLogged ? (BaseFragment)SettingsGuestFragment.Instance() : SettingsRegisteredFragment.Instance();
                 transaction.Replace(Resource.Id.settings_fragment_content, settingsFragment);
 
                 transaction.Commit();

@@ -86,9 +86,9 @@ namespace RalviDor.Droid2015
 				{
 					FindViewById<TextView>(Resource.Id.registered_phone).Text = profile.PhoneNumber;
 				}
-				if (profile.UserIsAmbassador && SettingsFragment.IsAmbassadorLabel != null)
+				if (profile.UserIsAmbassador && SettingsFragment.AmbassadorLabel != null)
 				{
-					SettingsFragment.IsAmbassadorLabel.Visibility = ViewStates.Visible;
+					SettingsFragment.AmbassadorLabel.Visibility = ViewStates.Visible;
 				}
 			});
 		}
