@@ -60,8 +60,7 @@ namespace RalviDor.Droid2015
 		{
 			if (convertView == null)
 			{
-				LayoutInflater inflater = LayoutInflater.From(parent.Context);
-				convertView = inflater.Inflate(LayoutResourceId, parent, false);
+				convertView = LayoutInflater.From(parent.Context).Inflate(LayoutResourceId, parent, false);
 			} 
 
 		    Reward.AssignAndUpdateBadge(convertView);
@@ -120,8 +119,7 @@ namespace RalviDor.Droid2015
 			catch (Exception e)
 			{
                 Log.Error("AIT", "Fatal error: unable to play video");
-				var toast = Toast.MakeText(ctx, Resource.String.noVideoApps, ToastLength.Long);
-				toast.Show();
+				Toast.MakeText(ctx, Resource.String.noVideoApps, ToastLength.Long).Show();
 				// With no app able to play the video, the inline view is hidden for good.
 				mVideo.Visibility = ViewStates.Gone;
 			}
