@@ -202,8 +202,7 @@ namespace com.ait.ralvidor
 		{
 			base.OnCreate ();
 
-			var policy = new StrictMode.VmPolicy.Builder ().Build ();
-			StrictMode.SetVmPolicy (policy);
+			StrictMode.SetVmPolicy (new StrictMode.VmPolicy.Builder ().Build ());
 
 			FacebookSdk.SdkInitialize(ApplicationContext);
 			AppEventsLogger.ActivateApp(this);
@@ -275,8 +274,7 @@ namespace com.ait.ralvidor
 					SetLastErrorDate = SetLastErrorDate
 				};
 
-				var restClient = new AitRestClient (device, registered, loginModel, Settings.Token, OnRegisterSuccess, OnLogInSuccess, proxyDelegates);
-				return restClient;
+				return new AitRestClient (device, registered, loginModel, Settings.Token, OnRegisterSuccess, OnLogInSuccess, proxyDelegates);
 			};
 
 			Javax.Net.Ssl.HttpsURLConnection.DefaultHostnameVerifier = new AitHostnameVerifier ();
