@@ -162,8 +162,7 @@ namespace RalviDor.Droid2015
                     var authenticateLayoutParams = (FrameLayout.LayoutParams) authenticateView.LayoutParameters;
                     authenticateLayoutParams.Gravity = GravityFlags.NoGravity;
 
-                    var logButtons = FindViewById(Resource.Id.btns_logistic);
-                    logButtons.Visibility = ViewStates.Visible;
+                    FindViewById(Resource.Id.btns_logistic).Visibility = ViewStates.Visible;
 
                     var lookupBtn = FindViewById(Resource.Id.lookupBtn);
                     // Both buttons use the same handler; LaunchLogisticLocationsActivity tells
@@ -476,13 +475,13 @@ namespace RalviDor.Droid2015
 
         void Lookup(string code)
         {
-            var _lookupModel = new LogisticInfo();
-            _lookupModel.Databar = code;
+            var lookupModel = new LogisticInfo();
+            lookupModel.Databar = code;
 
             ValidationError error;
-            if (_lookupModel.IsValid(out error))
+            if (lookupModel.IsValid(out error))
             {
-                _lookupModel.Get(LookupSuccess, AuthenticateError);
+                lookupModel.Get(LookupSuccess, AuthenticateError);
             }else{
                 AitActivity.HideProgressDialog();
                 Android.Util.Log.Wtf("AIT", error.ToString());
