@@ -209,7 +209,7 @@ namespace com.ait.ralvidor
 
 			InitializeRestClient ();
 
-			var task = Task.Factory.StartNew(async () => 
+			Task.Factory.StartNew(async () => 
 				{
 					await UserAction.PostAndNotWait();
 				});
@@ -217,7 +217,7 @@ namespace com.ait.ralvidor
 			System.Timers.Timer timer = new System.Timers.Timer(2 * 60 * 1000);						//2 mins.
 			timer.Elapsed += (sender, e) => 
 				{
-					var t2 = Task.Factory.StartNew(async () => 
+					Task.Factory.StartNew(async () => 
 						{
 							await UserAction.PostAndNotWait();
 						});
